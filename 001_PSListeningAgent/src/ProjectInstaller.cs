@@ -1,0 +1,71 @@
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.ServiceProcess;
+
+namespace PSListeningAgent
+{
+	/// <summary>
+	/// Summary description for ProjectInstaller.
+	/// </summary>
+	[RunInstaller(true)]
+	public class ProjectInstaller : System.Configuration.Install.Installer
+	{
+		/// <summary> 
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.Container components = null;
+		private System.ServiceProcess.ServiceProcessInstaller serviceProcessInstaller1;
+		private System.ServiceProcess.ServiceInstaller RMListeningAgent;
+
+		public ProjectInstaller()
+		{
+			// This call is required by the Designer.
+			InitializeComponent();
+		}
+
+		/// <summary> 
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if (components != null) 
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Component Designer generated code
+		/// <summary> 
+		/// Required method for Designer support - do not modify 
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.serviceProcessInstaller1 = new System.ServiceProcess.ServiceProcessInstaller();
+			this.RMListeningAgent = new System.ServiceProcess.ServiceInstaller();
+			// 
+			// serviceProcessInstaller1
+			// 
+			this.serviceProcessInstaller1.Account = System.ServiceProcess.ServiceAccount.LocalSystem;
+			this.serviceProcessInstaller1.Password = null;
+			this.serviceProcessInstaller1.Username = null;
+			// 
+			// RMListeningAgent
+			// 
+			this.RMListeningAgent.Description = "ZENTETRA Recovery Manager Listening Agent";
+			this.RMListeningAgent.ServiceName = "RMListeningAgent";
+			// 
+			// ProjectInstaller
+			// 
+			this.Installers.AddRange(new System.Configuration.Install.Installer[] {
+																					   this.serviceProcessInstaller1,
+																					   this.RMListeningAgent});
+
+		}
+		#endregion
+	}
+}

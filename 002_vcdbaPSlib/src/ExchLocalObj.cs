@@ -1,0 +1,13 @@
+namespace vcdbaPSlib
+{
+	/// <summary>
+	/// Adds no members of its own; all state and behaviour come from BaseExchObject.
+	/// </summary>
+	public class ExchLocalObj : BaseExchObject
+	{
+		public ExchLocalObj()
+		{
+
+		}
+	}
+}

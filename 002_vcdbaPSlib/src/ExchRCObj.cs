@@ -1,0 +1,12 @@
+namespace vcdbaPSlib
+{
+	/// <summary>
+	/// Adds no members of its own; all state and behaviour come from BaseExchObject.
+	/// </summary>
+	public class ExchRCObj : BaseExchObject
+	{
+		public ExchRCObj()
+		{
+		}
+	}
+}

@@ -1,0 +1,983 @@
+using System;
+using System.IO;
+using vcdbaPSlib;
+using System.Xml;
+using System.DirectoryServices;
+using System.Diagnostics;
+
+using Microsoft.Win32;
+
+namespace RMexch
+{
+    internal partial class RMexch
+    {
+        #region Declarations
+
+        private static string szRepLoc;
+        
+        static EventLog eAppLog = null;
+
+        #endregion
+
+        /// <summary>
+        /// Does nothing until eAppLog is set, so event-log messages before that are silently
+        /// dropped; the log text still goes through Log where callers also call it.
+        /// </summary>
+        static void WriteToEventLog(System.Diagnostics.EventLogEntryType evtType, uint msgId, string[] paramArr)
+        {
+            if (null == eAppLog)
+            {
+                return;
+            }
+
+            EventInstance EvtInst = new EventInstance((long)msgId, 0);
+           
+            EvtInst.EntryType = evtType;
+            eAppLog.WriteEvent(EvtInst, paramArr);
+        }
+        static void WriteToEventLog(System.Diagnostics.EventLogEntryType evtType, uint msgId)
+        {
+            string[] arrParams = new string[0];
+            WriteToEventLog(evtType, msgId, arrParams);            
+        }
+
+        /// <summary>
+        /// Returns 1 when the serial has a subkey under InServConfig, 0 when none matches, and -1
+        /// when the key cannot be opened; a null machine name reads the local registry.
+        /// </summary>
+        static int matchingInServAccess(int nPSInServSerial, string szMachineName)
+        {
+            string SubKey;
+            RegistryKey SWkey;
+
+            SubKey = @"SOFTWARE\ZENTETRA\HWPRV\InServConfig\";
+            Log.WriteLogOnly(5, "Matching InServSerial " + nPSInServSerial + ".");
+
+            if (szMachineName == null) // GET LOCAL MACHINE REGISTRY HIVE
+            {
+                try
+                {
+                    SWkey = Registry.LocalMachine.OpenSubKey(SubKey);
+                }
+                catch (Exception exp)
+                {
+                    Log.WriteLogOnly(1, "Exception: Couldn't open local registry key - " + exp.ToString());
+                    return -1; // UNABLE TO READ REG KEY
+                }
+            }
+            else // GET REMOTE MACHINE REGISTRY HIVE
+            {
+                try
+                {
+                    SWkey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, szMachineName).OpenSubKey(SubKey);
+                }
+                catch (Exception exp)
+                {
+                    Log.WriteLogOnly(1, "Exception: Couldn't open remote registry key - " + exp.ToString());
+                    return -1; // UNABLE TO READ REG KEY
+                }
+            }
+            if (SWkey == null) return -1; // UNABLE TO READ REG KEY !!
+
+            foreach (string subkey in SWkey.GetSubKeyNames())
+            {
+                // Every subkey name must be a decimal number; a non-numeric name makes
+                // Convert.ToInt32 throw, and that is not caught here.
+                if (nPSInServSerial == Convert.ToInt32(subkey, 10))
+                {
+                    SWkey.Close();
+                    return 1;
+                }
+            }
+
+            // The key is closed only on a match; on the not-found path it is left open.
+            return 0;
+        }
+
+
+
+        /// <summary>
+        /// Returns 1 only if every metadata file says Mounted and at least one names szServerName
+        /// as mount host; 0 for null arguments, a missing VCStatus or any non-Mounted file; -1 on
+        /// errors.
+        /// </summary>
+        static int isVirtualCopyMountedtoServer(string szExchangeServer, string szStorageGroup, string szTimestamp, string szServerName)
+        {
+            string szXMLFileName;
+            string szVCStatus;
+            string szVCMountHost;
+
+            int retVal = 0;
+
+            try
+            {
+                if ((szExchangeServer == null) || (szServerName == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    Log.WriteLogOnly(1, "One of the parameters to isVirtualCopyMounted is null.");
+                    return 0;
+                }
+
+                // The repository location is concatenated without a separator, so it must already
+                // end in a backslash.
+                szXMLFileName = getRepositoryLocation() + szExchangeServer + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                DirectoryInfo conf = new System.IO.DirectoryInfo(szXMLFileName);
+                FileInfo[] XMLFiles = conf.GetFiles();
+
+                for (int j = 0; j < XMLFiles.Length; j++)
+                {
+                    XmlDocument docIn = new XmlDocument();
+
+                    docIn.Load(XMLFiles[j].FullName);
+
+                    XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                    XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+
+                    // Only VCStatus is checked; a file with a status but no VCMountHost throws on
+                    // node2 below and the method returns -1.
+                    if (node1 == null) { Log.Write(LogMsgType.ERROR, 3271625771U); return 0; }
+
+                    szVCStatus = node1.InnerText;
+                    szVCMountHost = node2.InnerText;
+
+                    if (string.Compare(szVCStatus, "Mounted", true) == 0)
+                    {
+                        Log.Write(LogMsgType.INFORMATIONAL, 1124142285U, new string[] { szTimestamp });
+                        if (string.Compare(szVCMountHost, szServerName, true) == 0)
+                        {
+                            Log.Write(LogMsgType.INFORMATIONAL, 1124142287U, new string[] { szVCMountHost });
+                            retVal = 1;
+                        }
+                    }
+                    else
+                    {
+                        Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                        // The first file whose status is not Mounted ends the scan with 0, even if
+                        // earlier files matched.
+                        return 0;
+                    }
+                }
+                return retVal;
+            }
+            catch (System.IO.DirectoryNotFoundException)
+            {
+                Log.Write(LogMsgType.ERROR, 3271625773U);
+                return -1;
+            }
+            catch (Exception exp)
+            {
+                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Returns the mount host of the last file whose status is not Available, or null if none;
+        /// bExposed is only ever set to true, never cleared, so the caller must initialise it.
+        /// </summary>
+        static string getVCMountHost(string szExchangeServer, string szStorageGroup, string szTimestamp, ref bool bExposed)
+        {
+            string szVCMountHost = null;
+            bool bPrintFail = false;
+            string szXMLFileName;
+            string szVCStatus;
+
+            try
+            {
+                if ((szExchangeServer == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    Log.WriteLogOnly(1, "One of the parameters to getVCMountHost is null.");
+                    return szVCMountHost;
+                }
+
+                szXMLFileName = getRepositoryLocation() + szExchangeServer + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                DirectoryInfo conf = new System.IO.DirectoryInfo(szXMLFileName);
+                FileInfo[] XMLFiles = conf.GetFiles();
+
+                for (int j = 0; j < XMLFiles.Length; j++)
+                {
+                    try
+                    {
+                        XmlDocument docIn = new XmlDocument();
+
+                        docIn.Load(XMLFiles[j].FullName);
+
+                        XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                        XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+
+                        if (node1 == null || node2 == null)
+                        {
+                            Log.Write(LogMsgType.ERROR, 3271625771U);
+                            return szVCMountHost;
+                        }
+
+                        szVCStatus = node1.InnerText;
+
+
+                        if (string.Compare(szVCStatus, "Available", true) == 0)
+                        {
+                            Log.WriteLogOnly(2, "VC " + szTimestamp + " is not mounted or exposed.");
+                            // The not-mounted message goes to the event log once per call, however
+                            // many files report Available.
+                            if (!bPrintFail)
+                            {
+                                Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                                bPrintFail = true;
+                            }
+                        }
+                        else
+                        {
+                            szVCMountHost = node2.InnerText;
+                            Log.WriteLogOnly(2, "VC " + szTimestamp + " is " + szVCStatus + " to " + szVCMountHost);
+
+                            if (string.Compare(szVCStatus, "Exposed", true) == 0) { bExposed = true; }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        // A bad file is logged and skipped so the remaining files are still read.
+                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
+
+                    }
+
+                }
+
+            }
+            catch (System.IO.DirectoryNotFoundException)
+            {
+                Log.Write(LogMsgType.ERROR, 3271625773U, new string[] { szTimestamp });
+                return szVCMountHost;
+            }
+            catch (Exception exp)
+            {
+                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return szVCMountHost;
+            }
+
+            return szVCMountHost;
+        }
+
+        /// <summary>
+        /// bAvailable ends up reflecting the last file read. Returns 0 on success and also on
+        /// unexpected errors, -1 for null arguments or a missing VCStatus, -2 for an unreadable
+        /// file or a missing directory.
+        /// </summary>
+        static int isVirtualCopyAvailable(string szExchangeServer, string szStorageGroup, string szTimestamp, ref bool bAvailable)
+        {
+            string szXMLFileName;
+            string szVCStatus;
+
+            bAvailable = false;
+
+            try
+            {
+                if ((szExchangeServer == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    Log.Write(1, "One of the parameters to isVirtualCopyAvailable is null.");
+                    return -1;
+                }
+
+                szXMLFileName = getRepositoryLocation() + szExchangeServer + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                DirectoryInfo conf = new System.IO.DirectoryInfo(szXMLFileName);
+                FileInfo[] XMLFiles = conf.GetFiles();
+
+                for (int j = 0; j < XMLFiles.Length; j++)
+                {
+                    try
+                    {
+                        XmlDocument docIn = new XmlDocument();
+
+                        docIn.Load(XMLFiles[j].FullName);
+
+                        XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                        XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+
+                        if (node1 == null) { Log.Write(LogMsgType.ERROR, 3271625771U); return -1; }
+
+                        szVCStatus = node1.InnerText;
+
+
+                        if (string.Compare(szVCStatus, "Available", true) == 0)
+                        {
+                            Log.Write(LogMsgType.INFORMATIONAL, 1124142286U, new string[] { szTimestamp });
+                            bAvailable = true;
+                        }
+                        else
+                        {
+                            Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                            bAvailable = false;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
+                        return -2;
+                    }
+
+                }
+
+            }
+            catch (System.IO.DirectoryNotFoundException)
+            {
+                Log.Write(LogMsgType.ERROR, 3271625773U, new string[] { szTimestamp });
+                return -2;
+            }
+            catch (Exception exp)
+            {
+                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                // Unexpected errors return 0, the same as success, so callers must rely on
+                // bAvailable to tell them apart.
+                return 0;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The match is case-sensitive. A switch given as the last argument has no value and yields
+        /// null, just like an absent switch, e.g. {"-s","X"} with "-s" gives "X" but {"-s"} gives
+        /// null.
+        /// </summary>
+        static string getCommandLineArg(string[] args, string parameter)
+        {
+            int argCount = args.GetLength(0);
+            for (int i = 0; i < argCount; i++)
+            {
+                if (string.Equals(args[i], parameter) && (i + 1 < argCount)) return args[i + 1];
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Presence of the per-snapshot Backup registry key is the only signal; the key's contents
+        /// are not read.
+        /// </summary>
+        static bool IsVCBackupInProgress(string szServerName, string szStorageGroup, string szTimestamp)
+        {
+            RegistryKey SWkey;
+
+            string SubKey = @"SOFTWARE\ZENTETRA\RM_Exchange\Backup\" + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+            SWkey = Registry.LocalMachine.OpenSubKey(SubKey);
+
+            if (SWkey == null) return false;
+
+            //  Close the Registry Key.
+            SWkey.Close();
+
+            return true;
+        }
+
+        static XmlElement CreateInfoNode(XmlDocument XMLFile, string sNodeName, string sNodeValue)
+        {
+
+            XmlElement elemRet;
+
+            XmlText textNodetext = XMLFile.CreateTextNode(sNodeValue);
+
+            elemRet = XMLFile.CreateElement(sNodeName);
+            elemRet.AppendChild(textNodetext);
+
+            return elemRet;
+        }
+
+        static XmlElement CreateOutputFileHeader(XmlDocument pDoc, string sVersion)
+        {
+            // CREATES THE HEADER NODE
+            XmlElement elemRet = pDoc.CreateElement("FILEHEADER");
+
+            // ADD THE OUTPUT FILES VERSION IN THE HEADER
+            elemRet.AppendChild(CreateInfoNode(pDoc, "Version", sVersion));
+
+            // ADD THE MACHINE NAME THIS OUTPUT FILE IS CREATED FOR
+            elemRet.AppendChild(CreateInfoNode(pDoc, "GeneratedOnHost", System.Environment.MachineName));
+
+
+            // ADD THE USER ACCOUNT NAME USED TO CREATE THE OUTPUT FILE
+            elemRet.AppendChild(CreateInfoNode(pDoc, "GeneratedByUser", System.Environment.UserName));
+
+            // HISTORY OF THE FILE
+
+            // ADD THE DATE (WITH FORMAT) ON WHICH THE FILE WAS CREATED
+            elemRet.AppendChild(CreateInfoNode(pDoc, "GeneratedOn", System.DateTime.Now.ToLongDateString()));
+
+            // ADD THE DATE (WITH FORMAT) ON WHICH THE FILE WAS LAST UPDATED
+            elemRet.AppendChild(CreateInfoNode(pDoc, "UpdatedOn", System.DateTime.Now.ToLongDateString()));
+
+            return elemRet;
+        }
+
+        /// <summary>
+        /// Records one snapshot's remote-copy state under StorageGroup &gt; Snapshots &gt;
+        /// Snapshot, creating any missing level and the file itself as needed.
+        /// </summary>
+        static void UpdateRCStatusHistory(string sXMLPath, string sProcessID, string sExchServer, string sStorageGroup, string sTimestamp, string sRCGroupName, string sStatus, string sCallerServer, string sTargetServer)
+        {
+            bool bXMLFileExist = true;
+
+            XmlDocument rcStatusXML = new XmlDocument();
+            XmlElement elemRoot = null;
+            XmlElement elemParentElem;
+            XmlElement elemInfo = null;
+
+            if (File.Exists(sXMLPath))
+            {
+                rcStatusXML.Load(sXMLPath);
+
+                try
+                {
+                    // Only an XPath error is caught here; a file that fails to load throws out of
+                    // this method before the try, so an unreadable history file is never rebuilt.
+                    elemInfo = (XmlElement)(rcStatusXML.SelectSingleNode("//RMXMLFILE/ROOT/SERVER/ENTITY[@type='StorageGroups']"));
+                }
+                catch (Exception)
+                {
+                    // Any failure to read the existing history wipes the whole document and
+                    // rebuilds it from scratch, so all earlier entries are lost on save.
+                    bXMLFileExist = false;
+                    rcStatusXML.RemoveAll();
+                }
+            }
+            else
+            {
+                bXMLFileExist = false;
+            }
+
+
+            // The new skeleton is RMXMLFILE > FILEHEADER, ROOT > SERVER >
+            // ENTITY[type=StorageGroups]; the loaded-file branch above looks for exactly this
+            // path, so the two must stay in step.
+            if (!bXMLFileExist)
+            {
+                XmlProcessingInstruction procInstruction;
+                procInstruction = rcStatusXML.CreateProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
+                rcStatusXML.InsertBefore(procInstruction, null);
+
+                elemRoot = rcStatusXML.CreateElement("RMXMLFILE");
+                elemRoot.SetAttribute("name", "ExchangeRCHistory.xml");
+
+                rcStatusXML.AppendChild(elemRoot);                
+
+
+
+                // The header is written only when the file is created, so its UpdatedOn date is
+                // never refreshed on later updates.
+                rcStatusXML.DocumentElement.AppendChild(CreateOutputFileHeader(rcStatusXML, "2.2.4"));
+
+                XmlElement elemRoot1; 
+                XmlElement elemRoot2;
+
+                elemRoot1 = rcStatusXML.CreateElement("ROOT");
+                elemRoot1.SetAttribute("module", "Exchange");
+                elemRoot1.SetAttribute("datatype", "RCHistory");
+
+                elemRoot2 = rcStatusXML.CreateElement("SERVER");
+                // The SERVER name is set only on creation; later calls for another Exchange server
+                // add their groups under this first server's node.
+                elemRoot2.SetAttribute("name", sExchServer);
+                
+                elemRoot1.AppendChild(elemRoot2);
+
+                elemParentElem = rcStatusXML.CreateElement("ENTITY");
+                elemParentElem.SetAttribute("type", "StorageGroups");
+
+                elemInfo = (XmlElement)elemRoot2.AppendChild(elemParentElem);
+                
+                rcStatusXML.DocumentElement.AppendChild(elemRoot1);
+            }
+
+            // The storage group name is pasted straight into the XPath literal, so a name
+            // containing a single quote makes SelectSingleNode throw here.
+            if ((elemParentElem = (XmlElement)elemInfo.SelectSingleNode("ENTITY[@value='" + sStorageGroup + "']")) != null)
+            // IF STORAGE GROUP ENTITY ALREADY EXIST DONT CREATE ANOTHER STORAGE GROUP ENTITY
+            {
+                // IF STORAGE GROUP ENTITY ALREADY EXIST, DONT CREATE ANOTHER STORAGE GROUP ENTITY
+                elemInfo = elemParentElem;
+            }
+            else
+            {
+                // IF STORAGE GROUP ENTITY DOESN'T ALREADY EXIST, CREATE A NEW STORAGE GROUP ENTITY
+                elemParentElem = rcStatusXML.CreateElement("ENTITY");
+                elemParentElem.SetAttribute("type", "StorageGroup");
+                elemParentElem.SetAttribute("value", sStorageGroup);
+                elemInfo = (XmlElement)elemInfo.AppendChild(elemParentElem);
+            }
+
+            if ((elemParentElem = (XmlElement)elemInfo.SelectSingleNode("ENTITY[@type='Snapshots']")) != null)
+            // IF Snapshots ENTITY ALREADY EXIST DONT CREATE ANOTHER Snapshots ENTITY
+            {
+                // IF Snapshots ENTITY ALREADY EXIST, DONT CREATE ANOTHER Snapshots ENTITY
+                elemInfo = elemParentElem;
+            }
+            else
+            {
+                // IF Snapshots ENTITY DOESN'T ALREADY EXIST, CREATE A NEW Snapshots ENTITY
+                elemParentElem = rcStatusXML.CreateElement("ENTITY");
+                elemParentElem.SetAttribute("type", "Snapshots");
+                elemInfo = (XmlElement)elemInfo.AppendChild(elemParentElem);
+            }
+
+            if ((elemParentElem = (XmlElement)elemInfo.SelectSingleNode("ENTITY[@value='" + sTimestamp + "']")) != null)
+            // IF Snapshot ENTITY ALREADY EXIST DONT CREATE ANOTHER Snapshot ENTITY
+            {
+                // IF Snapshot ENTITY ALREADY EXIST, DONT CREATE ANOTHER Snapshot ENTITY
+                elemInfo = elemParentElem;
+            }
+            else
+            {
+                // IF Snapshot ENTITY DOESN'T ALREADY EXIST, CREATE A NEW Snapshot ENTITY
+                elemParentElem = rcStatusXML.CreateElement("ENTITY");
+                elemParentElem.SetAttribute("type", "Snapshot");
+                elemParentElem.SetAttribute("value", sTimestamp);
+                elemInfo = (XmlElement)elemInfo.AppendChild(elemParentElem);
+            }
+
+
+            XmlNode nd;
+
+            // Each field is replaced only when a non-null value is passed, so a caller can update
+            // just the status and keep the earlier ProcessID, group name and servers.
+            if (sProcessID != null)
+            {
+                if ((nd = elemInfo.SelectSingleNode("ProcessID")) != null)
+                {
+                    elemInfo.RemoveChild(nd);
+                }
+
+                // ADD THE PROCESS ID
+                elemInfo.AppendChild(CreateInfoNode(rcStatusXML, "ProcessID", sProcessID));
+            }
+
+            if (sRCGroupName != null)
+            {
+                if ((nd = elemInfo.SelectSingleNode("RCGroupName")) != null)
+                {
+                    elemInfo.RemoveChild(nd);
+                }
+
+                // ADD THE RC GROUP NAME ID
+                elemInfo.AppendChild(CreateInfoNode(rcStatusXML, "RCGroupName", sRCGroupName));
+            }
+
+            if (sStatus != null)
+            {
+                if ((nd = elemInfo.SelectSingleNode("Status")) != null)
+                {
+                    elemInfo.RemoveChild(nd);
+                }
+
+                // ADD THE STATUS
+                elemInfo.AppendChild(CreateInfoNode(rcStatusXML, "Status", sStatus));
+            }
+
+            if (sCallerServer != null)
+            {
+                if ((nd = elemInfo.SelectSingleNode("CallerServer")) != null)
+                {
+                    elemInfo.RemoveChild(nd);
+                }
+
+                // ADD THE INITIATING MACHINE
+                elemInfo.AppendChild(CreateInfoNode(rcStatusXML, "CallerServer", sCallerServer));
+            }
+
+            if (sTargetServer != null)
+            {
+                if ((nd = elemInfo.SelectSingleNode("TargetServer")) != null)
+                {
+                    elemInfo.RemoveChild(nd);
+                }
+
+                // ADD THE TARGET MACHINE
+                elemInfo.AppendChild(CreateInfoNode(rcStatusXML, "TargetServer", sTargetServer));
+            }
+            // The whole document is rewritten on every call; load and save are not guarded, so two
+            // processes updating at once can overwrite each other's entries.
+            rcStatusXML.Save(sXMLPath);
+
+            return;
+        }
+
+        static bool hasCommandLineArg(string[] args, string parameter)
+        {
+            int argCount = args.GetLength(0);
+            for (int i = 0; i < argCount; i++)
+            {
+                if (string.Equals(args[i], parameter)) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// True only when the switch is followed by a word not starting with '-', e.g. {"-t","-v"}
+        /// gives false for "-t".
+        /// </summary>
+        static bool hasCommandLineArgNonDashParam(string[] args, string parameter)
+        {
+            int argCount = args.GetLength(0);
+            for (int i = 0; i < argCount; i++)
+            {
+                if (string.Equals(args[i], parameter) && (i+1 < argCount))
+                {
+                    if (args[i + 1].StartsWith("-")) return false;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        static bool copyVirtualCopyRepository(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeRemoteObject ExchObj)
+        {
+            return copyRemoteFileObjects(RemoteDirectory, LocalDirectory, ref  ExchObj, 1);
+        }
+
+        /// <summary>
+        /// iFileType 0 loads each file and writes its XML form, 1 copies the text as read; any
+        /// other value copies nothing. A failed file stops this level with false, but results from
+        /// subdirectories are ignored, so a nested failure still returns true.
+        /// </summary>
+        static bool copyRemoteFileObjects(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeRemoteObject ExchObj, int iFileType)
+        {
+            FileInfo[] FileNames = RemoteDirectory.GetFiles();
+            DirectoryInfo[] Directories;
+            int i;
+
+            for (i = 0; i < FileNames.Length; i++)
+            {
+                try
+                {
+                    if (iFileType == 0)
+                    {
+                        ExchObj.Load(FileNames[i].FullName);
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                    }
+                    else if (iFileType == 1)
+                    {
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.LoadFile(FileNames[i].FullName)); 
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;                    
+                }
+            }
+            
+            Directories = RemoteDirectory.GetDirectories();
+            
+            for (i = 0; i < Directories.Length; i++)
+            {
+                // Missing local subdirectories are created before recursing, so the copy mirrors
+                // the remote tree.
+                DirectoryInfo newLocaDirectory = new DirectoryInfo (LocalDirectory.FullName + "\\" + Directories[i].Name);
+                if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
+                copyRemoteFileObjects(Directories[i],newLocaDirectory, ref ExchObj, iFileType);
+            }
+
+            return true;
+        }
+
+        static bool copyVirtualCopyRepository(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeBackupServerObject ExchObj)
+        {
+            return copyRemoteFileObjects(RemoteDirectory, LocalDirectory, ref  ExchObj, 1);
+        }
+
+        static bool copyRemoteFileObjects(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeBackupServerObject ExchObj, int iFileType)
+        {
+            FileInfo[] FileNames = RemoteDirectory.GetFiles();
+            DirectoryInfo[] Directories;
+            int i;
+
+            for (i = 0; i < FileNames.Length; i++)
+            {
+                try
+                {
+                    if (iFileType == 0)
+                    {
+                        ExchObj.Load(FileNames[i].FullName);
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                    }
+                    else if (iFileType == 1)
+                    {
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.LoadFile(FileNames[i].FullName));
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            Directories = RemoteDirectory.GetDirectories();
+
+            for (i = 0; i < Directories.Length; i++)
+            {
+                DirectoryInfo newLocaDirectory = new DirectoryInfo(LocalDirectory.FullName + "\\" + Directories[i].Name);
+                if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
+                copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType);
+            }
+
+            return true;
+        }
+
+        static bool copyVirtualCopyRepository(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeSecondaryBackupServerObject ExchObj)
+        {
+            return copyRemoteFileObjects(RemoteDirectory, LocalDirectory, ref  ExchObj, 1);
+        }
+
+        static bool copyRemoteFileObjects(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeSecondaryBackupServerObject ExchObj, int iFileType)
+        {
+            FileInfo[] FileNames = RemoteDirectory.GetFiles();
+            DirectoryInfo[] Directories;
+            int i;
+
+            for (i = 0; i < FileNames.Length; i++)
+            {
+                try
+                {
+                    if (iFileType == 0)
+                    {
+                        ExchObj.Load(FileNames[i].FullName);
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                    }
+                    else if (iFileType == 1)
+                    {
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.LoadFile(FileNames[i].FullName));
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+
+            Directories = RemoteDirectory.GetDirectories();
+
+            for (i = 0; i < Directories.Length; i++)
+            {
+                DirectoryInfo newLocaDirectory = new DirectoryInfo(LocalDirectory.FullName + "\\" + Directories[i].Name);
+                if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
+                copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns false only for null arguments, a directory that cannot be loaded or is absent; a
+        /// copy failure or an exception is logged but still returns true.
+        /// </summary>
+        static bool GetVirtualCopyRepository(string szServerName, string szStorageGroup, string szTimestamp, ref ExchangeRemoteObject ExchObj)
+        {
+
+            string szXMLFileName;
+            DirectoryInfo Directory;
+            DirectoryInfo LocalDirectory;
+
+            try
+            {
+                if ((szServerName == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    return false;
+                }
+
+                szXMLFileName = ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                if (ExchObj.LoadDirectory(szXMLFileName))
+                {
+                    if (!(ExchObj.DirectoryExists()))
+                    {
+                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
+                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        return false;
+                    }
+
+                    // The local copy goes under szRepLoc, which must be set and end in a backslash
+                    // before this runs.
+                    LocalDirectory = new System.IO.DirectoryInfo(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
+                    if (!LocalDirectory.Exists) { LocalDirectory.Create(); }
+
+                    Directory = ExchObj.GetBaseDirectory();
+
+                    // The copy's result is discarded, so a partial copy is not reported to the
+                    // caller.
+                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception exp)
+            {
+                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
+                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Pushes a local tree to the remote side depth first; a failed file stops this level with
+        /// false, while failures inside subdirectories are not passed back.
+        /// </summary>
+        static bool sendVirtualCopyRepository(ref DirectoryInfo LocalDirectory, ref string szRemoteDirectory, ref ExchangeRemoteObject ExchObj)
+        {
+            FileInfo[] FileNames;
+            DirectoryInfo[] Directories;
+
+            try
+            {
+                FileNames = LocalDirectory.GetFiles();
+                for (int i = 0; i < FileNames.Length; i++)
+                {
+                    try
+                    {
+
+                        ExchObj.PutFile(File.ReadAllText(FileNames[i].FullName), szRemoteDirectory + "\\" + FileNames[i].Name);
+                    }
+                    catch (Exception exp)
+                    {
+                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                        return false;
+                    }
+
+
+                }
+
+
+                Directories = LocalDirectory.GetDirectories();
+
+                for (int i = 0; i < Directories.Length; i++)
+                {
+                    string szLocalDirectory = szRemoteDirectory + "\\" + Directories[i].Name;
+                    // The remote subdirectory is created through the temp directory before the
+                    // recursive call writes files into it.
+                    ExchObj.LoadTempDirectory(szLocalDirectory);
+
+                    if (!ExchObj.GetTempDirectory().Exists)
+                    {
+                        ExchObj.GetTempDirectory().Create();
+                    }
+
+                    sendVirtualCopyRepository(ref Directories[i], ref  szLocalDirectory, ref ExchObj);
+
+                }
+            }
+            catch (Exception exp)
+            {
+                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return false;
+            }
+
+            return true;
+        }
+
+        static bool GetVirtualCopyRepository(string szServerName, string szStorageGroup, string szTimestamp, ref ExchangeBackupServerObject ExchObj)
+        {
+
+            string szXMLFileName;
+            DirectoryInfo Directory;
+            DirectoryInfo LocalDirectory;
+
+            try
+            {
+                if ((szServerName == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    return false;
+                }
+
+                szXMLFileName = ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                if (ExchObj.LoadDirectory(szXMLFileName))
+                {
+                    if (!(ExchObj.DirectoryExists()))
+                    {
+                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
+                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        return false;
+                    }
+
+                    LocalDirectory = new System.IO.DirectoryInfo(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
+
+                    if (!LocalDirectory.Exists) { LocalDirectory.Create(); }
+
+                    Directory = ExchObj.GetBaseDirectory();
+
+                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception exp)
+            {
+                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
+                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+            }
+
+            return true;
+        }
+
+        static bool GetVirtualCopyRepository(string szServerName, string szStorageGroup, string szTimestamp, ref ExchangeSecondaryBackupServerObject ExchObj)
+        {
+
+            string szXMLFileName;
+            DirectoryInfo Directory;
+            DirectoryInfo LocalDirectory;
+
+            try
+            {
+                if ((szServerName == null) || (szStorageGroup == null) || (szTimestamp == null))
+                {
+                    return false;
+                }
+
+                szXMLFileName = ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp;
+
+                if (ExchObj.LoadDirectory(szXMLFileName))
+                {
+                    if (!(ExchObj.DirectoryExists()))
+                    {
+                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
+                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        return false;
+                    }
+
+                    LocalDirectory = new System.IO.DirectoryInfo(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
+
+                    if (!LocalDirectory.Exists) { LocalDirectory.Create(); }
+
+                    Directory = ExchObj.GetBaseDirectory();
+
+                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (Exception exp)
+            {
+                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
+                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+            }
+
+            return true;
+        }
+    }
+}
