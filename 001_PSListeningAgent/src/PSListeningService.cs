@@ -115,7 +115,9 @@ namespace PSListeningAgent
 		// Called when the service is stopped.
 		protected override void OnStop()
 		{
+			try {	// mono-service has no service control manager to ask for more time
 			this.RequestAdditionalTime(5000);   // 5 seconds
+			} catch (NotImplementedException) {}
 			if(this.workerThread != null && this.workerThread.IsAlive)
 			{
 				Log.Write(1, "signaling stop...");
@@ -211,7 +213,7 @@ namespace PSListeningAgent
 		    		properties["useIpAddress"] = false;
 		    		// Create the channel with the properties
 		    		// We don't need sinks here so leave this argument null.
-		    		channel = new TcpServerChannel(properties, null, null);
+		    		channel = new TcpServerChannel(properties, null);
 
 				// Now register the channel and the host service
             			ChannelServices.RegisterChannel(channel, false);

@@ -1,0 +1,5 @@
+#!/bin/bash
+# Stops what stubs/start.sh started: SIGTERM makes RMEService run OnStop.
+. "$(dirname "$0")/env.sh"
+[ -f "$RME_HOME/rme.lock" ] && kill "$(cat "$RME_HOME/rme.lock")" && echo "RMEService stopped"
+rm -f "$RME_HOME/rme.lock"
