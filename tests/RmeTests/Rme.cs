@@ -14,16 +14,16 @@ namespace RmeTests
 {
 	/// <summary>
 	/// What the README's start does, for the tests: the environment of stubs/env.sh (a registry and
-	/// a profile of their own under /tmp/rme-tests), the installer stand-in, and programs run from bin/.
+	/// a profile of their own under /tmp/rme-tests-PORT, PORT from RME_TEST_PORT, default 9944), the installer stand-in, and programs run from bin/.
 	/// </summary>
 	public static class Rme
 	{
 		public static readonly string Root = FindRoot();
 		public static readonly string Bin = Root + "bin/";
-		public static readonly string Home = "/tmp/rme-tests/";
+		public static readonly string Home = "/tmp/rme-tests-" + (Environment.GetEnvironmentVariable("RME_TEST_PORT") ?? "9944") + "/";
 		public static readonly string Install = Home + "install/";
 		public static readonly string Profile = Home + "user/";
-		public const int Port = 9944;
+		public static readonly int Port = int.Parse(Environment.GetEnvironmentVariable("RME_TEST_PORT") ?? "9944");
 
 		static Rme()
 		{
