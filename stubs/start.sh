@@ -5,6 +5,6 @@
 . "$(dirname "$0")/env.sh"
 mono "$RME_ROOT/bin/RmeInstall.exe" "$RME_HOME/install" "${1:-9933}" || exit 1
 rm -f "$RME_HOME/rme.lock"
-mono-service -l:"$RME_HOME/rme.lock" -d:"$RME_HOME" "$RME_ROOT/bin/RMEService.exe" || exit 1
+mono-service -l:"$RME_HOME/rme.lock" -d:"$RME_ROOT/bin" RMEService.exe || exit 1
 sleep 2
 echo "RMEService started (pid $(cat "$RME_HOME/rme.lock"))"
