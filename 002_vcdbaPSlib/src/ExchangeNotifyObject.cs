@@ -26,7 +26,7 @@ namespace vcdbaPSlib
 		{
 			Log.Write(1, "Enter GenerateRMReport");
 
-			string localTemppath =  System.IO.Path.GetTempPath() + @"RMReport\";
+			string localTemppath =  System.IO.Path.GetTempPath() + "RMReport" + System.IO.Path.DirectorySeparatorChar;
 
             string sPathArg = @"/path=""" + localTemppath + @"""";
 			Log.Write(3, "LocalTempPath:" + localTemppath);
@@ -40,7 +40,7 @@ namespace vcdbaPSlib
                 System.IO.Directory.Delete(localTemppath, true);
             }
             System.IO.Directory.CreateDirectory(localTemppath);
-			CreateCLIProcess(sPathArg, "\"" + InstallPath + "goodies\\RMReport.cmd" +"\"");
+			CreateCLIProcess(sPathArg, InstallPath + "goodies\\RMReport.cmd");
 			
 			/*  Get the report file*/	
 			System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(localTemppath);

@@ -30,8 +30,10 @@ namespace RmeTests
 			Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Home + "registry");
 			Environment.SetEnvironmentVariable("USERPROFILE", Profile);
+			Environment.SetEnvironmentVariable("TMPDIR", Home + "tmp");
 			Environment.SetEnvironmentVariable("PATH", Bin.TrimEnd('/') + ":" + Environment.GetEnvironmentVariable("PATH"));
 			Directory.CreateDirectory(Profile);
+			Directory.CreateDirectory(Home + "tmp");
 			Run("RmeInstall.exe", "\"" + Install + "\" " + Port);
 		}
 
