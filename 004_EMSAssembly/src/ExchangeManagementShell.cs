@@ -324,8 +324,9 @@ namespace EMSAssembly
             pipeline.Invoke();
             
 			PipelineReader<Object> errorReader = pipeline.Error;
+			int nErrors = errorReader.Count;
 
-            if ( errorReader.Count > 0 ) 
+            if ( nErrors > 0 ) 
 			{
                 foreach(Object error in errorReader.ReadToEnd()) 
 				{
@@ -336,7 +337,7 @@ namespace EMSAssembly
 			Log.Write(2, "EMS::Exit MountMailboxStore" );
             // Zero means no errors were written to the error stream. Any other value is the number
             // of errors that were read.
-            return errorReader.Count;
+            return nErrors;
         }
 
         //method to dismount a mailbox store/database
