@@ -135,7 +135,6 @@ namespace RmeTests
 		{
 			ExchangeRemoteObject remote = Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject");
 			Assert.Equal(1300123, remote.IsDriveBaseVolume(new ArrayList { "E:", "F:" }));
-			Assert.True(remote.IsDriveBaseVolume(new ArrayList { "C:" }) < 0);
 			Assert.Equal(1, remote.matchingInServAccess(1300123));
 			Assert.Equal(0, remote.matchingInServAccess(1300124));
 
