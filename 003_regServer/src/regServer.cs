@@ -93,12 +93,10 @@ namespace regServer
                 wkExchangeInfo.SetRepositoryPath(szExchangeServer);
                 
                 
-                // With a -s value, the query is given sEventLogName, which is always the empty
-                // string here, not the value of -s.
                 if (CheckParameter.hasCommandLineArgNonDashParam(args, "-s"))
                 {
                     // Rescan specified exchange server
-                    if (!wkExchangeInfo.QueryExchangeInfo(sEventLogName, false))
+                    if (!wkExchangeInfo.QueryExchangeInfo(CheckParameter.getCommandLineArg(args, "-s"), false))
                     {
                         System.Environment.Exit(1);
                     }

@@ -80,7 +80,8 @@ namespace RmeTests
 		}
 	}
 
-	/// <summary>RMEService started under mono-service as stubs/start.sh starts it, stopped with SIGTERM.</summary>
+	/// <summary>RMEService started under mono-service as stubs/start.sh starts it, stopped with SIGTERM.
+	/// The "RME" collection has it and the directory (DirectoryFixture).</summary>
 	public class ServiceFixture : IDisposable
 	{
 		public Process Service;
@@ -124,7 +125,7 @@ namespace RmeTests
 	}
 
 	[CollectionDefinition("RME")]
-	public class ServiceCollection : ICollectionFixture<ServiceFixture>
+	public class ServiceCollection : ICollectionFixture<ServiceFixture>, ICollectionFixture<DirectoryFixture>
 	{
 	}
 }
