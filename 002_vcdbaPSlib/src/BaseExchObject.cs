@@ -437,6 +437,7 @@ namespace vcdbaPSlib
 		public void GetResultsCLIProcess()
 		{
 			result = vcdba.StandardOutput.ReadToEnd();
+			vcdba.WaitForExit();
 			exitcode = vcdba.ExitCode;
 			exittime = vcdba.ExitTime;
 			processtime = vcdba.TotalProcessorTime;

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 
 #pragma warning disable 618, 612
 
-class BackupRepository
+public class BackupRepository
 {
     private XmlDocument xmldoc = null;
     private string strRepPath;
@@ -13,12 +13,17 @@ class BackupRepository
     {
         xmldoc = new XmlDocument();
     }
+    public BackupRepository(string szRepPath) : this()
+    {
+        strRepPath = szRepPath;
+        xmldoc.Load(szRepPath);
+    }
 
     //list backup repository
     public unsafe void listBackup()
     {
-        // The absolute XPath starts at the document root, so it assumes Load has already filled
-        // xmldoc; otherwise DocumentElement is null and this throws.
+        // The absolute XPath starts at the document root, so it needs the repository file given
+        // to the constructor; otherwise DocumentElement is null and this throws.
         XmlNodeList backupList = xmldoc.DocumentElement.SelectNodes("/Servers/Server/StorageGroup/Snapshot/Backup");
         Console.WriteLine("\nSnapshot Timestamp  Backup Timestamp  Exchange Server  Storage Group  Master Server");
         Console.WriteLine("------------------  ----------------  ---------------  -------------  -------------");

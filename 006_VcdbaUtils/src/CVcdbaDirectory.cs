@@ -7,6 +7,12 @@ public class CVcdbaDirectory
     private string m_sDirPath;
     private DirectoryInfo m_di;
 
+    public CVcdbaDirectory(string sDirPath)
+    {
+        m_sDirPath = sDirPath;
+        m_di = new DirectoryInfo(sDirPath);
+    }
+
     /// <summary>
     /// Bubble sort by LastAccessTime, oldest first; every item must be a FileInfo or the cast
     /// throws. An empty list returns at once.
