@@ -52,13 +52,13 @@ namespace RmeTests
 		[Fact]
 		public void RegistrationsReadAsServerColonGroup()
 		{
-			string szFile = Rme.Profile + "vcdbaExchange.properties";
-			File.WriteAllText(szFile, "#\nregister.servers.name.LOCALHOST._.FIRST\\ STORAGE\\ GROUP=LOCALHOST._.FIRST STORAGE GROUP\nregister.servers.name.EXCMS1._._=EXCMS1._._\n");
+			File.Delete(Rme.Profile + "vcdbaExchange.properties");
+			Assert.False(new VcdbaUtilsWrapper().GetServerRegistrationInfo(new ArrayList()));
+			Rme.Run("RmExchReg.exe", "reg -s localhost -g \"First Storage Group\"");
+			Rme.Run("RmExchReg.exe", "reg -s EXCMS1 -g *");
 			ArrayList arrReg = new ArrayList();
 			Assert.True(new VcdbaUtilsWrapper().GetServerRegistrationInfo(arrReg));
 			Assert.Equal(new object[] { "LOCALHOST:FIRST STORAGE GROUP", "EXCMS1:_" }, arrReg.ToArray());
-			File.Delete(szFile);
-			Assert.False(new VcdbaUtilsWrapper().GetServerRegistrationInfo(new ArrayList()));
 		}
 
 		[Fact]
