@@ -5,14 +5,14 @@ namespace RmeTests
 {
 	/// <summary>
 	/// The directory for the tests: stubs/ldap/slapd.sh starts slapd (Active Directory's stand-in,
-	/// seeded anew) on 127.0.0.1, port RME_LDAP_PORT (default 3892), data in Rme.Home + "ldap", and
+	/// seeded anew) on 127.0.0.1, port RME_LDAP_PORT (default RME_TEST_PORT - 6052: 3892), data in Rme.Home + "ldap", and
 	/// stops it after. It sets RME_LDAP_PORT for the programs that Rme.Run starts: the stand-in of
 	/// System.DirectoryServices takes that port over its .config's. It is a fixture of the "RME"
 	/// collection (Rme.cs), so every test of [Collection("RME")] has the directory.
 	/// </summary>
 	public class DirectoryFixture : IDisposable
 	{
-		public static readonly string Port = Environment.GetEnvironmentVariable("RME_LDAP_PORT") ?? "3892";
+		public static readonly string Port = Environment.GetEnvironmentVariable("RME_LDAP_PORT") ?? (Rme.Port - 6052).ToString();
 
 		public DirectoryFixture()
 		{
