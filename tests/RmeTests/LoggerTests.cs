@@ -11,10 +11,14 @@ namespace RmeTests
 	{
 		static readonly string szLogDir = Rme.Install + "log/";
 
-		static Logger NewLogger(string szBase, bool bCopyToConsole, int iLogSize)
+		/// <summary>A Logger of base szBase after its Init, over a log folder that holds old logs base_N.log for each N of aOld.</summary>
+		static Logger NewLogger(string szBase, bool bCopyToConsole, int iLogSize, params int[] aOld)
 		{
-			foreach (string szFile in Directory.Exists(szLogDir) ? Directory.GetFiles(szLogDir, szBase + "_*") : new string[0])
+			Directory.CreateDirectory(szLogDir);
+			foreach (string szFile in Directory.GetFiles(szLogDir, szBase + "_*"))
 				File.Delete(szFile);
+			foreach (int n in aOld)
+				File.WriteAllText(szLogDir + szBase + "_" + n + ".log", "old\n");
 			Logger Log = new Logger(szBase, null, bCopyToConsole, iLogSize);
 			Assert.True(Log.Init());
 			return Log;
@@ -54,13 +58,7 @@ namespace RmeTests
 			Registry.SetValue(cszRM, "TraceHistory", "2");
 			try
 			{
-				Directory.CreateDirectory(szLogDir);
-				foreach (string szFile in Directory.GetFiles(szLogDir, "LoggerRules_*"))
-					File.Delete(szFile);
-				foreach (int n in new int[] { 1, 2, 3, 5 })
-					File.WriteAllText(szLogDir + "LoggerRules_" + n + ".log", "old\n");
-				Logger Log = new Logger("LoggerRules", null, false, 100);
-				Assert.True(Log.Init());
+				Logger Log = NewLogger("LoggerRules", false, 100, 1, 2, 3, 5);
 				Assert.True(Log.Write(3, "above the trace level"));
 				Assert.True(Log.Write(2, "at the trace level"));
 				Assert.True(File.Exists(szLogDir + "LoggerRules_1.log"));
