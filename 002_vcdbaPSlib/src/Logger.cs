@@ -174,11 +174,11 @@ namespace vcdbaPSlib
 			// before rollover.
 			if (fileInfo.Length > iLogSize)
 			{
-				// The highest index is reused here, so the name rebuilt below points at the same
-				// file that was just measured.
+				// The next write moves on to the file after the highest index.
 				int iLogIndex = getMaxLogIndex(szLogDirectoryName);
 				if (iLogIndex == -1)
 					return false;
+				iLogIndex++;
 				
 				if (szServerName == null)
 					szFinalLogName = getLogDir()+"\\"+szLogNameBase+"_"+iLogIndex+".log";
@@ -294,6 +294,7 @@ namespace vcdbaPSlib
 				int iLogIndex = getMaxLogIndex(szLogDirectoryName);
 				if (iLogIndex == -1)
 					return false;
+				iLogIndex++;
 				
 				if (szServerName == null)
 					szFinalLogName = getLogDir()+"\\"+szLogNameBase+"_"+iLogIndex+".log";

@@ -63,12 +63,13 @@ namespace RmeTests
 				Assert.True(Log.Write(2, "at the trace level"));
 				Assert.True(File.Exists(szLogDir + "LoggerRules_1.log"));
 				Assert.True(Log.Write(2, new string('x', 100)));
+				Assert.True(Log.Write(2, "moved on"));
+				Assert.Contains(" : moved on\n", File.ReadAllText(szLogDir + "LoggerRules_6.log"));
 				string szLog = File.ReadAllText(szLogDir + "LoggerRules_5.log");
 				Assert.Contains(" : at the trace level\n", szLog);
 				Assert.DoesNotContain("above the trace level", szLog);
 				Assert.False(File.Exists(szLogDir + "LoggerRules_1.log"));
-				Assert.False(File.Exists(szLogDir + "LoggerRules_2.log"));
-				Assert.True(File.Exists(szLogDir + "LoggerRules_3.log"));
+				Assert.False(File.Exists(szLogDir + "LoggerRules_3.log"));
 			}
 			finally
 			{
