@@ -203,7 +203,7 @@ namespace vcdbaPSlib
 		/// Looks up msgId in the message DLL, fills inserts from args and logs the text; if the
 		/// lookup fails, the numeric id is logged instead.
 		/// </summary>
-		public bool Write ( int logLevel, uint msgId, string [] args )
+		public bool Write ( int logLevel, uint msgId, params string [] args )
 		{
 			const uint FORMAT_MESSAGE_ALLOCATE_BUFFER = 0x00000100;
 			const uint FORMAT_MESSAGE_FROM_HMODULE = 0x00000800;
@@ -405,6 +405,26 @@ namespace vcdbaPSlib
 			}
 
 			return int.Parse( strLogHistory );
+		}
+
+		/// <summary>
+		/// RmExch's names for some of its message ids (MsginclMessages.MessageIds), each with the
+		/// value of the constant named in its comment.
+		/// </summary>
+		public class Messages
+		{
+			public const uint EXCH_EXCEPTION_OCCURRED = 0xC3011429;		// VCDBA_E_GEN_ERROR
+			public const uint EXCH_CANNOT_FIND_LOCAL_EXO = 0xC301152B;	// VCDBA_E_CSHARP_VC_NOT_EXIST_ON_LOCAL
+			public const uint EXCH_DEFAULT_PORT_USED = 0x43010CFD;		// RME_I_CUR_PORT
+			public const uint EXCH_CANT_CONNECT_NBU_SERVER = 0xC3010C31;	// RME_E_UNREACHABLE_NETBACKUP_MASTER_SRV
+			public const uint EXCH_MAX_POLICY_VC_CNT = 0xC3010C55;		// RME_E_INVALID_POLICY_VC_CNT
+			public const uint EXCH_INVALID_PATH_FORMAT = 0xC3010C97;	// RME_E_NEED_FULLPATH
+			public const uint EXCH_BKT_BELOW_MIN = 0xC3010C98;			// RME_E_INVALID_MIN_TIMEOUT_VALUE
+			public const uint EXCH_BKT_ABOVE_MAX = 0xC3010C91;			// RME_E_INVALID_MAX_TIMEOUT_VALUE
+			public const uint EXCH_NOT_INT_NUM = 0xC3010C92;			// RME_E_INVALID_TIME_VALUE
+			public const uint EXCH_INTERVAL_BELOW_MIN = 0xC3010C8E;		// RME_E_INVALID_MIN_INTERVAL_VALUE
+			public const uint EXCH_INTERVAL_ABOVE_MAX = 0xC3010C8B;		// RME_E_INVALID_MAX_INTERVAL_VALUE
+			public const uint EXCH_INTERVAL_NOT_INT_NUM = 0xC3010BFC;	// RME_E_INTERVAL_TIME_VALUE
 		}
 	}
 }

@@ -140,5 +140,16 @@ namespace vcdbaPSlib
           }
           return false;
       }
+
+      /// <summary>
+      /// bNotify is false when RmExch was given -nonotify: no notification is wanted, so none
+      /// is sent and none has failed.
+      /// </summary>
+      public static bool NotifyRMGUI(int iNotifyCode, bool bNotify)
+      {
+          if (!bNotify)
+              return true;
+          return NotifyRMGUI(iNotifyCode);
+      }
    }
 }

@@ -56,7 +56,7 @@ namespace RMexch
                 DirectoryEntry container = new DirectoryEntry("LDAP://" + str);
                 DirectorySearcher searcher = new DirectorySearcher(container);
                 searcher.Filter =
-                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)cn=" + EscapeLdapFilterValue(sExchSrvName) + ")";
+                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)(cn=" + EscapeLdapFilterValue(sExchSrvName) + "))";
 
                 // FindOne returns null when nothing matches. That is the only case reported as
                 // "server not found".
@@ -96,7 +96,7 @@ namespace RMexch
                 DirectoryEntry container = new DirectoryEntry("LDAP://" + str);
                 DirectorySearcher searcher = new DirectorySearcher(container);
                 searcher.Filter =
-                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)cn=" + EscapeLdapFilterValue(sExchSrvName) + ")";
+                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)(cn=" + EscapeLdapFilterValue(sExchSrvName) + "))";
 
                 SearchResult result = searcher.FindOne();
                 if (result == null)
@@ -108,10 +108,10 @@ namespace RMexch
 
                 // The storage group search is scoped to the distinguished name of the server entry
                 // found above.
-                SearchResultCollection storageGroups = searchContainer(result.Properties["distinguishedName"][0].ToString(), "(&(objectCategory=msExchStorageGroup)cn=" + EscapeLdapFilterValue(sStorageName) + ")");
+                SearchResultCollection storageGroups = searchContainer(result.Properties["distinguishedName"][0].ToString(), "(&(objectCategory=msExchStorageGroup)(cn=" + EscapeLdapFilterValue(sStorageName) + "))");
                 if (storageGroups.Count == 0)
                 {
-                    Log.WriteLogOnly(VCDBA_providers.VCDBA_INFO_SHOW_DEBUG_MESSAGE, "CheckExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
+                    Log.WriteLogOnly(4, "CheckExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
                     WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
                     Console.WriteLine("Unable to find the specified storage group <" + sStorageName + "> in Active Directory.");
                     return false;
@@ -147,7 +147,7 @@ namespace RMexch
                 DirectoryEntry container = new DirectoryEntry("LDAP://" + str);
                 DirectorySearcher searcher = new DirectorySearcher(container);
                 searcher.Filter =
-                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)cn=" + EscapeLdapFilterValue(sExchSrvName) + ")";
+                    "(&(objectCategory=msExchExchangeServer)(objectClass=msExchExchangeServer)(cn=" + EscapeLdapFilterValue(sExchSrvName) + "))";
 
                 SearchResult result = searcher.FindOne();
                 if (result == null)
@@ -159,10 +159,10 @@ namespace RMexch
 
             	// Only the first match is used. The search starts under the server's own entry, so
             	// a storage group with the same name on another server is not picked up.
-            	SearchResultCollection storageGroups = searchContainer(result.Properties["distinguishedName"][0].ToString(), "(&(objectCategory=msExchStorageGroup)cn=" + EscapeLdapFilterValue(sStorageName) + ")");
+            	SearchResultCollection storageGroups = searchContainer(result.Properties["distinguishedName"][0].ToString(), "(&(objectCategory=msExchStorageGroup)(cn=" + EscapeLdapFilterValue(sStorageName) + "))");
 				if (storageGroups.Count == 0)
 				{
-					Log.WriteLogOnly(VCDBA_providers.VCDBA_INFO_SHOW_DEBUG_MESSAGE, "GetDriveListByExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
+					Log.WriteLogOnly(4, "GetDriveListByExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
 					WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
 					Console.WriteLine("Unable to find the specified storage group <" + sStorageName + "> in Active Directory.");
 					return;
@@ -231,7 +231,7 @@ namespace RMexch
             catch (Exception e)
             {
                 Console.WriteLine("Unable to find verify the status of the specified storage group <" + sStorageName + ">. Please make sure the storage group is properly mounted and accessible.");
-				Log.WriteLogOnly(VCDBA_providers.VCDBA_INFO_SHOW_DEBUG_MESSAGE, "Unable to find verify the status of the specified storage group <" + sStorageName + "> - Exception: " + e.ToString());
+				Log.WriteLogOnly(4, "Unable to find verify the status of the specified storage group <" + sStorageName + "> - Exception: " + e.ToString());
                 return;
             }
             

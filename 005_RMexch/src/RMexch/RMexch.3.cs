@@ -13,9 +13,7 @@ namespace RMexch
     {
         #region Declarations
 
-        private static string szRepLoc;
         
-        static EventLog eAppLog = null;
 
         #endregion
 
@@ -23,7 +21,7 @@ namespace RMexch
         /// Does nothing until eAppLog is set, so event-log messages before that are silently
         /// dropped; the log text still goes through Log where callers also call it.
         /// </summary>
-        static void WriteToEventLog(System.Diagnostics.EventLogEntryType evtType, uint msgId, string[] paramArr)
+        static void WriteToEventLog(System.Diagnostics.EventLogEntryType evtType, uint msgId, params string[] paramArr)
         {
             if (null == eAppLog)
             {
@@ -135,23 +133,23 @@ namespace RMexch
 
                     // Only VCStatus is checked; a file with a status but no VCMountHost throws on
                     // node2 below and the method returns -1.
-                    if (node1 == null) { Log.Write(LogMsgType.ERROR, 3271625771U); return 0; }
+                    if (node1 == null) { Log.Write(1, 3271625771U); return 0; }
 
                     szVCStatus = node1.InnerText;
                     szVCMountHost = node2.InnerText;
 
                     if (string.Compare(szVCStatus, "Mounted", true) == 0)
                     {
-                        Log.Write(LogMsgType.INFORMATIONAL, 1124142285U, new string[] { szTimestamp });
+                        Log.Write(2, 1124142285U, new string[] { szTimestamp });
                         if (string.Compare(szVCMountHost, szServerName, true) == 0)
                         {
-                            Log.Write(LogMsgType.INFORMATIONAL, 1124142287U, new string[] { szVCMountHost });
+                            Log.Write(2, 1124142287U, new string[] { szVCMountHost });
                             retVal = 1;
                         }
                     }
                     else
                     {
-                        Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                        Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
                         // The first file whose status is not Mounted ends the scan with 0, even if
                         // earlier files matched.
                         return 0;
@@ -161,12 +159,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(LogMsgType.ERROR, 3271625773U);
+                Log.Write(1, 3271625773U);
                 return -1;
             }
             catch (Exception exp)
             {
-                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return -1;
             }
@@ -209,7 +207,7 @@ namespace RMexch
 
                         if (node1 == null || node2 == null)
                         {
-                            Log.Write(LogMsgType.ERROR, 3271625771U);
+                            Log.Write(1, 3271625771U);
                             return szVCMountHost;
                         }
 
@@ -223,7 +221,7 @@ namespace RMexch
                             // many files report Available.
                             if (!bPrintFail)
                             {
-                                Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                                Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
                                 bPrintFail = true;
                             }
                         }
@@ -238,7 +236,7 @@ namespace RMexch
                     catch (Exception e)
                     {
                         // A bad file is logged and skipped so the remaining files are still read.
-                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
 
                     }
@@ -248,12 +246,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(LogMsgType.ERROR, 3271625773U, new string[] { szTimestamp });
+                Log.Write(1, 3271625773U, new string[] { szTimestamp });
                 return szVCMountHost;
             }
             catch (Exception exp)
             {
-                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return szVCMountHost;
             }
@@ -297,25 +295,25 @@ namespace RMexch
                         XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
                         XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
 
-                        if (node1 == null) { Log.Write(LogMsgType.ERROR, 3271625771U); return -1; }
+                        if (node1 == null) { Log.Write(1, 3271625771U); return -1; }
 
                         szVCStatus = node1.InnerText;
 
 
                         if (string.Compare(szVCStatus, "Available", true) == 0)
                         {
-                            Log.Write(LogMsgType.INFORMATIONAL, 1124142286U, new string[] { szTimestamp });
+                            Log.Write(2, 1124142286U, new string[] { szTimestamp });
                             bAvailable = true;
                         }
                         else
                         {
-                            Log.Write(LogMsgType.INFORMATIONAL, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                            Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
                             bAvailable = false;
                         }
                     }
                     catch (Exception e)
                     {
-                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                         return -2;
                     }
@@ -325,12 +323,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(LogMsgType.ERROR, 3271625773U, new string[] { szTimestamp });
+                Log.Write(1, 3271625773U, new string[] { szTimestamp });
                 return -2;
             }
             catch (Exception exp)
             {
-                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 // Unexpected errors return 0, the same as success, so callers must rely on
                 // bAvailable to tell them apart.
@@ -793,7 +791,7 @@ namespace RMexch
                     if (!(ExchObj.DirectoryExists()))
                     {
                         WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        Log.Write(1, 3271628074U);
                         return false;
                     }
 
@@ -817,7 +815,7 @@ namespace RMexch
             catch (Exception exp)
             {
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
             }
 
@@ -845,7 +843,7 @@ namespace RMexch
                     }
                     catch (Exception exp)
                     {
-                        Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                         return false;
                     }
@@ -874,7 +872,7 @@ namespace RMexch
             }
             catch (Exception exp)
             {
-                Log.Write(LogMsgType.ERROR, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return false;
             }
@@ -903,7 +901,7 @@ namespace RMexch
                     if (!(ExchObj.DirectoryExists()))
                     {
                         WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        Log.Write(1, 3271628074U);
                         return false;
                     }
 
@@ -924,7 +922,7 @@ namespace RMexch
             catch (Exception exp)
             {
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
             }
 
@@ -952,7 +950,7 @@ namespace RMexch
                     if (!(ExchObj.DirectoryExists()))
                     {
                         WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(LogMsgType.ERROR, 3271628074U);
+                        Log.Write(1, 3271628074U);
                         return false;
                     }
 
@@ -973,7 +971,7 @@ namespace RMexch
             catch (Exception exp)
             {
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(LogMsgType.ERROR, 3271628066U);
+                Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
             }
 

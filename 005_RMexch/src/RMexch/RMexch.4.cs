@@ -14,14 +14,8 @@ namespace RMexch
 
         // Added 02/01/2010
         //
-        private static ProcessStartInfo startinfo;
-        private static DateTime starttime;
-        private static DateTime exittime;
-        private static TimeSpan processtime;
-        private static Process vcdba;
 
         // Added 07/20/2010
-        private static string szRepLoc;
 
 
         /// <summary>
@@ -45,8 +39,8 @@ namespace RMexch
                     }
                     catch (Exception e)
                     {
-                        Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
-                        Log.WriteLogOnly(Logger.Verbosity.TRACE, "ERROR: Exception:" + e.ToString());
+                        Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                         return false;
                     }
                 }
@@ -68,8 +62,8 @@ namespace RMexch
             }
             catch (Exception e)
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
-                Log.WriteLogOnly(Logger.Verbosity.TRACE, "ERROR: Exception:" + e.ToString());
+                Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                 return false;
             } return true;
         }
@@ -89,8 +83,8 @@ namespace RMexch
                     }
                     catch (Exception e)
                     {
-                        Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
-                        Log.WriteLogOnly(Logger.Verbosity.TRACE, "ERROR: Exception:" + e.ToString());
+                        Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                         return false;
                     }
                 }
@@ -110,8 +104,8 @@ namespace RMexch
             }
             catch (Exception e)
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
-                Log.WriteLogOnly(Logger.Verbosity.TRACE, "ERROR: Exception:" + e.ToString());
+                Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                 return false;
             } return true;
         }
@@ -150,8 +144,8 @@ namespace RMexch
             }
             catch(Exception e)
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
-                Log.WriteLogOnly(Logger.Verbosity.TRACE, "ERROR: Exception:" + e.ToString());
+                Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                 return false;
             }
             return true;
@@ -181,7 +175,7 @@ namespace RMexch
                 if (!LocalDirectory.Exists)
                 {
                     WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
-                    Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
+                    Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
                 // The remote path keeps the same server\group\timestamp layout under the
@@ -222,7 +216,7 @@ namespace RMexch
                 if (!LocalDirectory.Exists)
                 {
                     WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
-                    Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
+                    Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
                 ExchObj.LoadDirectory(ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
@@ -246,7 +240,7 @@ namespace RMexch
         private static Boolean PutVirtualCopyRepository(String szServerName, String szStorageGroup, String szTimestamp, ref ExchangeBackupServerObject ExchObj)
         {
 
-            Log.WriteLogOnly(Logger.Verbosity.DEBUG, "PutVirtualCopyRepository Start");
+            Log.WriteLogOnly(4, "PutVirtualCopyRepository Start");
 
             try
             {
@@ -261,7 +255,7 @@ namespace RMexch
                 if (!LocalDirectory.Exists)
                 {
                     WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
-                    Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
+                    Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
                 ExchObj.LoadDirectory(ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
@@ -277,7 +271,7 @@ namespace RMexch
                 // Do Nothing
             }
 
-            Log.WriteLogOnly(Logger.Verbosity.DEBUG, "PutVirtualCopyRepository End");
+            Log.WriteLogOnly(4, "PutVirtualCopyRepository End");
             return true;
         }
         /// <summary>
@@ -286,7 +280,7 @@ namespace RMexch
         private static Boolean PutVirtualCopyRepository(String szServerName, String szStorageGroup, String szTimestamp, ref ExchangeSecondaryBackupServerObject ExchObj)
         {
 
-            Log.WriteLogOnly(Logger.Verbosity.DEBUG, "PutVirtualCopyRepository Start");
+            Log.WriteLogOnly(4, "PutVirtualCopyRepository Start");
 
             try
             {
@@ -301,7 +295,7 @@ namespace RMexch
                 if (!LocalDirectory.Exists)
                 {
                     WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
-                    Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
+                    Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
                 ExchObj.LoadDirectory(ExchObj.GetRemoteRepLoc() + szServerName + "\\" + szStorageGroup + "\\" + szTimestamp);
@@ -317,7 +311,7 @@ namespace RMexch
                 // Do Nothing
             }
 
-            Log.WriteLogOnly(Logger.Verbosity.DEBUG, "PutVirtualCopyRepository End");
+            Log.WriteLogOnly(4, "PutVirtualCopyRepository End");
             return true;
         }
 
@@ -346,11 +340,11 @@ namespace RMexch
             if (port == null)
             {
                 port = "9933";
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_DEFAULT_PORT_USED, port + " (default)");
+                Log.Write(1, Logger.Messages.EXCH_DEFAULT_PORT_USED, port + " (default)");
             }
             else
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_DEFAULT_PORT_USED, port);
+                Log.Write(1, Logger.Messages.EXCH_DEFAULT_PORT_USED, port);
             }
             return port;
         }
@@ -838,7 +832,7 @@ namespace RMexch
             // reports the connection error instead of the usage text.
             if (isPingable(exec_path) == false) 
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_CANT_CONNECT_NBU_SERVER);
+                Log.Write(1, Logger.Messages.EXCH_CANT_CONNECT_NBU_SERVER);
                 return false;
             }
 
@@ -933,7 +927,7 @@ namespace RMexch
                 try {
                     decimal newCount = System.Convert.ToDecimal(countArg);
                 } catch (Exception) {
-                    Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_MAX_POLICY_VC_CNT, max_policy_vc_cnt.ToString());
+                    Log.Write(1, Logger.Messages.EXCH_MAX_POLICY_VC_CNT, max_policy_vc_cnt.ToString());
                     return false;
                 }
                 // -r is counted only alongside -i, so -r alone fails the length check.
@@ -1087,7 +1081,7 @@ namespace RMexch
                     // The file looked for is <repository>\<server>\EXCHBackupRepository.xml, built
                     // from the registry location.
                     String path = getRepositoryLocation() + exch_svr + "\\EXCHBackupRepository.xml";
-                    Log.WriteLogOnly(Logger.Verbosity.INFORMATION, "Looking for the repository here: " + path);
+                    Log.WriteLogOnly(2, "Looking for the repository here: " + path);
                     if (!File.Exists(path))
                     {
                         throw new ArgumentException();
@@ -1271,7 +1265,7 @@ namespace RMexch
 
             if (invalidChar)
             {
-                Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_INVALID_PATH_FORMAT);
+                Log.Write(1, Logger.Messages.EXCH_INVALID_PATH_FORMAT);
                 PrintReportUsage();
                 return false;
             }
@@ -1343,20 +1337,20 @@ namespace RMexch
                         int k = int.Parse(ktmout);
                         if (k < 5)
                         {
-                            Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_BKT_BELOW_MIN);
+                            Log.Write(1, Logger.Messages.EXCH_BKT_BELOW_MIN);
                             PrintConfigUsage();
                             return false;
                         }
                         if (k > 15)
                         {
-                            Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_BKT_ABOVE_MAX);
+                            Log.Write(1, Logger.Messages.EXCH_BKT_ABOVE_MAX);
                             PrintConfigUsage();
                             return false;
                         }
                     }
                     catch
                     {
-                        Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_NOT_INT_NUM);
+                        Log.Write(1, Logger.Messages.EXCH_NOT_INT_NUM);
                         PrintConfigUsage();
                         return false;
                     }
@@ -1379,19 +1373,19 @@ namespace RMexch
                         int k = int.Parse(ktmout);
                         if (k < 3)
                         {
-                            Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_INTERVAL_BELOW_MIN);
+                            Log.Write(1, Logger.Messages.EXCH_INTERVAL_BELOW_MIN);
                             PrintConfigUsage();
                             return false;
                         }
                         if (k > 15)
                         {
-                            Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_INTERVAL_ABOVE_MAX);
+                            Log.Write(1, Logger.Messages.EXCH_INTERVAL_ABOVE_MAX);
                             return false;
                         }
                     }
                     catch
                     {
-                        Log.Write(Logger.Verbosity.TRACE, Logger.Messages.EXCH_INTERVAL_NOT_INT_NUM);
+                        Log.Write(1, Logger.Messages.EXCH_INTERVAL_NOT_INT_NUM);
                         PrintConfigUsage();
                         return false;
                     }

@@ -16,9 +16,7 @@ namespace RMexch {
 	/// RMexch class
 	/// </summary>
 	internal partial class RMexch {
-		const string cszSERVERCONFIGFILE = "ServerConfig.xml";
 
-		static string szRepLoc;
 
         /// <summary>
         /// Check for Ese Compatibility
@@ -30,13 +28,13 @@ namespace RMexch {
             if (esefile == null)  //this just checks if it's Exchange 2007
             {
                 WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.unableToReadFSfile);
-                Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.unableToReadFSfile);
+                Log.Write(1, ExchangeEvent.unableToReadFSfile);
                 return false;
             }
             if (!File.Exists(esefile))
             {
                 WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.unableToFindFSfile);
-                Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.unableToFindFSfile);
+                Log.Write(1, ExchangeEvent.unableToFindFSfile);
                 return false;
             }
 
@@ -44,7 +42,7 @@ namespace RMexch {
             if (chosenfile == null)
             {
                 WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.unableToFindFSfile);
-                Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.unableToFindFSfile);
+                Log.Write(1, ExchangeEvent.unableToFindFSfile);
                 return false;
             }
 
@@ -52,7 +50,7 @@ namespace RMexch {
             if (eseVersionDB == null)
             {
                 WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.unableToReadESE, new string[] { sServerName});
-                Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.unableToReadESE, new string[] { sServerName});
+                Log.Write(1, ExchangeEvent.unableToReadESE, new string[] { sServerName});
                 return false;
             }
 
@@ -61,7 +59,7 @@ namespace RMexch {
             // the event log.
             if (chosenfile.FileVersion != eseVersionDB)
             {
-                Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.eseMismatch, new string[] { chosenfile.FileVersion, eseVersionDB});
+                Log.Write(1, ExchangeEvent.eseMismatch, new string[] { chosenfile.FileVersion, eseVersionDB});
                 return false;
             }
             return true;
@@ -84,8 +82,8 @@ namespace RMexch {
             catch (System.Net.Sockets.SocketException exRem)
             {
                 WriteToEventLog(EventLogEntryType.Error, 3271628062u, new string[] { szExchangeServer });
-                Log.Write(TRACE_SEVERITY.ERROR, 3271628062u, new string[] { szExchangeServer });
-                Log.WriteLogOnly(TRACE_SEVERITY.ERROR, "ERROR: Exception:" + exRem.ToString());
+                Log.Write(1, 3271628062u, new string[] { szExchangeServer });
+                Log.WriteLogOnly(1, "ERROR: Exception:" + exRem.ToString());
                 bProceed = false;
             }
             if (bProceed)
@@ -100,12 +98,12 @@ namespace RMexch {
                 }
                 catch (System.Net.Sockets.SocketException exRem)
                 {
-                    Log.WriteLogOnly(TRACE_SEVERITY.ERROR, exRem.ToString());
+                    Log.WriteLogOnly(1, exRem.ToString());
                     return;
                 }
                 catch (System.Exception exRem)
                 {
-                    Log.WriteLogOnly(TRACE_SEVERITY.ERROR, exRem.ToString());
+                    Log.WriteLogOnly(1, exRem.ToString());
                     return;
                 }
 
@@ -116,31 +114,31 @@ namespace RMexch {
                 {
                     if (!objExchMaster.TestConnection())
                     {
-                        Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.cannotConnectToProduction, new string[] { sProductionServer });
+                        Log.Write(1, ExchangeEvent.cannotConnectToProduction, new string[] { sProductionServer });
                         bProceed = false;
                     }
                     else
-                        Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.connectedToProduction, new string[] { sProductionServer });
+                        Log.Write(1, ExchangeEvent.connectedToProduction, new string[] { sProductionServer });
                 }
                 catch (Exception)
                 {
-                    Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.cannotConnectToProduction, new string[] { sProductionServer });
+                    Log.Write(1, ExchangeEvent.cannotConnectToProduction, new string[] { sProductionServer });
                     bProceed = false;
                 }
 
                 if (bProceed)
                 {
-                    Log.WriteLogOnly(TRACE_SEVERITY.SUMMARY, "Release lock on production.");
+                    Log.WriteLogOnly(2, "Release lock on production.");
                     if (bSuccess)
                     {
-                        Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.releaseLockSuccess);
+                        Log.Write(2, ExchangeEvent.releaseLockSuccess);
                         // FinishCreate always runs before UnLock, and it receives the outcome of
                         // the replica.
                         objExchMaster.FinishCreate(true);
                     }
                     else
                     {
-                        Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.releaseLockFailure);
+                        Log.Write(2, ExchangeEvent.releaseLockFailure);
                         objExchMaster.FinishCreate(false);
                     }
                     // UnLock runs only when the connection test passed. If registration or the
@@ -157,7 +155,7 @@ namespace RMexch {
 			// When the named master is another host, every policy check is skipped and the policy
 			// counts as valid.
 			if (string.Compare(sMasterServer, Environment.MachineName, true) != 0) {
-				Log.WriteLogOnly(TRACE_SEVERITY.CALLTRACE,
+				Log.WriteLogOnly(5,
 								 "Specified NetBackup master is different than this server, we will skip the NetBackup checks.");
 				return true;
 			}
@@ -171,7 +169,7 @@ namespace RMexch {
 
 			if (szInstallType == null) {
 				WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.NOT_ON_NUBA_MA);
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_ON_NUBA_MA);
+				Log.Write(1, ExchangeEvent.NOT_ON_NUBA_MA);
 				return false;
 			}
 
@@ -189,7 +187,7 @@ namespace RMexch {
 
 			if (!bIsValidMaster)
 			{
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_VALID_NUBA_MA);
+				Log.Write(1, ExchangeEvent.NOT_VALID_NUBA_MA);
 				return false;
 			}
 
@@ -226,13 +224,13 @@ namespace RMexch {
 						{
 							WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.NOT_VALID_NUBA_POLICY_SCHED,
 								new string[] { szPolicy, szSchedule });
-							Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_VALID_NUBA_POLICY_SCHED,
+							Log.Write(1, ExchangeEvent.NOT_VALID_NUBA_POLICY_SCHED,
 								new string[] { szPolicy, szSchedule });
 							return false;
 						}
 						else
 						{
-							Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.VALID_NUBA_POLICY_SCHED,
+							Log.Write(2, ExchangeEvent.VALID_NUBA_POLICY_SCHED,
 								new string[] { szPolicy, szSchedule });
 						}
 					}
@@ -241,7 +239,7 @@ namespace RMexch {
 				{
 					WriteToEventLog(EventLogEntryType.Error, ExchangeEvent.NOT_VALID_NUBA_POLICY,
 						new string[] { szPolicy });
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_VALID_NUBA_POLICY,
+					Log.Write(1, ExchangeEvent.NOT_VALID_NUBA_POLICY,
 						new string[] { szPolicy });
 					return false;
 				}
@@ -258,7 +256,7 @@ namespace RMexch {
 		/// </summary>
 		public static int IsLocalMachine(string szRemoteHostname, ref bool bLocalMachine) {
 
-			Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "Entering IsLocalMachine...");
+			Log.WriteLogOnly(4, "Entering IsLocalMachine...");
 			// The host name is compared first, ignoring case. DNS is queried only when the names
 			// differ.
 			if (System.String.Compare(szRemoteHostname, System.Environment.MachineName, true) == 0) {
@@ -269,22 +267,22 @@ namespace RMexch {
 				// Check if it is an alias of local host name, if it is compare IP addresses
 
 				try {
-						Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "Check if the specified host name is an alias of local system.");
+						Log.WriteLogOnly(4, "Check if the specified host name is an alias of local system.");
 						string szHostName = (string)Dns.GetHostName();
-						Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "Local Machine's Host Name: " + szHostName);
+						Log.WriteLogOnly(4, "Local Machine's Host Name: " + szHostName);
 
 						IPHostEntry lc_he_IP = Dns.GetHostEntry(szHostName);
 
 						IPAddress[] lc_ia_ipaddr = lc_he_IP.AddressList;
 						for ( int i = 0; i < lc_ia_ipaddr.Length; i++ ) {
-							Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "IP Address " + i + ": " + lc_ia_ipaddr[i] );
+							Log.WriteLogOnly(4, "IP Address " + i + ": " + lc_ia_ipaddr[i] );
 						}
 
 						IPHostEntry user_he_IP = Dns.GetHostEntry(szRemoteHostname);
 
 						IPAddress[] user_ia_ipaddr = user_he_IP.AddressList;
 						for ( int i = 0; i < user_ia_ipaddr.Length; i++ ) {
-							Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "IP Address " + i + ": " + user_ia_ipaddr[i] );
+							Log.WriteLogOnly(4, "IP Address " + i + ": " + user_ia_ipaddr[i] );
 						}
 
 						bool bFound = false;
@@ -302,20 +300,20 @@ namespace RMexch {
 
 						if ( bFound ) {
 							bLocalMachine = true;
-							Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, szRemoteHostname + " is an alias name of the local system.");
+							Log.WriteLogOnly(4, szRemoteHostname + " is an alias name of the local system.");
 						} else {
 							bLocalMachine = false;
-							Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, szRemoteHostname + " is not an alias name of the local system.");
+							Log.WriteLogOnly(4, szRemoteHostname + " is not an alias name of the local system.");
 						}
 
 				} catch (System.Exception e) {
-							Log.WriteLogOnly(TRACE_SEVERITY.ERROR, "ERROR: Could not get Local Machine information for server " + szRemoteHostname + " with Exception: " + e.ToString());
-							Log.Write(TRACE_SEVERITY.ERROR, 3271625736u, new string[] { szRemoteHostname });
+							Log.WriteLogOnly(1, "ERROR: Could not get Local Machine information for server " + szRemoteHostname + " with Exception: " + e.ToString());
+							Log.Write(1, 3271625736u, new string[] { szRemoteHostname });
 							return -1;
 				}
 			}
 
-			Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "Exiting IsLocalMachine - " + szRemoteHostname + bLocalMachine);
+			Log.WriteLogOnly(4, "Exiting IsLocalMachine - " + szRemoteHostname + bLocalMachine);
 			return 0;
 		}
 
@@ -335,7 +333,7 @@ namespace RMexch {
 					// exception returns null. An empty result array passes this check.
 					if (sgOne.replicated == null || sgOne.replicated.CompareTo("Clustered") != 0) {
 						// The storage group is not clustered
-						Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_REPLICATED, new string[] { szServerName, szStorageGroup });
+						Log.Write(1, ExchangeEvent.NOT_REPLICATED, new string[] { szServerName, szStorageGroup });
 						return null;
 					}
 				}
@@ -346,13 +344,13 @@ namespace RMexch {
 				// only in that case.
 				if (szCopyStatus == null || szCopyStatus.CompareTo("Healthy") != 0) {
 					// The sg copy not health
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.UNHEALTHY_COPY, new string[] { szServerName, szStorageGroup });
+					Log.Write(1, ExchangeEvent.UNHEALTHY_COPY, new string[] { szServerName, szStorageGroup });
 					return null;
 				}
-				Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.HEALTHY_COPY, new string[] { szServerName, szStorageGroup });
+				Log.Write(2, ExchangeEvent.HEALTHY_COPY, new string[] { szServerName, szStorageGroup });
                 return szPassiveServerName;
 			} else {
-				Utilities.getClusterNodeOwnerName(szServerName, out szClusterName, ref Log);
+				Utilities.getClusterNodeOwnerName(szServerName, ref szClusterName, ref Log);
 				// If the owner node cannot be found, the given server name is used instead.
 				if (szClusterName == null)
 				{
@@ -380,7 +378,7 @@ namespace RMexch {
 			 * We need to see if all the drives for the database are base volumes
 			 * and not dynamic or spanned volumes.
 			 */
-			GetDriveListByExchangeStorageGroupName(szServerName, szStorageGroup, out aDrvList);
+			GetDriveListByExchangeStorageGroupName(szServerName, szStorageGroup, ref aDrvList);
 
 			// A non-negative return is kept as the array serial for later backup server selection.
 			// A negative return is an error code: -1 means drive enumeration failed, -8 means a
@@ -389,13 +387,13 @@ namespace RMexch {
 
 			if (nInServSerialNum < 0) {
 				if (nInServSerialNum == -1) {
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.REMOTE_DRIVE_ENUM_FAILURE);
+					Log.Write(1, ExchangeEvent.REMOTE_DRIVE_ENUM_FAILURE);
 				} else if (nInServSerialNum == -8) {
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.BASIC_VOLUME_FAILURE);
+					Log.Write(1, ExchangeEvent.BASIC_VOLUME_FAILURE);
 				} else {
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NOT_LOCAL_DRIVE);
+					Log.Write(1, ExchangeEvent.NOT_LOCAL_DRIVE);
 				}
-				Log.WriteLogOnly(TRACE_SEVERITY.ERROR, "ERROR: IsDriveBaseVolume returned an error " + nInServSerialNum);
+				Log.WriteLogOnly(1, "ERROR: IsDriveBaseVolume returned an error " + nInServSerialNum);
 
 				/*
 				* Release the LOCK on the database. The destination server will attempt to
@@ -413,7 +411,7 @@ namespace RMexch {
 				// bRcSnap is set.
 				ExchRemoteObject.UnLock();
 				if (bRcSnap) {
-					Win32.NotifyRMGUI(ConstantDefines.INT_VC_ERROR, bSignalGUI);
+					Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 				}
 				return -1;
 			}
@@ -449,7 +447,7 @@ namespace RMexch {
 			// A serial of zero skips every access check and picks the local server, without
 			// reading the config file.
 			if (nInServSerialNum == 0) {
-				Log.WriteLogOnly(TRACE_SEVERITY.SUMMARY, "Skip InServ compatibility check.");
+				Log.WriteLogOnly(2, "Skip InServ compatibility check.");
 				szBackupServer = Environment.MachineName;  // the local server
 				return 0;
 			}
@@ -465,14 +463,14 @@ namespace RMexch {
 				* The serverConfig.xml contains the file used to determine peer/primary/secondary
 				* for dual backup server configurations
 				*/
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NO_CFG_FILE);
+				Log.Write(1, ExchangeEvent.NO_CFG_FILE);
 				// Without a readable config file only the local server is a candidate. No peer is
 				// considered, and the same -55 code is returned on failure.
 				if (matchingInServAccess(nInServSerialNum, Environment.MachineName) == 1) {
 					szBackupServer = Environment.MachineName;  // the local server
 					return 0;
 				}
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.INSERV_ACCESS);
+				Log.Write(1, ExchangeEvent.INSERV_ACCESS);
 				return -55;
 			}
 			XmlNode bserver = serverConfig.SelectSingleNode("//BackupServers/Peer");
@@ -492,7 +490,7 @@ namespace RMexch {
 					return 0;
 				}
 			}
-			Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.INSERV_ACCESS_NOTAG);
+			Log.Write(1, ExchangeEvent.INSERV_ACCESS_NOTAG);
 			return -55;
 		}
 
@@ -508,7 +506,7 @@ namespace RMexch {
 			} catch (System.Exception) {
 				// A missing or unreadable file selects the local server and reports success (0). A
 				// file that loads but lacks either Primary or Secondary returns -1 instead.
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.NO_CFG_FILE);
+				Log.Write(1, ExchangeEvent.NO_CFG_FILE);
 				szBackupServer = Environment.MachineName;
 				return 0;
 			}
@@ -519,12 +517,12 @@ namespace RMexch {
 				XmlNode bserver_s = serverConfig.SelectSingleNode("//BackupServers/Secondary");
 
 				if (bserver_p == null) {
-					Log.Write( TRACE_SEVERITY.ERROR, ExchangeEvent.NO_CFG_PRIMARY );
+					Log.Write( 1, ExchangeEvent.NO_CFG_PRIMARY );
 					return -1;
 				}
 
 				if (bserver_s == null) {
-					Log.Write( TRACE_SEVERITY.ERROR, ExchangeEvent.NO_CFG_SECONDARY );
+					Log.Write( 1, ExchangeEvent.NO_CFG_SECONDARY );
 					return -1;
 				}
 
@@ -574,11 +572,11 @@ namespace RMexch {
 					// Clearing deletes the whole file, including any Primary and Secondary
 					// entries, not just the Peer entry.
 					File.Delete(szRepLoc + cszSERVERCONFIGFILE);
-					Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.CLEAR_CONFIG);
+					Log.Write(2, ExchangeEvent.CLEAR_CONFIG);
 				}
 				catch (System.Exception)
 				{
-					Log.WriteLogOnly( TRACE_SEVERITY.ERROR, "ERROR: Could not delete the local configuration file." );
+					Log.WriteLogOnly( 1, "ERROR: Could not delete the local configuration file." );
 					return -1;
 				}
 
@@ -619,7 +617,7 @@ namespace RMexch {
 
 					// check if they tried to assign the same peer server as they currently have
 					if ( string.Compare( bserver.InnerText, szNewPeerName, true ) == 0 ) {
-						Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.PEER_IS_ALREADY_SET, new string[] { szNewPeerName });
+						Log.Write(2, ExchangeEvent.PEER_IS_ALREADY_SET, new string[] { szNewPeerName });
 						return 0;
 					}
 					else {
@@ -637,7 +635,7 @@ namespace RMexch {
 				}
 				else
 				{
-					Log.WriteLogOnly( TRACE_SEVERITY.ERROR, "ERROR: Failed to retrieve peer information" );
+					Log.WriteLogOnly( 1, "ERROR: Failed to retrieve peer information" );
 					return -1;
 				}
 			} else {
@@ -667,11 +665,11 @@ namespace RMexch {
 				}
 				catch (System.Exception)
 				{
-					Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.ERROR_SAVE_CFG);
+					Log.Write(1, ExchangeEvent.ERROR_SAVE_CFG);
 					return -1;
 				}
 
-				Log.Write(TRACE_SEVERITY.SUMMARY, ExchangeEvent.CONFIG_PEER, new string[] { szNewPeerName });
+				Log.Write(2, ExchangeEvent.CONFIG_PEER, new string[] { szNewPeerName });
 				return 0;
 			}
 			return 0;
@@ -686,7 +684,7 @@ namespace RMexch {
 			XmlDocument serverConfig = new XmlDocument();
 
 			try {
-				Log.WriteLogOnly(TRACE_SEVERITY.CALLTRACE, "Loading file "+szRepLoc+cszSERVERCONFIGFILE+" in DisplayBackupServerConfig.");
+				Log.WriteLogOnly(5, "Loading file "+szRepLoc+cszSERVERCONFIGFILE+" in DisplayBackupServerConfig.");
 				serverConfig.Load(szRepLoc+cszSERVERCONFIGFILE );
 				bFileExists = true;
 			} catch (System.Exception) {
@@ -714,7 +712,7 @@ namespace RMexch {
 		/// </summary>
 		static int GetInServSerial(string szServer, string szStorageGroup, string szTimestamp) {
 
-			Log.WriteLogOnly(TRACE_SEVERITY.DATAFLOW, "Entering GetInServSerial...");
+			Log.WriteLogOnly(4, "Entering GetInServSerial...");
 
 			XmlDocument xDoc = new XmlDocument();
 			try {
@@ -723,8 +721,8 @@ namespace RMexch {
 				// separator.
 				xDoc.Load(szRepLoc+szServer+"\\"+szStorageGroup+"\\"+szTimestamp+"\\"+szStorageGroup+".xml");
 			} catch (System.Exception es) {
-				Log.Write( TRACE_SEVERITY.ERROR, ExchangeEvent.NO_VCDBA_XML, new string[] { szServer, szStorageGroup, szTimestamp } );
-				Log.WriteLogOnly( TRACE_SEVERITY.ERROR, "ERROR: Exception:" + es.ToString());
+				Log.Write( 1, ExchangeEvent.NO_VCDBA_XML, new string[] { szServer, szStorageGroup, szTimestamp } );
+				Log.WriteLogOnly( 1, "ERROR: Exception:" + es.ToString());
 				return -1;
 			}
 
@@ -739,7 +737,7 @@ namespace RMexch {
 					iInservSerial = Convert.ToInt32(szInServ, 10);
 				} else if (inserv_node == null || iInservSerial == 0) {
 
-					Log.WriteLogOnly(TRACE_SEVERITY.ERROR, "NOTICE: Couldn't retrieve VC InServ Serial information, using default value from registry.");
+					Log.WriteLogOnly(1, "NOTICE: Couldn't retrieve VC InServ Serial information, using default value from registry.");
 
 					// try to get the default id from the registry
 					const string cszREGISTRY_INSERVID = "HKEY_LOCAL_MACHINE\\SOFTWARE\\ZENTETRA\\HWPRV\\InServConfig\\";
@@ -752,7 +750,7 @@ namespace RMexch {
 						iInservSerial = Convert.ToInt32(szInServ, 10);
 
 					} catch (System.Exception es) {
-						Log.WriteLogOnly( TRACE_SEVERITY.ERROR, "Exception: Couldn't open local registry key - " + es.ToString());
+						Log.WriteLogOnly( 1, "Exception: Couldn't open local registry key - " + es.ToString());
 						return -1;
 					}
 				}
@@ -761,8 +759,8 @@ namespace RMexch {
 			}
 			catch (System.Exception)
 			{
-				Log.WriteLogOnly( TRACE_SEVERITY.ERROR, "ERROR: Failed to convert the InServSerial number." );
-				Log.Write(TRACE_SEVERITY.ERROR, ExchangeEvent.UNABLE_TO_CONVERT_INSERV);
+				Log.WriteLogOnly( 1, "ERROR: Failed to convert the InServSerial number." );
+				Log.Write(1, ExchangeEvent.UNABLE_TO_CONVERT_INSERV);
 				return -1;
 			}
 

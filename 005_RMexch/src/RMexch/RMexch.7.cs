@@ -26,11 +26,7 @@ namespace RMexch
 
 		static int max_policy_vc_cnt = 500;
 
-		const string cszRM_KEY = @"Software\ZENTETRA\RM_Exchange";
-		const string cszSERVERCONFIGFILE = "ServerConfig.xml";
 
-		private static string szRepLoc = null;
-		private static string szHWPRVLoc = null;
 
 		// This inner class controls the sort order of a list of directories by name
 		internal class FileInfoNameComparer : System.Collections.IComparer
@@ -134,7 +130,7 @@ namespace RMexch
 					ExchRemoteObject.UnLock();
 					if (bRcSnap)
 					{
-						Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+						Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 					}
 					// Write the error to the log
 					WriteToEventLog(EventLogEntryType.Error, 3271625661);
@@ -161,7 +157,7 @@ namespace RMexch
 						ExchRemoteObject.UnLock();
 						if (bRcSnap)
 						{
-							Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 						}
 						ExchRemoteObject.FinishCreate(false);
 						Log.Write(1, 50533297, ExchRemoteObject.getresult());
@@ -185,7 +181,7 @@ namespace RMexch
 						ExchRemoteObject.UnLock();
 						if (bRcSnap)
 						{
-							Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 						}
 						ExchRemoteObject.FinishCreate(false);
 						Log.Write(1, 50533297, ExchRemoteObject.getresult());
@@ -279,7 +275,7 @@ namespace RMexch
 					
 					if (bRcSnap)
 					{
-						Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+						Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 					}
 					ExchRemoteObject.UnLock();
 					ExchRemoteObject.FinishCreate(false);
@@ -345,7 +341,7 @@ namespace RMexch
 							Log.Write(1, 3271628067u, sRCTargetServer);
 
 							ExchBackupServerObject.RemoveDirectory(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szRepTimestamp);
-							Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 
 							ExchRemoteObject.UnLock();
 							ExchRemoteObject.FinishCreate(false);
@@ -355,7 +351,7 @@ namespace RMexch
 						}
 						else
 						{
-							Win32.NotifyRMGUI(Win32.RMG_STARTHSR_START, bSignalGUI);
+							Win32.NotifyRMGUI(Win32.MYWN_CREATERCINPROCESS, bSignalGUI);
 						}
 
 						// Starts remoterun without waiting for it. Its process ID is recorded in
@@ -372,7 +368,7 @@ namespace RMexch
 					}
 					else
 					{
-						Win32.NotifyRMGUI(Win32.RMG_STARTHSR_FINISH, bSignalGUI);
+						Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 
 						// Write event
 						WriteToEventLog(EventLogEntryType.Error, 3271628068);
@@ -423,7 +419,7 @@ namespace RMexch
 				ExchRemoteObject.GetResultsCLIProcess();
 				Log.Write(1, 50533297, ExchRemoteObject.getresult());
 
-				Log.Write(1, 1124142277, ((double)ExchRemoteObject.getexittime()).ToString());
+				Log.Write(1, 1124142277, (ExchRemoteObject.getexittime()).ToString());
 
 				rc = ExchRemoteObject.getexit();
 			}
@@ -752,8 +748,8 @@ namespace RMexch
 			}
 								
 			ExchSecondaryBackupServerObject.setProcessID(2);
-			Log.WriteLogOnly(1, "Process Time:" + ((double)ExchSecondaryBackupServerObject.getprocesstime()).ToString());
-			Log.WriteLogOnly(1, "Exit Time:" + ((double)ExchSecondaryBackupServerObject.getexittime()).ToString());
+			Log.WriteLogOnly(1, "Process Time:" + (ExchSecondaryBackupServerObject.getprocesstime()).ToString());
+			Log.WriteLogOnly(1, "Exit Time:" + (ExchSecondaryBackupServerObject.getexittime()).ToString());
 			return 0;
 		}
 	}
