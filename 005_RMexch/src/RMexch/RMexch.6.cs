@@ -339,7 +339,7 @@ namespace RMexch {
 				}
 
 				string szPassiveServerName = null;
-				string szCopyStatus = ehEmsShell.GetStorageGroupCopyPassiveNode(szServerName, szStorageGroup, out szPassiveServerName);
+				string szCopyStatus = ehEmsShell.GetStorageGroupCopyPassiveNode(szServerName, szStorageGroup, ref szPassiveServerName);
 				// Only the exact status "Healthy" is accepted. The passive node name is returned
 				// only in that case.
 				if (szCopyStatus == null || szCopyStatus.CompareTo("Healthy") != 0) {
