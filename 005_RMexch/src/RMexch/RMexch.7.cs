@@ -22,7 +22,9 @@ namespace RMexch
 		static Mutex m = null;
 		static int exitcode = -1;
 		
-		static Logger Log = null;
+		// Main checks the storage group before it makes the log of the command, so a log is there
+		// from the start.
+		static Logger Log = new Logger("RMExch", null, true, 10485760);
 
 		static int max_policy_vc_cnt = 500;
 
