@@ -67,7 +67,7 @@ namespace RMexch
             {
                 try
                 {
-                    SWkey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, szMachineName).OpenSubKey(SubKey);
+                    SWkey = OpenHostRegistry(szMachineName).OpenSubKey(SubKey);
                 }
                 catch (Exception exp)
                 {
