@@ -1252,13 +1252,14 @@ namespace RMexch
 
             Boolean invalidChar = false;
 
-            // The output path must be fully qualified with a drive, such as "D:\r.txt". Quotes are
-            // not trimmed here, unlike the -mp check in the mount command.
+            // The output path must be fully qualified with a drive, such as "D:\r.txt", or, where
+            // there are no drives (Mono), rooted, such as "/r". Quotes are not trimmed here, unlike
+            // the -mp check in the mount command.
             if (szOutputPath.Length < 3) // min path length is "x:\"
             {
                 invalidChar = true;
             }
-            else if ((szOutputPath[1]) != ':')
+            else if ((szOutputPath[1]) != ':' && !Path.IsPathRooted(szOutputPath))
             {
                 invalidChar = true;
             }
