@@ -2,8 +2,8 @@
 // commands the storage array and Exchange's backup interfaces. Written from what RmExch sends and
 // what RmExch and the remote objects read back: it keeps the repository under RepPath (virtual
 // copies as CVcdbaVCData, Policy.xml as CVcdbaPolicyData, the backup records BackupRepository
-// lists), and create signals RMEService's ready event through its remote object, as named events
-// do not reach another process here. Usage: vcdba.exe <hash> <command> [-switch "value"]...
+// lists; a media restore takes a copy from one of those), and create signals RMEService's ready
+// event through its remote object, as named events do not reach another process here. Usage: vcdba.exe <hash> <command> [-switch "value"]...
 using System;
 using System.IO;
 using System.Runtime.Remoting.Channels;
@@ -58,7 +58,7 @@ class Vcdba
 		Console.WriteLine("vcdba " + string.Join(" ", args, 1, Math.Max(args.Length - 1, 0)));
 
 		CVcdbaVCData vc = Load<CVcdbaVCData>(szVCFile);
-		if (vc == null && (Array.IndexOf(new string[] { "mount", "unmount", "remove", "backup", "restore", "validate" }, szCmd) >= 0 || (szCmd == "reset" && szTime != null)))
+		if (vc == null && (Array.IndexOf(new string[] { "mount", "unmount", "remove", "backup", "validate" }, szCmd) >= 0 || (szCmd == "restore" && Arg("-m") == null) || (szCmd == "reset" && szTime != null)))
 			return Fail("The virtual copy " + szTime + " of " + szServer + "\\" + szGroup + " is not in the repository.");
 		if ((szCmd == "remoterun" || (szCmd == "create" && Array.IndexOf(args, "-rc") > 0)) && new RcUtilWrapper(1, "", "").CheckRCLicense() != 0)
 			return Fail("Remote copy is not licensed.");
@@ -197,6 +197,15 @@ class Vcdba
 				Console.WriteLine(szCmd + " of " + szServer + "\\" + szGroup + " " + szTime + " done.");
 				return 0;
 			case "restore":
+				// A media restore (-m master -p policy) takes the copy from a backup that backup recorded.
+				if (Arg("-m") == null)
+					goto case "validate";
+				doc = new XmlDocument();
+				doc.LoadXml(File.Exists(szBackupFile) ? File.ReadAllText(szBackupFile) : "<Servers />");
+				if (doc.SelectSingleNode("/Servers/Server[Name='" + szServer + "']/StorageGroup[Name='" + szGroup + "']/Snapshot[TimeStamp='" + szTime + "']/Backup[Policy='" + Arg("-p") + "']") == null)
+					return Fail("There is no backup of virtual copy " + szTime + " of " + szServer + "\\" + szGroup + " by policy " + Arg("-p") + ".");
+				Console.WriteLine("Restored virtual copy " + szTime + " from its backup by policy " + Arg("-p") + " of " + Arg("-m") + ".");
+				return 0;
 			case "validate":
 				Console.WriteLine(szCmd + " of virtual copy " + szTime + " (" + vc.VCStatus + " " + vc.VCMountHost + ") done.");
 				return 0;

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using vcdbaPSlib;
+using Xunit;
+
+namespace RmeTests
+{
+	/// <summary>RmExch's jobs on a virtual copy (mount, validate, restore, backup), run as a user runs them.</summary>
+	[Collection("RME")]
+	public class MountBackupTests
+	{
+		const string SG = "-s localhost -g \"First Storage Group\" ";
+		static readonly string Host = Environment.MachineName;
+		static readonly string Dir = Rme.Install + "Repository/localhost/First Storage Group/";
+
+		static int RmExch(string szArgs, out string sOutput)
+		{
+			return Rme.Run("RmExch.exe", szArgs, out sOutput);
+		}
+
+		/// <summary>A new copy of First Storage Group, made as RMEService has the worker make it; its timestamp (one a second).</summary>
+		static string NewCopy()
+		{
+			Thread.Sleep(1000);
+			ExchangeRemoteObject remote = Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject");
+			remote.StartCreate("1 create " + SG);
+			string szTime = Regex.Match(remote.GetOnelineCLIProcessOutput(), @"\d{12}").Value;
+			remote.FinishCreate(true);
+			remote.GetResultsCLIProcess();
+			return szTime;
+		}
+
+		static string Entry(string szTime)
+		{
+			return File.ReadAllText(Dir + szTime + "/First Storage Group.xml");
+		}
+
+		[Fact]
+		public void MountExposeAndUnmountFromTheMountHost()
+		{
+			string sOutput, szTime = NewCopy(), szCopy = SG + "-t " + szTime;
+			// localhost is another host to RmExch: the entry goes there and comes back.
+			Assert.Equal(0, RmExch("mount " + szCopy + " -h localhost", out sOutput));
+			Assert.Contains("<VCMountHost>" + Host + "</VCMountHost>\n  <VCStatus>Mounted</VCStatus>", Entry(szTime));
+			Assert.Equal(0, RmExch("unmount " + szCopy, out sOutput));
+			Assert.Contains("<VCStatus>Available</VCStatus>", Entry(szTime));
+			Assert.Equal(255, RmExch("unmount " + szCopy, out sOutput));
+			Assert.Contains("Virtual copy " + szTime + " is Available.", sOutput);
+			Assert.Equal(0, RmExch("mount " + szCopy + " -expose ihost", out sOutput));
+			Assert.Contains("<VCMountHost>ihost</VCMountHost>\n  <VCStatus>Exposed</VCStatus>", Entry(szTime));
+			Assert.Equal(0, RmExch("unmount " + szCopy, out sOutput));
+			Assert.Contains("<VCStatus>Available</VCStatus>", Entry(szTime));
+		}
+
+		[Fact]
+		public void ValidateOnlyACopyMountedOnThisBackupServer()
+		{
+			string sOutput, szTime = NewCopy();
+			Assert.Equal(255, RmExch("validate " + SG + "-t " + szTime, out sOutput));
+			Assert.Contains("Mount the virtual copy on " + Host + " before the validation.", sOutput);
+			RmExch("mount " + SG + "-t " + szTime + " -h " + Host, out sOutput);
+			Assert.Equal(0, RmExch("validate " + SG + "-t " + szTime, out sOutput));
+			Assert.Contains("validate of virtual copy " + szTime + " (Mounted " + Host + ") done.", sOutput);
+			Assert.Equal(255, RmExch("validate " + SG + "-t 010101010101", out sOutput));
+			Assert.Contains("the timestamp 010101010101.", sOutput);
+		}
+
+		[Fact]
+		public void RestoreByFileCopyOfAMountedAndPromoteOfAnAvailableCopy()
+		{
+			string sOutput, szTime = NewCopy();
+			Assert.Equal(255, RmExch("restore " + SG + "-t " + szTime + " -filecopy", out sOutput));
+			Assert.Contains("Mount the virtual copy on localhost before the restore.", sOutput);
+			Assert.Equal(0, RmExch("restore " + SG + "-t " + szTime + " -promote", out sOutput));
+			Assert.Contains("The restore completed.", sOutput);
+			Assert.Equal(254, RmExch("restore " + SG + "-t 010101010101 -promote", out sOutput));
+			Assert.Contains("The virtual copy with that timestamp was not found.", sOutput);
+
+			szTime = NewCopy();
+			RmExch("mount " + SG + "-t " + szTime + " -h " + Host, out sOutput);
+			Assert.Equal(255, RmExch("restore " + SG + "-t " + szTime + " -promote", out sOutput));
+			// The entry as the worker of the Exchange server, a machine named localhost, writes it.
+			File.WriteAllText(Dir + szTime + "/First Storage Group.xml", Entry(szTime).Replace(">" + Host + "<", ">localhost<"));
+			Assert.Equal(0, RmExch("restore " + SG + "-t " + szTime + " -filecopy", out sOutput));
+			Assert.Contains("restore of virtual copy " + szTime + " (Mounted localhost) done.", sOutput);
+		}
+
+		[Fact]
+		public void BackupOfACopyListedRestoredFromMediaAndDeleted()
+		{
+			string sOutput, szTime = NewCopy(), szMedia = "restore " + SG + "-t " + szTime + " -p pol1 -m localhost";
+			Assert.Equal(255, RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m " + Host, out sOutput));
+			Assert.Contains("NetBackup is not installed on this server.", sOutput);
+			Assert.Equal(1, RmExch(szMedia, out sOutput));
+			Assert.Equal(0, RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m localhost", out sOutput));
+			Assert.Equal(0, RmExch("listbackup -s localhost", out sOutput));
+			string szBackup = Regex.Match(sOutput, szTime + @" +(\d{12}) +localhost +First Storage Group +localhost").Groups[1].Value;
+			Assert.Equal(0, RmExch(szMedia, out sOutput));
+			Assert.Equal(0, RmExch("deletebackup " + SG + "-t " + szBackup, out sOutput));
+			Assert.Equal(1, RmExch("deletebackup " + SG + "-t " + szBackup, out sOutput));
+			Assert.Contains("There is no backup " + szBackup, sOutput);
+			Assert.Equal(1, RmExch(szMedia, out sOutput));
+		}
+	}
+}
