@@ -35,6 +35,8 @@ namespace RmeTests
 			string sOutput, szTime = NewCopy();
 			Assert.Equal(0, RmExch("display " + SG + " -h " + Host, out sOutput));
 			Assert.Contains(szTime + "  Available", sOutput);
+			Assert.Equal(255, RmExch("display " + SG + " -h nosuch", out sOutput));
+			Assert.Contains("nosuch does not answer a ping.", sOutput);
 			File.Delete(Rme.Profile + "vcdbaExchange.properties");
 			Rme.Run("RmExchReg.exe", "reg -s localhost -g \"Second Storage Group\"");
 			Assert.Equal(255, RmExch("display " + SG, out sOutput));
@@ -52,6 +54,8 @@ namespace RmeTests
 			Assert.False(Directory.Exists(GroupDir + szTime));
 			Assert.Equal(256 - 55, RmExch("remove " + SG + " -t " + szTime, out sOutput));
 			Assert.Contains("Check the Exchange server localhost, the storage group First Storage Group and the timestamp " + szTime, sOutput);
+			Assert.Equal(255, RmExch("remove " + SG + " -t 12345678901x", out sOutput));
+			Assert.Contains("The timestamp must be 12 characters long.", sOutput);
 		}
 
 		[Fact]
