@@ -2,7 +2,9 @@
 // values. Usage: RmeInstall.exe <folder> [port]. It points InstallPath, RepPath and HWPRV's
 // InstallDir at the folder (paths end in '/', as the code appends names to them), sets the trace
 // level and history and the listening port, registers the storage array of stubs/RcUtilWrap's
-// InServ.xml under HWPRV\InServConfig, and copies the product's goodies/ under InstallPath.
+// InServ.xml under HWPRV\InServConfig, and copies the product's goodies/ under InstallPath. In the
+// Exchange tools' installer's place it puts the ESE library stand-in (bin/ese.dll) under
+// <folder>Exchange/bin/ and points Exchange\Setup's MsiInstallPath at <folder>Exchange.
 using System;
 using System.IO;
 using System.Xml;
@@ -35,6 +37,10 @@ class RmeInstall
 		xmlInServ.Load(Path.Combine(szBin, "InServ.xml"));
 		string szSerial = xmlInServ.DocumentElement.GetAttribute("Serial");
 		Registry.SetValue(cszHWPRV + @"\InServConfig\" + szSerial, "InServID", szSerial);
+
+		Directory.CreateDirectory(szFolder + "Exchange/bin");
+		File.Copy(Path.Combine(szBin, "ese.dll"), szFolder + "Exchange/bin/ese.dll", true);
+		Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Exchange\Setup", "MsiInstallPath", szFolder + "Exchange");
 
 		string szGoodies = Path.Combine(szBin, "goodies");
 		if (Directory.Exists(szGoodies))

@@ -198,6 +198,8 @@ unsigned int FormatMessage(unsigned int flags, void *source, unsigned int id, un
 			append(&out, &used, &capacity, p + 1, 1); p++;
 		}
 	}
+	/* The message compiler ends every text with a line end, so a found message is never empty. */
+	if (!used) append(&out, &used, &capacity, "\n", 1);
 	*buffer = out;
 	return (unsigned int)used;
 }

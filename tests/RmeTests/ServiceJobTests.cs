@@ -157,10 +157,9 @@ namespace RmeTests
 		}
 
 		[Fact]
-		public void EseVersionIsNullWithoutExchangeTools()
+		public void EseVersionIsThatOfTheExchangeTools()
 		{
-			Assert.Null(Rme.Remote<ExchangeBackupServerObject>("ExchangeBackupServerObject").GetExchangeESEVersion());
-			Assert.Contains("did not find Exchange tools installation", Logs("RMServerWrapper"));
+			Assert.Equal("8.1.240.5", Rme.Remote<ExchangeBackupServerObject>("ExchangeBackupServerObject").GetExchangeESEVersion());
 		}
 	}
 }
