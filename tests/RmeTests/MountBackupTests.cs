@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
-using vcdbaPSlib;
 using Xunit;
 
 namespace RmeTests
@@ -20,16 +19,13 @@ namespace RmeTests
 			return Rme.Run("RmExch.exe", szArgs, out sOutput);
 		}
 
-		/// <summary>A new copy of First Storage Group, made as RMEService has the worker make it; its timestamp (one a second).</summary>
+		/// <summary>A new copy of First Storage Group made by RmExch create; its timestamp (one a second).</summary>
 		static string NewCopy()
 		{
+			string sOutput;
 			Thread.Sleep(1000);
-			ExchangeRemoteObject remote = Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject");
-			remote.StartCreate("1 create " + SG);
-			string szTime = Regex.Match(remote.GetOnelineCLIProcessOutput(), @"\d{12}").Value;
-			remote.FinishCreate(true);
-			remote.GetResultsCLIProcess();
-			return szTime;
+			RmExch("create " + SG, out sOutput);
+			return Regex.Match(sOutput, @"Created virtual copy (\d{12})").Groups[1].Value;
 		}
 
 		static string Entry(string szTime)
@@ -41,7 +37,6 @@ namespace RmeTests
 		public void MountExposeAndUnmountFromTheMountHost()
 		{
 			string sOutput, szTime = NewCopy(), szCopy = SG + "-t " + szTime;
-			// localhost is another host to RmExch: the entry goes there and comes back.
 			Assert.Equal(0, RmExch("mount " + szCopy + " -h localhost", out sOutput));
 			Assert.Contains("<VCMountHost>" + Host + "</VCMountHost>\n  <VCStatus>Mounted</VCStatus>", Entry(szTime));
 			Assert.Equal(0, RmExch("unmount " + szCopy, out sOutput));
@@ -88,13 +83,26 @@ namespace RmeTests
 		}
 
 		[Fact]
-		public void BackupOfACopyListedRestoredFromMediaAndDeleted()
+		public void BackupOfANewSnapshotDeferredAndOfACopy()
+		{
+			string sOutput, szBackup = "backup " + SG + "-p pol1 -d full -m ";
+			Assert.Equal(255, RmExch(szBackup + Host, out sOutput));
+			Assert.Contains("NetBackup is not installed on this server.", sOutput);
+			Thread.Sleep(1000);
+			Assert.Equal(0, RmExch(szBackup + "localhost -defer", out sOutput));
+			string szTime = Regex.Match(sOutput, @"created with timestamp (\d{12})").Groups[1].Value;
+			Assert.Contains("backup -s localhost -g First Storage Group -p pol1 -d full -m localhost -defer -kmt -t " + szTime, sOutput);
+			Assert.Contains("backup of localhost\\First Storage Group " + szTime + " done.", sOutput);
+			Assert.Equal(0, RmExch(szBackup + "localhost -t " + szTime, out sOutput));
+			Assert.Contains("backup of localhost\\First Storage Group " + szTime + " done.", sOutput);
+		}
+
+		[Fact]
+		public void BackupsListedRestoredFromMediaAndDeleted()
 		{
 			string sOutput, szTime = NewCopy(), szMedia = "restore " + SG + "-t " + szTime + " -p pol1 -m localhost";
-			Assert.Equal(255, RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m " + Host, out sOutput));
-			Assert.Contains("NetBackup is not installed on this server.", sOutput);
 			Assert.Equal(1, RmExch(szMedia, out sOutput));
-			Assert.Equal(0, RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m localhost", out sOutput));
+			RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m localhost", out sOutput);
 			Assert.Equal(0, RmExch("listbackup -s localhost", out sOutput));
 			string szBackup = Regex.Match(sOutput, szTime + @" +(\d{12}) +localhost +First Storage Group +localhost").Groups[1].Value;
 			Assert.Equal(0, RmExch(szMedia, out sOutput));
