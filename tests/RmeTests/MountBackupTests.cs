@@ -72,8 +72,6 @@ namespace RmeTests
 			Assert.Contains("The restore completed.", sOutput);
 			Assert.Equal(254, RmExch("restore " + SG + "-t 010101010101 -promote", out sOutput));
 			Assert.Contains("The virtual copy with that timestamp was not found.", sOutput);
-
-			szTime = NewCopy();
 			RmExch("mount " + SG + "-t " + szTime + " -h " + Host, out sOutput);
 			Assert.Equal(255, RmExch("restore " + SG + "-t " + szTime + " -promote", out sOutput));
 			// The entry as the worker of the Exchange server, a machine named localhost, writes it.
