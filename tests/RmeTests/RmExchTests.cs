@@ -29,7 +29,12 @@ namespace RmeTests
 			Assert.Equal(255, RmExch("config -h " + Host, out sOutput));
 			Assert.Contains("RMExch config <-h WindowsHost> <-bktmout [-min Minutes]>", sOutput);
 
-			ProcessStartInfo psi = new ProcessStartInfo("runuser", "-u nobody -- mono " + Rme.Bin + "RmExch.exe exchver -s localhost");
+			// A copy of bin/ that nobody can read wherever the checkout lies.
+			string szBin = Rme.Home + "nobody/";
+			Directory.CreateDirectory(szBin);
+			foreach (string szFile in Directory.GetFiles(Rme.Bin))
+				File.Copy(szFile, szBin + Path.GetFileName(szFile), true);
+			ProcessStartInfo psi = new ProcessStartInfo("runuser", "-u nobody -- mono " + szBin + "RmExch.exe exchver -s localhost");
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			using (Process p = Process.Start(psi))
