@@ -3,6 +3,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static RmeTests.Rme;
 
 namespace RmeTests
 {
@@ -11,13 +12,7 @@ namespace RmeTests
 	public class MountBackupTests
 	{
 		const string SG = "-s localhost -g \"First Storage Group\" ";
-		static readonly string Host = Environment.MachineName;
 		static readonly string Dir = Rme.Install + "Repository/localhost/First Storage Group/";
-
-		static int RmExch(string szArgs, out string sOutput)
-		{
-			return Rme.Run("RmExch.exe", szArgs, out sOutput);
-		}
 
 		/// <summary>A new copy of First Storage Group made by RmExch create; its timestamp (one a second).</summary>
 		static string NewCopy()

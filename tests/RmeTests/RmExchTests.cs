@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
+using static RmeTests.Rme;
 
 namespace RmeTests
 {
@@ -9,13 +10,6 @@ namespace RmeTests
 	[Collection("RME")]
 	public class RmExchTests
 	{
-		static readonly string Host = Environment.MachineName;
-
-		static int RmExch(string szArgs, out string sOutput)
-		{
-			return Rme.Run("RmExch.exe", szArgs, out sOutput);
-		}
-
 		[Fact]
 		public void UsageTextsAndExitCodesAndNonRootRefused()
 		{

@@ -65,6 +65,15 @@ namespace RmeTests
 			}
 		}
 
+		/// <summary>This machine, as RmExch's -h names it.</summary>
+		public static readonly string Host = Environment.MachineName;
+
+		/// <summary>Runs RmExch as a user runs it.</summary>
+		public static int RmExch(string szArgs, out string sOutput)
+		{
+			return Run("RmExch.exe", szArgs, out sOutput);
+		}
+
 		public static int Run(string szExe, string szArgs)
 		{
 			string sOutput;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using vcdbaPSlib;
 using Xunit;
+using static RmeTests.Rme;
 
 namespace RmeTests
 {
@@ -11,15 +12,9 @@ namespace RmeTests
 	[Collection("RME")]
 	public class ServerCommandTests
 	{
-		static readonly string Host = Environment.MachineName;
 		const string SG = "-s localhost -g \"First Storage Group\"";
 		static readonly string GroupDir = Rme.Install + "Repository/localhost/First Storage Group/";
 		ExchangeRemoteObject remote = Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject");
-
-		static int RmExch(string szArgs, out string sOutput)
-		{
-			return Rme.Run("RmExch.exe", szArgs, out sOutput);
-		}
 
 		/// <summary>A copy made by the worker's create through RMEService; its timestamp.</summary>
 		string NewCopy()
