@@ -1,7 +1,7 @@
 // Stand-in for Exchange's snap-in Microsoft.Exchange.Management.PowerShell.Admin: the six cmdlets
 // EMSAssembly runs, answering from Exchange.xml (the organisation's servers, storage groups and
-// databases). The data file is copied once from beside this assembly (bin/) to the folder of the
-// registry value InstallPath; mount-database and dismount-database change Mounted there. A name
+// databases; @HOST@ there is read as this machine's name). The data file is copied once from beside
+// this assembly (bin/) to the folder of the registry value InstallPath; mount-database and dismount-database change Mounted there. A name
 // that matches nothing is a non-terminating error: it goes to the pipeline's error reader.
 using System;
 using System.Collections.Generic;
@@ -76,7 +76,7 @@ namespace System.Management.Automation.Runspaces
 		{
 			string szData = DataFile();
 			XmlDocument xmlData = new XmlDocument();
-			xmlData.Load(szData);
+			xmlData.LoadXml(File.ReadAllText(szData).Replace("@HOST@", Environment.MachineName));
 			List<XmlElement> aServers = Children(new XmlElement[] { xmlData.DocumentElement }, "Server");
 			List<XmlElement> aGroups = Children(aServers, "StorageGroup");
 			List<XmlElement> aOut = new List<XmlElement>();

@@ -1,5 +1,6 @@
 // Stand-in for MSClusterLib, the COM classes of the Windows cluster service, with the members that
-// Utilities.getClusterNodeOwnerName walks. Clusters come from Cluster.xml beside this assembly; Open
+// Utilities.getClusterNodeOwnerName walks. Clusters come from Cluster.xml beside this assembly
+// (@HOST@ there is read as this machine's name); Open
 // of a name that is no cluster's throws a COMException, as on a machine that is not clustered.
 using System;
 using System.Collections;
@@ -140,7 +141,7 @@ namespace MSClusterLib
 		public void Open(string bstrClusterName)
 		{
 			XmlDocument xmlClusters = new XmlDocument();
-			xmlClusters.Load(Path.Combine(Path.GetDirectoryName(typeof(ClusterClass).Assembly.Location), "Cluster.xml"));
+			xmlClusters.LoadXml(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(ClusterClass).Assembly.Location), "Cluster.xml")).Replace("@HOST@", Environment.MachineName));
 			foreach (XmlElement xmlCluster in xmlClusters.DocumentElement.SelectNodes("Cluster"))
 			{
 				bool bMatch = string.Compare(xmlCluster.GetAttribute("Name"), bstrClusterName, true) == 0;

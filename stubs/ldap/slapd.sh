@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts and stops the directory stand-in: slapd in Active Directory's place, on 127.0.0.1 only,
-# with this folder's slapd.conf, schema and root DSE, and seed.ldif loaded anew by slapadd into
-# the data folder (its old content is dropped).
+# with this folder's slapd.conf, schema and root DSE, and seed.ldif (@HOST@ put in as `hostname`
+# names it) loaded anew by slapadd into the data folder (its old content is dropped).
 # Usage: slapd.sh start <data folder> <port>; slapd.sh stop <data folder>
 LDAP="$(cd "$(dirname "$0")" && pwd)"
 DATA="$2"
@@ -9,7 +9,8 @@ if [ "$1" = start ]; then
 	"$0" stop "$DATA"
 	rm -rf "$DATA" && mkdir -p "$DATA/db" || exit 1
 	sed -e "s|@LDAP@|$LDAP|g" -e "s|@DATA@|$DATA|g" "$LDAP/slapd.conf" > "$DATA/slapd.conf"
-	slapadd -q -f "$DATA/slapd.conf" -l "$LDAP/seed.ldif" || exit 1
+	sed "s|@HOST@|$(hostname)|g" "$LDAP/seed.ldif" > "$DATA/seed.ldif"
+	slapadd -q -f "$DATA/slapd.conf" -l "$DATA/seed.ldif" || exit 1
 	slapd -f "$DATA/slapd.conf" -h "ldap://127.0.0.1:$3/" || exit 1
 	echo "slapd started on 127.0.0.1:$3 (pid $(cat "$DATA/slapd.pid"))"
 elif [ "$1" = stop ]; then

@@ -3,7 +3,9 @@
 // what RmExch and the remote objects read back: it keeps the repository under RepPath (virtual
 // copies as CVcdbaVCData, Policy.xml as CVcdbaPolicyData, the backup records BackupRepository
 // lists; a media restore takes a copy from one of those), and create signals RMEService's ready
-// event through its remote object, as named events do not reach another process here. Usage: vcdba.exe <hash> <command> [-switch "value"]...
+// event through its remote object, as named events do not reach another process here; after it,
+// a policy that removes the oldest copies has RMEService's SyncDeleteOldVCs remove those over its
+// limit. Usage: vcdba.exe <hash> <command> [-switch "value"]...
 using System;
 using System.IO;
 using System.Runtime.Remoting.Channels;
@@ -90,6 +92,9 @@ class Vcdba
 				}
 				Console.WriteLine("Created virtual copy " + szTime + " of " + szServer + "\\" + szGroup + ".");
 				Console.WriteLine("Waiting for process signal.....");
+				CVcdbaPolicyData createPolicy = Load<CVcdbaPolicyData>(szRepPath + "config/" + szServer + "/" + szGroup + "/Policy.xml");
+				if (createPolicy != null && createPolicy.bDeleteOldVC)
+					((ExchangeSecondaryBackupServerObject)Activator.GetObject(typeof(ExchangeSecondaryBackupServerObject), "tcp://localhost:" + szPort + "/ExchangeSecondaryBackupServerObject")).SyncDeleteOldVCs(szServer, szGroup, szTime);
 				return 0;
 			case "verify":
 				if (Arg("-bcd") == null || !File.Exists(Arg("-bcd")))

@@ -8,7 +8,7 @@ namespace RmeTests
 	[Collection("RME")]
 	public class CreateTests
 	{
-		const string SG = "create -s localhost -g \"First Storage Group\"";
+		static readonly string SG = "create -s " + Rme.Host + " -g \"First Storage Group\"";
 		const string CCR = "create -s EXCMS1 -g \"CCR Storage Group\"";
 
 		static string Create(int nExit, string szArgs)
@@ -19,18 +19,26 @@ namespace RmeTests
 		}
 
 		[Fact]
-		public void CreateThenDisplayListsItAndAFullPolicyRefusesTheNext()
+		public void CreateThenDisplayListsItAFullPolicyRefusesTheNextAndOneThatRemovesTheOldestTakesIt()
 		{
+			string szGroupDir = Rme.Install + "Repository/" + Rme.Host + "/First Storage Group", szDisplay = "display -s " + Rme.Host + " -g \"First Storage Group\" -h " + Rme.Host;
+			if (Directory.Exists(szGroupDir))
+				Directory.Delete(szGroupDir, true);
 			string szTime = Regex.Match(Create(0, SG), @"Created virtual copy (\d{12})").Groups[1].Value;
-			Assert.Contains(szTime + "  Available", Create(0, "display -s localhost -g \"First Storage Group\" -h " + System.Environment.MachineName));
+			Assert.Contains(szTime + "  Available", Create(0, szDisplay));
 			try
 			{
-				Create(0, "policy -s localhost -g \"First Storage Group\" -i 1");
+				Create(0, "policy -s " + Rme.Host + " -g \"First Storage Group\" -i 1");
 				Assert.Contains("as many virtual copies as its policy allows", Create(255, SG));
+				Create(0, "policy -s " + Rme.Host + " -g \"First Storage Group\" -i 1 -r");
+				string szNewest = Regex.Match(Create(0, SG), @"Created virtual copy (\d{12})").Groups[1].Value;
+				string sOutput = Create(0, szDisplay);
+				Assert.Contains("1 virtual copies", sOutput);
+				Assert.Contains(szNewest + "  Available", sOutput);
 			}
 			finally
 			{
-				File.Delete(Rme.Install + "config/localhost/First Storage Group/Policy.xml");
+				File.Delete(Rme.Install + "config/" + Rme.Host + "/First Storage Group/Policy.xml");
 			}
 		}
 
@@ -39,7 +47,7 @@ namespace RmeTests
 		{
 			Assert.Contains("created without verification", Create(0, SG + " -nc"));
 			Assert.Contains("is healthy", Create(0, CCR + " -passive"));
-			Assert.Contains("First Storage Group on localhost is not replicated", Create(255, SG + " -passive"));
+			Assert.Contains("First Storage Group on " + Rme.Host + " is not replicated", Create(255, SG + " -passive"));
 			string sOutput = Create(0, CCR + " -both");
 			Assert.Matches("(?s)-passive.*was created.*-active.*was created", sOutput);
 			Assert.Contains("Remote copy is not ready for sync", Create(255, SG + " -rc " + System.Environment.MachineName));

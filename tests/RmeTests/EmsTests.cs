@@ -18,26 +18,26 @@ namespace RmeTests
 		[Fact]
 		public void StorageGroupsHaveTheirFoldersAndCopyFoldersOnlyWhenLocal()
 		{
-			structStorageGroup[] sgs = ems.GetStorageGroups("localhost");
+			structStorageGroup[] sgs = ems.GetStorageGroups(Rme.Host);
 			Assert.Equal(new[] { "First Storage Group", "Second Storage Group" }, Array.ConvertAll(sgs, s => s.name));
 			Assert.Equal("", sgs[0].rep_logfileinfo);
 			Assert.Equal(@"K:\LCR\Second Storage Group", sgs[1].rep_systemfileinfo);
 			Assert.Equal(@"H:\Exchsrvr\Second Storage Group|E01|Local", sgs[1].logfileinfo + "|" + sgs[1].logfileprefix + "|" + sgs[1].replicated);
 			structStorageGroup sg = ems.GetStorageGroupDetails("EXCMS1", "CCR Storage Group")[0];
 			Assert.Equal(@"J:\Exchsrvr\CCR Storage Group|E02|Clustered", sg.systemfileinfo + "|" + sg.logfileprefix + "|" + sg.replicated);
-			Assert.Empty(ems.GetStorageGroupDetails("localhost", "CCR Storage Group"));
+			Assert.Empty(ems.GetStorageGroupDetails(Rme.Host, "CCR Storage Group"));
 		}
 
 		[Fact]
 		public void DatabasesHaveTheirFilesStateAndLocalCopy()
 		{
-			structMailboxDatabase db = ems.GetMailboxDatabases("localhost", "Second Storage Group")[0];
+			structMailboxDatabase db = ems.GetMailboxDatabases(Rme.Host, "Second Storage Group")[0];
 			Assert.Equal(@"Second Mailbox Database|G:\Exchsrvr\Second Storage Group\Second Mailbox Database.edb|true|true|K:\LCR\Second Storage Group\Second Mailbox Database.edb",
 				string.Join("|", db.name, db.databasefilepath, db.status, db.haslocalcopy, db.rep_databasefilepath));
-			structPublicFolderDatabase pf = ems.GetPublicFolderDatabases("localhost", "First Storage Group")[0];
+			structPublicFolderDatabase pf = ems.GetPublicFolderDatabases(Rme.Host, "First Storage Group")[0];
 			Assert.Equal(@"Public Folder Database|E:\Exchsrvr\First Storage Group\Public Folder Database.edb|true|false|",
 				string.Join("|", pf.name, pf.databasefilepath, pf.status, pf.haslocalcopy, pf.rep_databasefilepath));
-			Assert.Empty(ems.GetPublicFolderDatabases("localhost", "Second Storage Group"));
+			Assert.Empty(ems.GetPublicFolderDatabases(Rme.Host, "Second Storage Group"));
 		}
 
 		[Fact]
@@ -47,9 +47,9 @@ namespace RmeTests
 			Assert.Equal("false", ems.GetMailboxDatabases("EXCMS1", "CCR Storage Group")[0].status);
 			Assert.Equal(0, ems.MountDatabase("EXCMS1", "CCR Storage Group", "CCR Mailbox Database"));
 			Assert.Equal("true", ems.GetMailboxDatabases("EXCMS1", "CCR Storage Group")[0].status);
-			Assert.Equal(1, ems.MountDatabase("localhost", "First Storage Group", "No Such Database"));
+			Assert.Equal(1, ems.MountDatabase(Rme.Host, "First Storage Group", "No Such Database"));
 			string szLog = string.Join("\n", Array.ConvertAll(Directory.GetFiles(Rme.Install + "log", "EMS_*.log"), File.ReadAllText));
-			Assert.Contains("Could not mount database localhost due to error The database \"No Such Database\" was not found.", szLog);
+			Assert.Contains("Could not mount database " + Rme.Host + " due to error The database \"No Such Database\" was not found.", szLog);
 		}
 
 		[Fact]
@@ -57,23 +57,23 @@ namespace RmeTests
 		{
 			string szPassive = "none";
 			Assert.Equal("Healthy", ems.GetStorageGroupCopyPassiveNode("EXCMS1", "CCR Storage Group", ref szPassive));
-			Assert.Equal("localhost", szPassive);
-			Assert.Equal("localhost", ems.GetStorageGroupPassiveNode("EXCMS1", "CCR Storage Group"));
-			Assert.Equal("Healthy", ems.GetStorageGroupCopyStatus("localhost", "Second Storage Group"));
-			Assert.Null(ems.GetStorageGroupCopyStatus("localhost", "First Storage Group"));
+			Assert.Equal(Rme.Host, szPassive);
+			Assert.Equal(Rme.Host, ems.GetStorageGroupPassiveNode("EXCMS1", "CCR Storage Group"));
+			Assert.Equal("Healthy", ems.GetStorageGroupCopyStatus(Rme.Host, "Second Storage Group"));
+			Assert.Null(ems.GetStorageGroupCopyStatus(Rme.Host, "First Storage Group"));
 			szPassive = "none";
-			Assert.Null(ems.GetStorageGroupCopyPassiveNode("localhost", "First Storage Group", ref szPassive));
+			Assert.Null(ems.GetStorageGroupCopyPassiveNode(Rme.Host, "First Storage Group", ref szPassive));
 			Assert.Equal("none", szPassive);
-			Assert.Null(ems.GetStorageGroupPassiveNode("localhost", "No Such Group"));
+			Assert.Null(ems.GetStorageGroupPassiveNode(Rme.Host, "No Such Group"));
 		}
 
 		[Fact]
 		public void ActiveNodeIsTheClusterOwnerOrNullWhenNotClustered()
 		{
-			Assert.Equal("localhost", ems.GetStorageGroupActiveNode("EXCMS1"));
-			Assert.Null(ems.GetStorageGroupActiveNode("localhost"));
+			Assert.Equal(Rme.Host, ems.GetStorageGroupActiveNode("EXCMS1"));
+			Assert.Null(ems.GetStorageGroupActiveNode(Rme.Host));
 			string szActive = "none";
-			Assert.Equal("Healthy", ems.GetStorageGroupCopyActiveNode("localhost", ref szActive));
+			Assert.Equal("Healthy", ems.GetStorageGroupCopyActiveNode(Rme.Host, ref szActive));
 			Assert.Null(szActive);
 		}
 	}

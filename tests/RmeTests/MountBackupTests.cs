@@ -11,8 +11,8 @@ namespace RmeTests
 	[Collection("RME")]
 	public class MountBackupTests
 	{
-		const string SG = "-s localhost -g \"First Storage Group\" ";
-		static readonly string Dir = Rme.Install + "Repository/localhost/First Storage Group/";
+		static readonly string SG = "-s " + Host + " -g \"First Storage Group\" ";
+		static readonly string Dir = Rme.Install + "Repository/" + Host + "/First Storage Group/";
 
 		/// <summary>A new copy of First Storage Group made by RmExch create; its timestamp (one a second).</summary>
 		static string NewCopy()
@@ -32,7 +32,7 @@ namespace RmeTests
 		public void MountExposeAndUnmountFromTheMountHost()
 		{
 			string sOutput, szTime = NewCopy(), szCopy = SG + "-t " + szTime;
-			Assert.Equal(0, RmExch("mount " + szCopy + " -h localhost", out sOutput));
+			Assert.Equal(0, RmExch("mount " + szCopy + " -h " + Host, out sOutput));
 			Assert.Contains("<VCMountHost>" + Host + "</VCMountHost>\n  <VCStatus>Mounted</VCStatus>", Entry(szTime));
 			Assert.Equal(0, RmExch("unmount " + szCopy, out sOutput));
 			Assert.Contains("<VCStatus>Available</VCStatus>", Entry(szTime));
@@ -62,17 +62,15 @@ namespace RmeTests
 		{
 			string sOutput, szTime = NewCopy();
 			Assert.Equal(255, RmExch("restore " + SG + "-t " + szTime + " -filecopy", out sOutput));
-			Assert.Contains("Mount the virtual copy on localhost before the restore.", sOutput);
+			Assert.Contains("Mount the virtual copy on " + Host + " before the restore.", sOutput);
 			Assert.Equal(0, RmExch("restore " + SG + "-t " + szTime + " -promote", out sOutput));
 			Assert.Contains("The restore completed.", sOutput);
 			Assert.Equal(254, RmExch("restore " + SG + "-t 010101010101 -promote", out sOutput));
 			Assert.Contains("The virtual copy with that timestamp was not found.", sOutput);
 			RmExch("mount " + SG + "-t " + szTime + " -h " + Host, out sOutput);
 			Assert.Equal(255, RmExch("restore " + SG + "-t " + szTime + " -promote", out sOutput));
-			// The entry as the worker of the Exchange server, a machine named localhost, writes it.
-			File.WriteAllText(Dir + szTime + "/First Storage Group.xml", Entry(szTime).Replace(">" + Host + "<", ">localhost<"));
 			Assert.Equal(0, RmExch("restore " + SG + "-t " + szTime + " -filecopy", out sOutput));
-			Assert.Contains("restore of virtual copy " + szTime + " (Mounted localhost) done.", sOutput);
+			Assert.Contains("restore of virtual copy " + szTime + " (Mounted " + Host + ") done.", sOutput);
 		}
 
 		[Fact]
@@ -84,20 +82,21 @@ namespace RmeTests
 			Thread.Sleep(1000);
 			Assert.Equal(0, RmExch(szBackup + "localhost -defer", out sOutput));
 			string szTime = Regex.Match(sOutput, @"created with timestamp (\d{12})").Groups[1].Value;
-			Assert.Contains("backup -s localhost -g First Storage Group -p pol1 -d full -m localhost -defer -kmt -t " + szTime, sOutput);
-			Assert.Contains("backup of localhost\\First Storage Group " + szTime + " done.", sOutput);
+			Assert.Contains("backup -s " + Host + " -g First Storage Group -p pol1 -d full -m localhost -defer -kmt -t " + szTime, sOutput);
+			Assert.Contains("backup of " + Host + "\\First Storage Group " + szTime + " done.", sOutput);
 			Assert.Equal(0, RmExch(szBackup + "localhost -t " + szTime, out sOutput));
-			Assert.Contains("backup of localhost\\First Storage Group " + szTime + " done.", sOutput);
+			Assert.Contains("backup of " + Host + "\\First Storage Group " + szTime + " done.", sOutput);
 		}
 
 		[Fact]
 		public void BackupsListedRestoredFromMediaAndDeleted()
 		{
+			// The NetBackup master (-m) is another machine than this one, reached here as localhost.
 			string sOutput, szTime = NewCopy(), szMedia = "restore " + SG + "-t " + szTime + " -p pol1 -m localhost";
 			Assert.Equal(1, RmExch(szMedia, out sOutput));
 			RmExch("backup " + SG + "-t " + szTime + " -p pol1 -d full -m localhost", out sOutput);
-			Assert.Equal(0, RmExch("listbackup -s localhost", out sOutput));
-			string szBackup = Regex.Match(sOutput, szTime + @" +(\d{12}) +localhost +First Storage Group +localhost").Groups[1].Value;
+			Assert.Equal(0, RmExch("listbackup -s " + Host, out sOutput));
+			string szBackup = Regex.Match(sOutput, szTime + @" +(\d{12}) +" + Host + " +First Storage Group +localhost").Groups[1].Value;
 			Assert.Equal(0, RmExch(szMedia, out sOutput));
 			Assert.Equal(0, RmExch("deletebackup " + SG + "-t " + szBackup, out sOutput));
 			Assert.Equal(1, RmExch("deletebackup " + SG + "-t " + szBackup, out sOutput));

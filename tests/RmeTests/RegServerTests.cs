@@ -14,8 +14,8 @@ namespace RmeTests
 		public RegServerTests()
 		{
 			File.Delete(Props);
-			if (Directory.Exists(Repository + "localhost"))
-				Directory.Delete(Repository + "localhost", true);
+			if (Directory.Exists(Repository + Rme.Host))
+				Directory.Delete(Repository + Rme.Host, true);
 			if (Directory.Exists(Repository + "EXCMS1"))
 				Directory.Delete(Repository + "EXCMS1", true);
 		}
@@ -35,15 +35,15 @@ namespace RmeTests
 		public void RegAddsOneSeveralOrAllGroupsAndRefusesAGroupBesideAll()
 		{
 			string sOutput;
-			Assert.Equal(0, Reg("reg -s localhost -g \"First Storage Group\""));
-			Assert.Equal(0, Reg("reg -s localhost -g \"Second Storage Group:SG3\""));
+			Assert.Equal(0, Reg("reg -s " + Rme.Host + " -g \"First Storage Group\""));
+			Assert.Equal(0, Reg("reg -s " + Rme.Host + " -g \"Second Storage Group:SG3\""));
 			Assert.Equal(0, Reg("reg -s EXCMS1 -g *"));
 			Assert.Equal(1, Reg("reg -s excms1 -g \"CCR Storage Group\"", out sOutput));
 			Assert.Contains("set to include all storage groups", sOutput);
 			Assert.Equal(new[] {
-				"register.servers.name.LOCALHOST._.FIRST\\ STORAGE\\ GROUP=LOCALHOST._.FIRST STORAGE GROUP",
-				"register.servers.name.LOCALHOST._.SECOND\\ STORAGE\\ GROUP=LOCALHOST._.SECOND STORAGE GROUP",
-				"register.servers.name.LOCALHOST._.SG3=LOCALHOST._.SG3",
+				"register.servers.name." + Rme.Host.ToUpper() + "._.FIRST\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.FIRST STORAGE GROUP",
+				"register.servers.name." + Rme.Host.ToUpper() + "._.SECOND\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.SECOND STORAGE GROUP",
+				"register.servers.name." + Rme.Host.ToUpper() + "._.SG3=" + Rme.Host.ToUpper() + "._.SG3",
 				"register.servers.name.EXCMS1._._=EXCMS1._._" }, File.ReadAllLines(Props));
 		}
 
@@ -51,10 +51,10 @@ namespace RmeTests
 		public void DisplayPrintsTheTableOfAllOrOneServer()
 		{
 			string sOutput;
-			Reg("reg -s localhost -g \"First Storage Group\"");
+			Reg("reg -s " + Rme.Host + " -g \"First Storage Group\"");
 			Reg("reg -s EXCMS1 -g *");
 			Assert.Equal(0, Reg("display", out sOutput));
-			Assert.Matches(@"LOCALHOST +FIRST STORAGE GROUP\s+EXCMS1 +<All Storage Groups>\s+=+\s+Total registered entries: 2", sOutput);
+			Assert.Matches(Rme.Host.ToUpper() + @" +FIRST STORAGE GROUP\s+EXCMS1 +<All Storage Groups>\s+=+\s+Total registered entries: 2", sOutput);
 			Assert.Equal(0, Reg("display -s excms1", out sOutput));
 			Assert.Matches(@"excms1 +<All Storage Groups>\s+=+\s+Total registered entries: 1", sOutput);
 			Reg("display -s localhost2", out sOutput);
@@ -65,12 +65,12 @@ namespace RmeTests
 		public void UnregRemovesAGroupTheServerOrItsXml()
 		{
 			string sOutput;
-			Reg("reg -s localhost -g *");
-			Assert.Equal(0, Reg("unreg -s localhost -g \"first storage group\""));
-			Assert.Equal(new[] { "register.servers.name.LOCALHOST._.SECOND\\ STORAGE\\ GROUP=LOCALHOST._.SECOND STORAGE GROUP" }, File.ReadAllLines(Props));
-			Assert.Equal(0, Reg("unreg -s localhost -g \"Second Storage Group\""));
+			Reg("reg -s " + Rme.Host + " -g *");
+			Assert.Equal(0, Reg("unreg -s " + Rme.Host + " -g \"first storage group\""));
+			Assert.Equal(new[] { "register.servers.name." + Rme.Host.ToUpper() + "._.SECOND\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.SECOND STORAGE GROUP" }, File.ReadAllLines(Props));
+			Assert.Equal(0, Reg("unreg -s " + Rme.Host + " -g \"Second Storage Group\""));
 			Assert.Empty(File.ReadAllLines(Props));
-			Assert.Equal(1, Reg("unreg -s localhost -g \"Second Storage Group\"", out sOutput));
+			Assert.Equal(1, Reg("unreg -s " + Rme.Host + " -g \"Second Storage Group\"", out sOutput));
 			Assert.Contains("Selected storage group is not a registered entry.", sOutput);
 
 			Reg("reg -s EXCMS1 -g *");
@@ -88,29 +88,29 @@ namespace RmeTests
 		public void UnregOfOneOfAllGroupsLeavesTheFileWhenTheDirectoryIsDown()
 		{
 			string sOutput;
-			Reg("reg -s localhost -g *");
+			Reg("reg -s " + Rme.Host + " -g *");
 			Environment.SetEnvironmentVariable("RME_LDAP_PORT", "1");
 			try
 			{
-				Assert.Equal(1, Reg("unreg -s localhost -g \"First Storage Group\"", out sOutput));
+				Assert.Equal(1, Reg("unreg -s " + Rme.Host + " -g \"First Storage Group\"", out sOutput));
 			}
 			finally
 			{
 				Environment.SetEnvironmentVariable("RME_LDAP_PORT", DirectoryFixture.Port);
 			}
 			Assert.Contains("Failed to query storage group information.", sOutput);
-			Assert.Equal(new[] { "register.servers.name.LOCALHOST._._=LOCALHOST._._" }, File.ReadAllLines(Props));
+			Assert.Equal(new[] { "register.servers.name." + Rme.Host.ToUpper() + "._._=" + Rme.Host.ToUpper() + "._._" }, File.ReadAllLines(Props));
 		}
 
 		[Fact]
 		public void RescanWritesServerInfoOfRegisteredServers()
 		{
 			string sOutput;
-			Reg("reg -s localhost -g \"First Storage Group\"");
+			Reg("reg -s " + Rme.Host + " -g \"First Storage Group\"");
 			Reg("reg -s NOSUCH -g *");
 			Assert.Equal(0, Reg("rescan"));
-			string sXml = File.ReadAllText(Repository + "localhost/ServerInfo.xml");
-			Assert.Contains("<SERVER name=\"localhost\">", sXml);
+			string sXml = File.ReadAllText(Repository + Rme.Host + "/ServerInfo.xml");
+			Assert.Contains("<SERVER name=\"" + Rme.Host + "\">", sXml);
 			Assert.Matches(@"value=""Second Storage Group"">\s+<LogFilePath>H:\\Exchsrvr\\Second Storage Group</LogFilePath>\s+<SystemFilePath>H:\\Exchsrvr\\Second Storage Group</SystemFilePath>", sXml);
 			Assert.Matches(@"<ENTITY type=""MailBoxStore"" value=""Mailbox Database"">\s+<DBPath>E:\\Exchsrvr\\First Storage Group\\Mailbox Database.edb</DBPath>\s+<Offline>FALSE</Offline>", sXml);
 			Assert.Matches(@"<ENTITY type=""PublicStore"" value=""Public Folder Database"">\s+<DBPath>E:\\Exchsrvr\\First Storage Group\\Public Folder Database.edb</DBPath>", sXml);
@@ -126,17 +126,17 @@ namespace RmeTests
 		public void RescanVerbPrintsRegisteredOrAllServers()
 		{
 			string sOutput;
-			Reg("reg -s localhost -g *");
+			Reg("reg -s " + Rme.Host + " -g *");
 			Reg("reg -s NOSUCH -g *");
 			Assert.Equal(0, Reg("rescan -verb", out sOutput));
-			Assert.Contains("Exchange server name: localhost", sOutput);
+			Assert.Contains("Exchange server name: " + Rme.Host, sOutput);
 			Assert.Contains("  Storage Group Name: Second Storage Group\n  Log File Path: H:\\Exchsrvr\\Second Storage Group", sOutput);
 			Assert.Contains("    Public Store Name: Public Folder Database", sOutput);
 			Assert.Contains("Failed to query property of NOSUCH", sOutput);
 			Assert.DoesNotContain("EXCMS1", sOutput);
 			Assert.Equal(0, Reg("rescan -verb -all", out sOutput));
 			Assert.Contains("Exchange server name: EXCMS1", sOutput);
-			Assert.Contains("Exchange server name: localhost", sOutput);
+			Assert.Contains("Exchange server name: " + Rme.Host, sOutput);
 		}
 
 		[Theory]

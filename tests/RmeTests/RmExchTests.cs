@@ -16,6 +16,7 @@ namespace RmeTests
 			string sOutput;
 			Assert.Equal(255, RmExch("", out sOutput));
 			Assert.Contains("Command is one of the following:", sOutput);
+			Assert.Contains("RmExch version 2.2.4.0", sOutput);
 			Assert.Equal(255, RmExch("nosuch", out sOutput));
 			Assert.Contains("Command is one of the following:", sOutput);
 			Assert.Equal(255, RmExch("portconfig ?", out sOutput));
@@ -28,7 +29,7 @@ namespace RmeTests
 			Directory.CreateDirectory(szBin);
 			foreach (string szFile in Directory.GetFiles(Rme.Bin))
 				File.Copy(szFile, szBin + Path.GetFileName(szFile), true);
-			ProcessStartInfo psi = new ProcessStartInfo("runuser", "-u nobody -- mono " + szBin + "RmExch.exe exchver -s localhost");
+			ProcessStartInfo psi = new ProcessStartInfo("runuser", "-u nobody -- mono " + szBin + "RmExch.exe exchver -s " + Host);
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			using (Process p = Process.Start(psi))
@@ -43,7 +44,7 @@ namespace RmeTests
 		public void StorageGroupIsCheckedAgainstTheDirectory()
 		{
 			string sOutput;
-			Assert.Equal(0, RmExch("peer display -s localhost -g \"First Storage Group\"", out sOutput));
+			Assert.Equal(0, RmExch("peer display -s " + Host + " -g \"First Storage Group\"", out sOutput));
 			Assert.Equal(0, RmExch("peer display -s EXCMS1 -g \"CCR Storage Group\"", out sOutput));
 			Assert.Equal(1, RmExch("peer display -s EXCMS1 -g \"First Storage Group\"", out sOutput));
 			Assert.Contains("Unable to find the specified storage group <First Storage Group> in Active Directory.", sOutput);
@@ -122,12 +123,12 @@ namespace RmeTests
 		public void RemoteCopyHistoryUpdatedAndQueried()
 		{
 			string sOutput;
-			Directory.CreateDirectory(Rme.Install + "Repository/localhost/RC Group");
-			File.Delete(Rme.Install + "Repository/localhost/RC Group/RCHistory.xml");
-			Assert.Equal(0, RmExch("rcstatus -s localhost -g \"RC Group\" -query", out sOutput));
-			Assert.Contains("Unable to read the remote copy history of localhost, storage group RC Group.", sOutput);
-			Assert.Equal(0, RmExch("rcstatus -s localhost -g \"RC Group\" -update -t 010225100000 -ts " + Host + " -status Success", out sOutput));
-			Assert.Equal(0, RmExch("rcstatus -s localhost -g \"RC Group\" -query", out sOutput));
+			Directory.CreateDirectory(Rme.Install + "Repository/" + Host + "/RC Group");
+			File.Delete(Rme.Install + "Repository/" + Host + "/RC Group/RCHistory.xml");
+			Assert.Equal(0, RmExch("rcstatus -s " + Host + " -g \"RC Group\" -query", out sOutput));
+			Assert.Contains("Unable to read the remote copy history of " + Host + ", storage group RC Group.", sOutput);
+			Assert.Equal(0, RmExch("rcstatus -s " + Host + " -g \"RC Group\" -update -t 010225100000 -ts " + Host + " -status Success", out sOutput));
+			Assert.Equal(0, RmExch("rcstatus -s " + Host + " -g \"RC Group\" -query", out sOutput));
 			Assert.Contains("010225100000  Status: Success", sOutput);
 		}
 	}

@@ -12,8 +12,8 @@ namespace RmeTests
 	[Collection("RME")]
 	public class ServerCommandTests
 	{
-		const string SG = "-s localhost -g \"First Storage Group\"";
-		static readonly string GroupDir = Rme.Install + "Repository/localhost/First Storage Group/";
+		static readonly string SG = "-s " + Host + " -g \"First Storage Group\"";
+		static readonly string GroupDir = Rme.Install + "Repository/" + Host + "/First Storage Group/";
 		ExchangeRemoteObject remote = Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject");
 
 		/// <summary>A copy made by the worker's create through RMEService; its timestamp.</summary>
@@ -33,10 +33,10 @@ namespace RmeTests
 			Assert.Equal(255, RmExch("display " + SG + " -h nosuch", out sOutput));
 			Assert.Contains("nosuch does not answer a ping.", sOutput);
 			File.Delete(Rme.Profile + "vcdbaExchange.properties");
-			Rme.Run("RmExchReg.exe", "reg -s localhost -g \"Second Storage Group\"");
+			Rme.Run("RmExchReg.exe", "reg -s " + Host + " -g \"Second Storage Group\"");
 			Assert.Equal(255, RmExch("display " + SG, out sOutput));
 			Assert.Contains("The Exchange server is not registered.", sOutput);
-			Rme.Run("RmExchReg.exe", "reg -s localhost -g \"First Storage Group\"");
+			Rme.Run("RmExchReg.exe", "reg -s " + Host + " -g \"First Storage Group\"");
 			Assert.Equal(0, RmExch("display " + SG, out sOutput));
 			Assert.Contains(szTime + "  Available", sOutput);
 		}
@@ -48,7 +48,7 @@ namespace RmeTests
 			Assert.Equal(0, RmExch("remove " + SG + " -t " + szTime, out sOutput));
 			Assert.False(Directory.Exists(GroupDir + szTime));
 			Assert.Equal(256 - 55, RmExch("remove " + SG + " -t " + szTime, out sOutput));
-			Assert.Contains("Check the Exchange server localhost, the storage group First Storage Group and the timestamp " + szTime, sOutput);
+			Assert.Contains("Check the Exchange server " + Host + ", the storage group First Storage Group and the timestamp " + szTime, sOutput);
 			Assert.Equal(255, RmExch("remove " + SG + " -t 12345678901x", out sOutput));
 			Assert.Contains("The timestamp must be 12 characters long.", sOutput);
 		}
@@ -59,15 +59,15 @@ namespace RmeTests
 			string sOutput;
 			try
 			{
-				Assert.Equal(0, RmExch("policy -s localhost -g \"Second Storage Group\" -i 3 -r", out sOutput));
-				Assert.Equal(0, RmExch("policy -s localhost -g \"Second Storage Group\"", out sOutput));
+				Assert.Equal(0, RmExch("policy -s " + Host + " -g \"Second Storage Group\" -i 3 -r", out sOutput));
+				Assert.Equal(0, RmExch("policy -s " + Host + " -g \"Second Storage Group\"", out sOutput));
 				Assert.Contains("at most 3 virtual copies, remove the oldest: True", sOutput);
 				Assert.Equal(0, RmExch("repository -a " + Rme.Home + "rep2", out sOutput));
 				Assert.Contains("Repository location: " + Rme.Home + "rep2/", sOutput);
 			}
 			finally
 			{
-				File.Delete(Rme.Install + "config/localhost/Second Storage Group/Policy.xml");
+				File.Delete(Rme.Install + "config/" + Host + "/Second Storage Group/Policy.xml");
 				RmExch("repository -a " + Rme.Install, out sOutput);
 			}
 			Assert.Equal(255, RmExch("policy " + SG + " -i x", out sOutput));
@@ -111,8 +111,8 @@ namespace RmeTests
 			Assert.Contains("<VCStatus>Available</VCStatus>", File.ReadAllText(GroupDir + szTime + "/First Storage Group.xml"));
 			Assert.Equal(0, RmExch("analyze " + SG, out sOutput));
 			Assert.Contains(szTime + "  Available", sOutput);
-			Assert.Equal(0, RmExch("nbucleanup 1 -s localhost -defer", out sOutput));
-			Assert.Contains("vcdba nbucleanup 1 -s localhost -defer", sOutput);
+			Assert.Equal(0, RmExch("nbucleanup 1 -s " + Host + " -defer", out sOutput));
+			Assert.Contains("vcdba nbucleanup 1 -s " + Host + " -defer", sOutput);
 			Assert.Equal(0, RmExch("postbackup", out sOutput));
 			Assert.Contains("vcdba postbackup", sOutput);
 		}

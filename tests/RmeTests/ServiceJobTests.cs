@@ -93,7 +93,7 @@ namespace RmeTests
 			string szFile = Rme.Install + "Repository/" + SRV + "/HSG/RCHistory.xml";
 			Directory.CreateDirectory(Path.GetDirectoryName(szFile));
 			File.WriteAllText(szFile, "<RMXMLFILE />");
-			notify.UpdateRCStatusHistory("12", SRV, "HSG", "010225100000", "rcg", "Started", "localhost", "EXCMS1");
+			notify.UpdateRCStatusHistory("12", SRV, "HSG", "010225100000", "rcg", "Started", Rme.Host, "EXCMS1");
 			notify.UpdateRCStatusHistory(null, SRV, "HSG", "010225100000", null, "Success", null, null);
 			notify.UpdateRCStatusHistory("13", SRV, "HSG", "020125100000", null, "Failed", null, null);
 			string szStatus = null;

@@ -285,8 +285,7 @@ namespace RMexch {
 							Log.WriteLogOnly(4, "IP Address " + i + ": " + user_ia_ipaddr[i] );
 						}
 
-						// A loopback address (localhost) is this machine too, though its host name does not list it.
-						bool bFound = Array.Exists(user_ia_ipaddr, IPAddress.IsLoopback);
+						bool bFound = false;
 						for ( int i = 0; i < lc_ia_ipaddr.Length; i++ ) {
 							for ( int j = 0; j < user_ia_ipaddr.Length; j++ ) {
 								if ( lc_ia_ipaddr[i].ToString() == user_ia_ipaddr[j].ToString() ) {
