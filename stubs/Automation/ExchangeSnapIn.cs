@@ -1,8 +1,9 @@
 // Stand-in for Exchange's snap-in Microsoft.Exchange.Management.PowerShell.Admin: the six cmdlets
 // EMSAssembly runs, answering from Exchange.xml (the organisation's servers, storage groups and
 // databases; @HOST@ there is read as this machine's name). The data file is copied once from beside
-// this assembly (bin/) to the folder of the registry value InstallPath; mount-database and dismount-database change Mounted there. A name
-// that matches nothing is a non-terminating error: it goes to the pipeline's error reader.
+// this assembly (bin/) to the folder of the registry value InstallPath; mount-database and
+// dismount-database change Mounted there. A name that matches nothing is a non-terminating error:
+// it goes to the pipeline's error reader.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,7 +1,7 @@
 // Stand-in for MSClusterLib, the COM classes of the Windows cluster service, with the members that
 // Utilities.getClusterNodeOwnerName walks. Clusters come from Cluster.xml beside this assembly
-// (@HOST@ there is read as this machine's name); Open
-// of a name that is no cluster's throws a COMException, as on a machine that is not clustered.
+// (@HOST@ there is read as this machine's name); Open of a name that is no cluster's throws a
+// COMException, as on a machine that is not clustered.
 using System;
 using System.Collections;
 using System.IO;

@@ -21,7 +21,8 @@ namespace RmeTests
 		[Fact]
 		public void CreateThenDisplayListsItAFullPolicyRefusesTheNextAndOneThatRemovesTheOldestTakesIt()
 		{
-			string szGroupDir = Rme.Install + "Repository/" + Rme.Host + "/First Storage Group", szDisplay = "display -s " + Rme.Host + " -g \"First Storage Group\" -h " + Rme.Host;
+			string szGroupDir = Rme.Install + "Repository/" + Rme.Host + "/First Storage Group";
+			string szDisplay = "display -s " + Rme.Host + " -g \"First Storage Group\" -h " + Rme.Host;
 			if (Directory.Exists(szGroupDir))
 				Directory.Delete(szGroupDir, true);
 			string szTime = Regex.Match(Create(0, SG), @"Created virtual copy (\d{12})").Groups[1].Value;

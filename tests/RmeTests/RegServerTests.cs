@@ -10,6 +10,8 @@ namespace RmeTests
 	{
 		static readonly string Props = Rme.Profile + "vcdbaExchange.properties";
 		static readonly string Repository = Rme.Install + "Repository/";
+		/// <summary>This machine's name as RmExchReg writes it into the properties and its table.</summary>
+		static readonly string HostUpper = Rme.Host.ToUpper();
 
 		public RegServerTests()
 		{
@@ -41,9 +43,9 @@ namespace RmeTests
 			Assert.Equal(1, Reg("reg -s excms1 -g \"CCR Storage Group\"", out sOutput));
 			Assert.Contains("set to include all storage groups", sOutput);
 			Assert.Equal(new[] {
-				"register.servers.name." + Rme.Host.ToUpper() + "._.FIRST\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.FIRST STORAGE GROUP",
-				"register.servers.name." + Rme.Host.ToUpper() + "._.SECOND\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.SECOND STORAGE GROUP",
-				"register.servers.name." + Rme.Host.ToUpper() + "._.SG3=" + Rme.Host.ToUpper() + "._.SG3",
+				"register.servers.name." + HostUpper + "._.FIRST\\ STORAGE\\ GROUP=" + HostUpper + "._.FIRST STORAGE GROUP",
+				"register.servers.name." + HostUpper + "._.SECOND\\ STORAGE\\ GROUP=" + HostUpper + "._.SECOND STORAGE GROUP",
+				"register.servers.name." + HostUpper + "._.SG3=" + HostUpper + "._.SG3",
 				"register.servers.name.EXCMS1._._=EXCMS1._._" }, File.ReadAllLines(Props));
 		}
 
@@ -54,7 +56,7 @@ namespace RmeTests
 			Reg("reg -s " + Rme.Host + " -g \"First Storage Group\"");
 			Reg("reg -s EXCMS1 -g *");
 			Assert.Equal(0, Reg("display", out sOutput));
-			Assert.Matches(Rme.Host.ToUpper() + @" +FIRST STORAGE GROUP\s+EXCMS1 +<All Storage Groups>\s+=+\s+Total registered entries: 2", sOutput);
+			Assert.Matches(HostUpper + @" +FIRST STORAGE GROUP\s+EXCMS1 +<All Storage Groups>\s+=+\s+Total registered entries: 2", sOutput);
 			Assert.Equal(0, Reg("display -s excms1", out sOutput));
 			Assert.Matches(@"excms1 +<All Storage Groups>\s+=+\s+Total registered entries: 1", sOutput);
 			Reg("display -s localhost2", out sOutput);
@@ -67,7 +69,7 @@ namespace RmeTests
 			string sOutput;
 			Reg("reg -s " + Rme.Host + " -g *");
 			Assert.Equal(0, Reg("unreg -s " + Rme.Host + " -g \"first storage group\""));
-			Assert.Equal(new[] { "register.servers.name." + Rme.Host.ToUpper() + "._.SECOND\\ STORAGE\\ GROUP=" + Rme.Host.ToUpper() + "._.SECOND STORAGE GROUP" }, File.ReadAllLines(Props));
+			Assert.Equal(new[] { "register.servers.name." + HostUpper + "._.SECOND\\ STORAGE\\ GROUP=" + HostUpper + "._.SECOND STORAGE GROUP" }, File.ReadAllLines(Props));
 			Assert.Equal(0, Reg("unreg -s " + Rme.Host + " -g \"Second Storage Group\""));
 			Assert.Empty(File.ReadAllLines(Props));
 			Assert.Equal(1, Reg("unreg -s " + Rme.Host + " -g \"Second Storage Group\"", out sOutput));
@@ -99,7 +101,7 @@ namespace RmeTests
 				Environment.SetEnvironmentVariable("RME_LDAP_PORT", DirectoryFixture.Port);
 			}
 			Assert.Contains("Failed to query storage group information.", sOutput);
-			Assert.Equal(new[] { "register.servers.name." + Rme.Host.ToUpper() + "._._=" + Rme.Host.ToUpper() + "._._" }, File.ReadAllLines(Props));
+			Assert.Equal(new[] { "register.servers.name." + HostUpper + "._._=" + HostUpper + "._._" }, File.ReadAllLines(Props));
 		}
 
 		[Fact]
