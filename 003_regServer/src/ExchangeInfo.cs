@@ -122,7 +122,7 @@ namespace regServer
 			XmlElement ndTempSG2;
 			// A storage group is found by its value attribute, so a second call with the same name
 			// reuses that element and adds no duplicate.
-			ndTempSG2 = (XmlElement) ndStorageGroup.SelectSingleNode("ENTITY[@value='" + sStorageGroup + "']");
+			ndTempSG2 = (XmlElement) ndStorageGroup.SelectSingleNode("ENTITY[@value=" + XPathLiteral(sStorageGroup) + "]");
 			
 			if ( ndTempSG2 != null)
 			{
@@ -174,7 +174,7 @@ namespace regServer
 
                 // Stores are matched by name inside the MailBoxStores container. The same store
                 // name in another group or type gets its own element.
-                ndCheck = (XmlElement)ndStorageGroup.SelectSingleNode("ENTITY[@value='" + sDBStoreName + "']");
+                ndCheck = (XmlElement)ndStorageGroup.SelectSingleNode("ENTITY[@value=" + XPathLiteral(sDBStoreName) + "]");
                 if (ndCheck != null)
                 {
                     ndStorageGroup = ndCheck;
@@ -201,7 +201,7 @@ namespace regServer
                     ndStorageGroup = (XmlElement)ndStorageGroup.AppendChild(ndCheck);
                 }
 
-                ndCheck = (XmlElement)ndStorageGroup.SelectSingleNode("ENTITY[@value='" + sDBStoreName + "']");
+                ndCheck = (XmlElement)ndStorageGroup.SelectSingleNode("ENTITY[@value=" + XPathLiteral(sDBStoreName) + "]");
                 if (ndCheck != null)
                 {
                     ndStorageGroup = ndCheck;
@@ -260,6 +260,15 @@ namespace regServer
 				}
 			}
 			return sb.ToString();
+		}
+
+		//-------------------------------------------
+		//	-----	Quote a name for an XPath, with concat() where it holds an apostrophe
+		//-------------------------------------------
+		private static string XPathLiteral(string sValue)
+		{
+			if (sValue == null || sValue.IndexOf('\'') < 0) return "'" + sValue + "'";
+			return "concat('" + sValue.Replace("'", "',\"'\",'") + "')";
 		}
 
 		//-------------------------------------------

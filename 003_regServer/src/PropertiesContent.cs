@@ -189,10 +189,9 @@ namespace regServer
         }
 
         /// <summary>
-        /// Rewrites the file through a .tmp copy, dropping every line whose upper-cased text
-        /// contains "SERVER._.GROUP". An empty group name therefore drops all of that server's
-        /// entries, and the substring match also drops other servers whose names end with the given
-        /// one. Every error is swallowed.
+        /// Rewrites the file through a .tmp copy, dropping every line whose value after the last
+        /// '=' is "SERVER._.GROUP", upper-cased. An empty group name drops every value that starts
+        /// with "SERVER._.", i.e. all of that server's entries. Every error is swallowed.
         /// </summary>
         public void DeleteProperties(String szExchName, String szSGName)
         {
@@ -215,7 +214,9 @@ namespace regServer
                 String sRemoveFilter = szExchName.ToUpper() + "._." + szSGName.ToUpper();
                 while ((sLine = reader.ReadLine()) != null)
                 {
-                    if (!sLine.ToUpper().Contains(sRemoveFilter))
+                    // The value after the last '=' is SERVER._.GROUP, as ReadProperties reads it.
+                    String sEntry = sLine.Substring(sLine.LastIndexOf("=") + 1).ToUpper();
+                    if (szSGName.Length > 0 ? sEntry.CompareTo(sRemoveFilter) != 0 : !sEntry.StartsWith(sRemoveFilter))
                     {
                         writer.WriteLine(sLine);
                     }
@@ -237,8 +238,7 @@ namespace regServer
 
         /// <summary>
         /// Adds one SERVER._.GROUP line, first removing any line that already contains it so the
-        /// entry is never duplicated. It always returns true, even when writing failed and the
-        /// exception was swallowed.
+        /// entry is never duplicated. It returns false when reading or writing the file failed.
         /// </summary>
         public bool AddProperties(String szExchangeServer, String szStorageGroup)
         {
@@ -298,6 +298,7 @@ namespace regServer
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }

@@ -62,7 +62,11 @@ namespace regServer
                 {
                     // "*" is stored as the "_" marker, which the display and IsIncludeAll treat as
                     // all groups.
-                    vcdbaConfFile.AddProperties(szExchangeServer, "_");
+                    if (!vcdbaConfFile.AddProperties(szExchangeServer, "_"))
+                    {
+                        System.Console.WriteLine("Failed to register new entry");
+                        System.Environment.Exit(1);
+                    }
                 }
                 else
                 {
@@ -71,7 +75,11 @@ namespace regServer
                     Array aryStorageGroups = szStorageGroup.Split(':');
                     for (int i = 0; i < aryStorageGroups.Length; i++)
                     {
-                        vcdbaConfFile.AddProperties(szExchangeServer, aryStorageGroups.GetValue(i).ToString());
+                        if (!vcdbaConfFile.AddProperties(szExchangeServer, aryStorageGroups.GetValue(i).ToString()))
+                        {
+                            System.Console.WriteLine("Failed to register new entry");
+                            System.Environment.Exit(1);
+                        }
                     }
                 }
             }

@@ -87,6 +87,17 @@ namespace RmeTests
 		}
 
 		[Fact]
+		public void UnregRemovesOnlyThatGroupOfThatServer()
+		{
+			Reg("reg -s " + Rme.Host + " -g SG1:SG10");
+			Reg("reg -s X" + Rme.Host + " -g SG1");
+			Assert.Equal(0, Reg("unreg -s " + Rme.Host + " -g SG1"));
+			Assert.Equal(new[] {
+				"register.servers.name." + HostUpper + "._.SG10=" + HostUpper + "._.SG10",
+				"register.servers.name.X" + HostUpper + "._.SG1=X" + HostUpper + "._.SG1" }, File.ReadAllLines(Props));
+		}
+
+		[Fact]
 		public void UnregOfOneOfAllGroupsLeavesTheFileWhenTheDirectoryIsDown()
 		{
 			string sOutput;
