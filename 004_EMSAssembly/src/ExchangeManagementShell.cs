@@ -45,14 +45,14 @@ namespace EMSAssembly
             try
             {
 
-            	// Every method builds and opens its own runspace with the Exchange admin snap-in.
-            	// Nothing here closes the runspace. A snap-in load error comes back in
+            	// Every method builds and opens its own runspace with the Exchange admin snap-in,
+            	// disposed when the method leaves its block. A snap-in load error comes back in
             	// snapInException, which is never checked, so a missing snap-in only shows up when
             	// the cmdlet fails to resolve.
             	RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             	PSSnapInException snapInException = null;
             	rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            	Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            	using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             	runspace.Open();
             	Pipeline pipeline = runspace.CreatePipeline();
 
@@ -65,9 +65,7 @@ namespace EMSAssembly
             	pipeline.Commands.Add(getStorageGroup);
             	Collection<PSObject> results = pipeline.Invoke();
             	// The array is sized from the result count and filled by position, so its order
-            	// follows the cmdlet output. If an exception is thrown, the field keeps its
-            	// previous contents and is returned as it stands, which may be the result of an
-            	// earlier call or null.
+            	// follows the cmdlet output. If an exception is thrown, null is returned.
             	stStorageGroups = new structStorageGroup[results.Count];
 
 				Log.Write(5, "EMS::count is " + results.Count);
@@ -88,6 +86,7 @@ namespace EMSAssembly
 			}
 			catch( Exception e ) {
 				Log.Write(1, "EMS::Error in GetStorageGroupDetails: " + e.ToString());
+				stStorageGroups = null;
 			}
 
 			Log.Write(2, "EMS::Exit GetStorageGroupDetails");
@@ -107,7 +106,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -116,9 +115,7 @@ namespace EMSAssembly
             getStorageGroups.Parameters.Add(p1);
             pipeline.Commands.Add(getStorageGroups);
             Collection<PSObject> results = pipeline.Invoke();
-            // Same contract as GetStorageGroupDetails: on any exception the previous contents of
-            // the shared field are returned, and entries filled before the failure stay in the
-            // array.
+            // Same contract as GetStorageGroupDetails: on any exception null is returned.
             stStorageGroups = new structStorageGroup[results.Count];
 
 			int i=0;
@@ -152,6 +149,7 @@ namespace EMSAssembly
 			catch( Exception e) 
 			{
 				Log.Write(1, "EMS::Error in GetStorageGroups - " + e.ToString());
+				stStorageGroups = null;
 			}
 			Log.Write(2, "EMS::Exit GetStorageGroups");
             return stStorageGroups;
@@ -168,7 +166,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -240,7 +238,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -307,15 +305,13 @@ namespace EMSAssembly
 			RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command mountDB = new Command("mount-database");
-            // Only the store name is passed as the identity, while DismountDatabase builds
-            // server\group\store. The server and group arguments here are used only in the log
-            // text.
-            CommandParameter p1 = new CommandParameter( "-identity", bstrMailboxStore );
+            // The identity is server\group\store, as in DismountDatabase.
+            CommandParameter p1 = new CommandParameter( "-identity", bstrExchangeServer + @"\" + bstrStorageGroup + @"\" + bstrMailboxStore );
 			mountDB.Parameters.Add(p1);
             
             pipeline.Commands.Add(mountDB);
@@ -352,7 +348,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -367,11 +363,18 @@ namespace EMSAssembly
             
             pipeline.Commands.Add(dismountDB);
             pipeline.Invoke();
+
+			PipelineReader<Object> errorReader = pipeline.Error;
+			int nErrors = errorReader.Count;
+
+            foreach(Object error in errorReader.ReadToEnd()) 
+			{
+                Log.Write(1, "Could not dismount database " + bstrExchangeServer + " due to error " + error.ToString());
+            }
 	
 			Log.Write(2, "EMS::Exit GetMailboxDatabases" );
-            // Always zero. Errors written to the error stream are not checked, so only a thrown
-            // exception signals failure to the caller.
-            return 0;
+            // As in MountDatabase: zero, or the number of errors written to the error stream.
+            return nErrors;
 
         }	
 
@@ -410,7 +413,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -444,7 +447,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 
@@ -496,7 +499,7 @@ namespace EMSAssembly
             RunspaceConfiguration rsconfig = RunspaceConfiguration.Create();
             PSSnapInException snapInException = null;
             rsconfig.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out snapInException);
-            Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
+            using Runspace runspace = RunspaceFactory.CreateRunspace(rsconfig);
             runspace.Open();
             Pipeline pipeline = runspace.CreatePipeline();
 

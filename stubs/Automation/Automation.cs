@@ -96,7 +96,7 @@ namespace System.Management.Automation.Runspaces
 		}
 	}
 
-	public class Runspace
+	public class Runspace : IDisposable
 	{
 		internal RunspaceConfiguration rsConfig;
 
@@ -112,6 +112,10 @@ namespace System.Management.Automation.Runspaces
 		public Pipeline CreatePipeline()
 		{
 			return new Pipeline(this);
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 

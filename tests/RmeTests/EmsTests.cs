@@ -29,6 +29,15 @@ namespace RmeTests
 		}
 
 		[Fact]
+		public void StorageGroupsAreNullWhenAPropertyCannotBeRead()
+		{
+			Assert.Equal(2, ems.GetStorageGroups(Rme.Host).Length);
+			File.WriteAllText(Rme.Install + "Exchange.xml", File.ReadAllText(Rme.Bin + "Exchange.xml").Replace(" LogFilePrefix=\"E02\"", ""));
+			Assert.Null(ems.GetStorageGroupDetails("EXCMS1", "CCR Storage Group"));
+			Assert.Null(ems.GetStorageGroups("EXCMS1"));
+		}
+
+		[Fact]
 		public void DatabasesHaveTheirFilesStateAndLocalCopy()
 		{
 			structMailboxDatabase db = ems.GetMailboxDatabases(Rme.Host, "Second Storage Group")[0];
@@ -48,8 +57,18 @@ namespace RmeTests
 			Assert.Equal(0, ems.MountDatabase("EXCMS1", "CCR Storage Group", "CCR Mailbox Database"));
 			Assert.Equal("true", ems.GetMailboxDatabases("EXCMS1", "CCR Storage Group")[0].status);
 			Assert.Equal(1, ems.MountDatabase(Rme.Host, "First Storage Group", "No Such Database"));
+			Assert.Equal(1, ems.DismountDatabase(Rme.Host, "First Storage Group", "No Such Database"));
 			string szLog = string.Join("\n", Array.ConvertAll(Directory.GetFiles(Rme.Install + "log", "EMS_*.log"), File.ReadAllText));
-			Assert.Contains("Could not mount database " + Rme.Host + " due to error The database \"No Such Database\" was not found.", szLog);
+			Assert.Contains("Could not mount database " + Rme.Host + " due to error The database \"" + Rme.Host + @"\First Storage Group\No Such Database"" was not found.", szLog);
+		}
+
+		[Fact]
+		public void MountTakesTheDatabaseOfItsServerAndGroupWhenAnotherHasItsName()
+		{
+			File.WriteAllText(Rme.Install + "Exchange.xml", File.ReadAllText(Rme.Bin + "Exchange.xml").Replace("CCR Mailbox Database", "Mailbox Database"));
+			Assert.Equal(0, ems.DismountDatabase("EXCMS1", "CCR Storage Group", "Mailbox Database"));
+			Assert.Equal(0, ems.MountDatabase("EXCMS1", "CCR Storage Group", "Mailbox Database"));
+			Assert.Equal("true", ems.GetMailboxDatabases("EXCMS1", "CCR Storage Group")[0].status);
 		}
 
 		[Fact]

@@ -328,6 +328,11 @@ namespace RMexch {
 				// Check if the storage group specified is replicated
 				EMSAssembly.ExchangeManagementShell ehEmsShell = new EMSAssembly.ExchangeManagementShell();
 				EMSAssembly.structStorageGroup[] sgAll = ehEmsShell.GetStorageGroupDetails(szServerName, szStorageGroup);
+				// A failed query returns null: the storage group cannot be checked.
+				if (sgAll == null) {
+					Log.Write(1, VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, new string[] { szStorageGroup });
+					return null;
+				}
 				foreach (EMSAssembly.structStorageGroup sgOne in sgAll) {
 					// Every storage group that is returned must be marked "Clustered"; a single
 					// exception returns null. An empty result array passes this check.
