@@ -423,6 +423,7 @@ namespace vcdbaPSlib
 			vcdba.StartInfo.RedirectStandardError = true;
 			vcdba.EnableRaisingEvents = true;
 			vcdba.Start();
+			vcdba.BeginErrorReadLine();
 			vcdbaprocessid = vcdba.Id;
 			starttime = vcdba.StartTime;
 			startinfo = vcdba.StartInfo;
@@ -461,17 +462,20 @@ namespace vcdbaPSlib
 				}
 				vcdba.StandardOutput.BaseStream.BeginRead(BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), null);
 			}
+			else
+				bCallBackComplete = true;
 		}
 
 		public string GetOnelineCLIProcessOutput()
 		{
 			result = "";
+			bCallBackComplete = false;
 
 			vcdba.StandardOutput.BaseStream.BeginRead(BufferRead, 0, BUFFER_SIZE, new AsyncCallback(ReadCallBack), null);
 
 			while (true) 
 			{
-				if (result.Contains( "Waiting for process signal.....") ) 
+				if (result.Contains( "Waiting for process signal.....") || bCallBackComplete) 
 				{ 
 					return result; 
 				}
@@ -493,7 +497,7 @@ namespace vcdbaPSlib
 
 		public string getresult()
 		{
-			Log.Write(1,"Request for result."+result.ToString());
+			Log.Write(1,"Request for result."+result);
 			return result;
 		}
 
@@ -723,6 +727,7 @@ namespace vcdbaPSlib
 				{
 					if (nPSInServSerial == Convert.ToInt32(sTemp, 10)) 
 					{
+						HWPRVKey.Close();
 						return 1;
 					}
 				}
@@ -740,10 +745,10 @@ namespace vcdbaPSlib
 		{	
 			Log.WriteLogOnly (3, "SyncDeleteOldVCs " + szServerName + "//" + szStorageGroup + "//" + szTimestamp);
 
-			int nMainInServSerial = GetInServSerial(szServerName, szStorageGroup, szTimestamp);
-
 			try
 			{
+				int nMainInServSerial = GetInServSerial(szServerName, szStorageGroup, szTimestamp);
+
 				string sGroupPath = szRemoteRepLoc + szServerName + "\\" + szStorageGroup;
 				if (!IsInsideRepository(sGroupPath))
 				{
@@ -816,6 +821,7 @@ namespace vcdbaPSlib
 				XmlDocument xmlPolicy = new XmlDocument();
 				RegistryKey key = Registry.LocalMachine.OpenSubKey(cszRM_KEY);
 				string szRepPath = (string) key.GetValue("RepPath");
+				key.Close();
 				xmlPolicy.Load(szRepPath + "config\\" + szServer + "\\" + szStorageGroup + "\\Policy.xml");
 				XmlNode xmlMaxVC = xmlPolicy.SelectSingleNode("//CVcdbaPolicyData/iMaxVC");
 				if (xmlMaxVC == null) {nVal=10;}

@@ -81,7 +81,10 @@ namespace vcdbaPSlib
 				p.StartInfo = start;
 				p.Start();
 
+				p.BeginErrorReadLine();
 				p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				p.Close();
 				Log.Write(3, "Exit CreateCLIProcess");
             }
 			catch (Exception e)
@@ -176,7 +179,7 @@ namespace vcdbaPSlib
             }
 
             //Create elements for ->StorageGroup
-            XmlElement pEntity = (XmlElement)pRoot.SelectSingleNode("ENTITY[@value='" + sStorageGroup + "']");
+            XmlElement pEntity = (XmlElement)pRoot.SelectSingleNode("ENTITY[@value=" + XPathLiteral(sStorageGroup) + "]");
 
             if (pEntity != null)
                 pRoot = pEntity;
@@ -200,7 +203,7 @@ namespace vcdbaPSlib
             }
 
             //Create elements for ->Snapshot
-            pEntity = (XmlElement)pRoot.SelectSingleNode("ENTITY[@value='" + sTimestamp + "']");
+            pEntity = (XmlElement)pRoot.SelectSingleNode("ENTITY[@value=" + XPathLiteral(sTimestamp) + "]");
 
             if (pEntity != null)
                 pRoot = pEntity;
@@ -300,7 +303,7 @@ namespace vcdbaPSlib
             {
                 XMLFile.Load(strHistoryFileName);
 
-                string strQueryPara = "//RMXMLFILE/ROOT/SERVER/ENTITY[@type='StorageGroups']/ENTITY[@value='" + sStorageGroup + "']/ENTITY[@type='Snapshots']/ENTITY[@value='" + sTimestamp + "']/Status";
+                string strQueryPara = "//RMXMLFILE/ROOT/SERVER/ENTITY[@type='StorageGroups']/ENTITY[@value=" + XPathLiteral(sStorageGroup) + "]/ENTITY[@type='Snapshots']/ENTITY[@value=" + XPathLiteral(sTimestamp) + "]/Status";
                 pRoot = (XmlElement)XMLFile.SelectSingleNode(strQueryPara);
                 if (pRoot != null)
                 {
@@ -310,6 +313,13 @@ namespace vcdbaPSlib
             }
 
             return bResult;
+        }
+
+        // A value as an XPath string literal, in the quote it does not hold.
+        private static string XPathLiteral(string sValue)
+        {
+            string sQuote = sValue.Contains("'") ? "\"" : "'";
+            return sQuote + sValue + sQuote;
         }
 
         // Create an element holding a single text value.

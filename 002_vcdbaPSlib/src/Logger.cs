@@ -144,8 +144,8 @@ namespace vcdbaPSlib
 			if (logLevel > iCurrentLogLevel)
 				return true;
 
-			if (szFinalLogName == null)
-				Init();
+			if (szFinalLogName == null && !Init())
+				return false;
 
 			if(File.Exists(szFinalLogName) )
 			{
@@ -257,8 +257,8 @@ namespace vcdbaPSlib
 			if (logLevel > iCurrentLogLevel)
 				return true;
 
-			if (szFinalLogName == null)
-				Init();
+			if (szFinalLogName == null && !Init())
+				return false;
 
 			if(File.Exists(szFinalLogName) )
 			{
@@ -339,10 +339,9 @@ namespace vcdbaPSlib
 							string sTmpIndex = fileList[i].Name.Substring(
 								szLogNameBase.Length+1,
 								iPos-(szLogNameBase.Length+1));
-							// A name that fails to parse throws and the outer catch ends the
-							// sweep, so files after it in the listing are not checked.
-							int iTmpResults = int.Parse(sTmpIndex);
-							if (iTmpResults < iRemoveLogIndex)
+							// A name whose index part is no number is skipped.
+							int iTmpResults;
+							if (int.TryParse(sTmpIndex, out iTmpResults) && iTmpResults < iRemoveLogIndex)
 							{
 								File.Delete (fileList[i].FullName);
 							}

@@ -8,7 +8,7 @@ namespace vcdbaPSlib
 	/// </summary>
 	public class XMLSync
 	{
-		XmlDocument[] XMLDocs;
+		XmlDocument[] XMLDocs = new XmlDocument[0];
 		public XmlDocument XMLDoc;
 
 		public bool GetXML(string file)
@@ -17,8 +17,7 @@ namespace vcdbaPSlib
 		}
 		public bool ClearXML()
 		{
-			// XMLDocs is never assigned here, so this line throws NullReferenceException unless
-			// the array was set elsewhere.
+			// XMLDocs starts empty, so a new instance has nothing to clear.
 			int max = XMLDocs.Length;
 			for (int i=0; i < max; i++)
 			{

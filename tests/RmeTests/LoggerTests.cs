@@ -65,6 +65,9 @@ namespace RmeTests
 				Assert.True(Log.Write(2, new string('x', 100)));
 				Assert.True(Log.Write(2, "moved on"));
 				Assert.Contains(" : moved on\n", File.ReadAllText(szLogDir + "LoggerRules_6.log"));
+				Assert.True(Log.WriteLogOnly(2, new string('y', 100)));
+				Assert.True(Log.WriteLogOnly(2, "log only"));
+				Assert.EndsWith(" - 0 : log only\n", File.ReadAllText(szLogDir + "LoggerRules_7.log"));
 				string szLog = File.ReadAllText(szLogDir + "LoggerRules_5.log");
 				Assert.Contains(" : at the trace level\n", szLog);
 				Assert.DoesNotContain("above the trace level", szLog);

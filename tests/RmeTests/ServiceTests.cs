@@ -59,6 +59,12 @@ namespace RmeTests
 			remote.RemoveDirectory(remote.GetRemoteRepLoc() + "FILESRV");
 			Assert.False(Directory.Exists(Rme.Install + "Repository/FILESRV"));
 		}
+
+		[Fact]
+		public void NewXMLSyncHasNothingToClear()
+		{
+			Assert.True(new XMLSync().ClearXML());
+		}
 	}
 
 	public class ServiceStopTests

@@ -45,6 +45,9 @@ namespace RmeTests
 			Assert.True(remote.CleanRepository(Rme.Host, "SG W", szTime));
 
 			Assert.Equal(-2, remote.StartCreate("1 create -g \"SG W\""));
+			System.Threading.Tasks.Task<string> tOut = System.Threading.Tasks.Task.Run(() => remote.GetOnelineCLIProcessOutput());
+			Assert.True(tOut.Wait(10000));
+			Assert.EndsWith("create needs -s and -g.\n", tOut.Result);
 			remote.GetResultsCLIProcess();
 			Assert.Equal(1, remote.getexit());
 		}
