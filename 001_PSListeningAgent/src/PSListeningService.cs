@@ -50,6 +50,7 @@ namespace PSListeningAgent
 		private static ManualResetEvent pause = new ManualResetEvent(false);
 		private static ManualResetEvent stop = new ManualResetEvent(false);
 		private Thread workerThread;
+		private TcpServerChannel channel = null;
 		public static Logger Log = null;
 
 		[DllImport("ADVAPI32.DLL", EntryPoint="SetServiceStatus")]
@@ -101,6 +102,7 @@ namespace PSListeningAgent
 			{
 				// Create the work thread now
 				this.workerThread = new Thread(new ThreadStart(this.ServiceWorkerMethod));
+				stop.Reset();	// a restarted worker must not see the last stop
 				// start it
 				this.workerThread.Start();
 
@@ -150,6 +152,8 @@ namespace PSListeningAgent
 			if(this.workerThread != null && this.workerThread.IsAlive && (this.workerThread.ThreadState & (ThreadState.SuspendRequested | ThreadState.Suspended)) == 0)
 			{
 				pause.Reset();	// signal the worker thread to pause
+				this.channel.StopListening(null);	// take no calls while paused
+				myServiceStatus.currentState = (int)State.SERVICE_PAUSED;
 				Thread.Sleep(5000);
 			}
 		}
@@ -157,9 +161,10 @@ namespace PSListeningAgent
 		// Called when the service is resumed.
 		protected override void OnContinue()
 		{
-			if(this.workerThread != null && (this.workerThread.ThreadState & (ThreadState.SuspendRequested | ThreadState.Suspended)) != 0)
+			if(this.workerThread != null && myServiceStatus.currentState == (int)State.SERVICE_PAUSED)
 			{
-				pause.Set();	// signal the worker thread to continue
+				this.channel.StartListening(null);	// take calls again
+				myServiceStatus.currentState = (int)State.SERVICE_RUNNING;
 			}
 		}
 
@@ -196,7 +201,7 @@ namespace PSListeningAgent
 		// Our worker thread runs in this method
 		public void ServiceWorkerMethod()
 		{
-			TcpServerChannel channel = null;
+			channel = null;
 
 			// Default is Errors.None. We overwrite it to Errors.off
 	    		RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.Off;

@@ -46,18 +46,19 @@ public class BackupRepository
     /// Marshals a managed string
     /// to an unmanaged block of memory
     /// </summary>
-    public static unsafe void MarshalString(String s, UInt16 *os)  
+    public static unsafe void MarshalString(String s, UInt16 **os)  
     {     
-        IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAuto(s);
+        IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(s);
         UInt16 * source = (UInt16*)ip.ToPointer();
         UInt32 size = (UInt32) s.Length;
         // Byte size of the copy, counting the terminator: 5 chars gives (5+1)<<1 = 12 bytes.
         size = (size >= int.MaxValue ? UInt32.MaxValue : (size + 1) << 1);
         UInt16 * current = source;
         UInt16 * dest = (UInt16*)System.Runtime.InteropServices.Marshal.AllocHGlobal(new IntPtr((long)size)).ToPointer();
+        *os = dest;
         short buffer;
 
-        // Copies 16-bit units up to and including the zero terminator that StringToHGlobalAuto
+        // Copies 16-bit units up to and including the zero terminator that StringToHGlobalUni
         // appends.
         do
         {
@@ -66,8 +67,7 @@ public class BackupRepository
             current++;
             dest++;
         }while (buffer != 0);
-        // Frees only the temporary source block; the block at dest is not freed here and is not
-        // written to os.
+        // Frees only the temporary source block; the copy at *os is the caller's to free.
         IntPtr ptrStr = new IntPtr(source);
         System.Runtime.InteropServices.Marshal.FreeHGlobal( ptrStr );
     }

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
 using vcdbaPSlib;
 using Xunit;
 
@@ -78,6 +80,30 @@ namespace RmeTests
 			Assert.Contains("signaling stop...", szLog);
 			Assert.Contains("Stop event signaled", szLog);
 			Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Rme.Port));
+		}
+
+		[Fact]
+		public void SigusrOnePausesAndSigusrTwoContinuesServing()
+		{
+			// Waits up to 15 seconds for the port to take connections (true) or refuse them (false).
+			Func<bool, bool> waitListening = bWanted =>
+			{
+				for (int i = 0; i < 150; i++, Thread.Sleep(100))
+				{
+					try { new TcpClient("127.0.0.1", Rme.Port).Close(); if (bWanted) return true; }
+					catch (SocketException) { if (!bWanted) return true; }
+				}
+				return false;
+			};
+			using (ServiceFixture service = new ServiceFixture())
+			{
+				Process.Start("kill", "-USR1 " + service.Service.Id).WaitForExit();
+				Assert.True(waitListening(false));
+				Thread.Sleep(7000);	// OnPause holds mono-service 5 seconds, and a signal sent meanwhile is not seen
+				Process.Start("kill", "-USR2 " + service.Service.Id).WaitForExit();
+				Assert.True(waitListening(true));
+				Assert.True(Rme.Remote<ExchangeRemoteObject>("ExchangeRemoteObject").TestConnection());
+			}
 		}
 	}
 }
