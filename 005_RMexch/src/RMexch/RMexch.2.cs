@@ -494,9 +494,10 @@ namespace RMexch
                         p.StartInfo.FileName = @"RMExchCreateSiteSnaps.bat";
                         p.StartInfo.Arguments = cmdArgs;
                         // Output redirection requires UseShellExecute to be false. The batch file
-                        // is then resolved against the working directory and the search path.
+                        // is then resolved against the working directory and the search path. Its
+                        // standard error is left on this console, as nothing here reads it.
                         p.StartInfo.UseShellExecute = false;
-                        p.StartInfo.RedirectStandardError = true;
+                        p.StartInfo.RedirectStandardError = false;
                         p.StartInfo.RedirectStandardOutput = true;
 
                         if (!p.Start())
@@ -510,6 +511,11 @@ namespace RMexch
                         Console.Write(p.StandardOutput.ReadToEnd());
 
                         p.WaitForExit();
+                        if (p.ExitCode != 0)
+                        {
+                            Log.Write(1, 0xC3010C03);
+                            return -1;
+                        }
                     }
                     catch (Exception e)
                     {
@@ -797,7 +803,7 @@ namespace RMexch
             {
 
                 /* arg[0] is the command. Use the arg[1] value as the backup flag */
-                string pszBackupFlag = args[1];
+                string pszBackupFlag = (args.Length > 1) ? args[1] : null;
                 string pszBackupServer = "";
                 if (hasCommandLineArgNonDashParam(args, "-s"))
                     pszBackupServer = getCommandLineArg(args, "-s");
@@ -1229,14 +1235,15 @@ namespace RMexch
                 if (myServerNotify.GenerateRMReport(ref pszReportFilename, ref pszRvReportFilename) == true)
                 {
                     // CreateNew refuses to replace an existing file with the same name in the
-                    // output directory.
-                    FileStream binaryFile = new FileStream(szReportDir + pszRvReportFilename, FileMode.CreateNew);
-                    BinaryWriter binWriter = new BinaryWriter(binaryFile);
+                    // output directory; that refusal is reported like a failed write.
+                    FileStream binaryFile = null;
                     try
                     {
+                        binaryFile = new FileStream(szReportDir + pszRvReportFilename, FileMode.CreateNew);
+                        BinaryWriter binWriter = new BinaryWriter(binaryFile);
                         // The report content is fetched from the remote side using the name that
                         // GenerateRMReport returned. The remote file handle is closed on both
-                        // paths.
+                        // paths once the local file is open.
                         binWriter.Write(myServerNotify.getBinaryFileContent(pszReportFilename));
                     }
                     catch (Exception excep)
@@ -1244,8 +1251,11 @@ namespace RMexch
                         WriteToEventLog(EventLogEntryType.Error, 0xC301151F);
                         Log.WriteLogOnly(1, "binWriter.Write exception: " + excep.ToString());
                         Log.Write( 1, 0xC301151F );
-                        myServerNotify.closeBinaryFileHandle();
-                        binaryFile.Close();
+                        if (binaryFile != null)
+                        {
+                            myServerNotify.closeBinaryFileHandle();
+                            binaryFile.Close();
+                        }
                         return -1;
                     }
                     myServerNotify.closeBinaryFileHandle();
@@ -1378,6 +1388,7 @@ namespace RMexch
 
                         if (ServerNum < 0)
                         {
+                            myServer.UnLock();
                             return ServerNum;
                         }
                         // When matchingInServAccess returns 0 with a policy name, the create
@@ -1385,6 +1396,7 @@ namespace RMexch
                         if (matchingInServAccess(DestinationGroupsCount, strPolicy) == 0)
                         {
                             Log.Write( 1, 0x83010BFD, new string[] { DestinationGroupsCount.ToString() } );
+                            myServer.UnLock();
                             return -1;
 
                         }
@@ -1521,6 +1533,7 @@ namespace RMexch
 
                         if ((PolicyCheck(szServerName, szUidarg, DestinationGroupsCount, bRCValid, ref myServerBackupObject, ref myServerRC) == false))
                         {
+                            myServer.UnLock();
                             return -1;
                         }
 
@@ -1606,6 +1619,7 @@ namespace RMexch
                             serialID = GetInServSerial(szServerName, szUidarg, pszServerName);
                             if (serialID < 0)
                             {
+                                myServer.UnLock();
                                 return -1;
                             }
                         }
@@ -1617,6 +1631,7 @@ namespace RMexch
 
                         if (ServerSN < 0)
                         {
+                            myServer.UnLock();
                             return ServerSN;
                         }
 
@@ -1675,6 +1690,7 @@ namespace RMexch
 
                             if ((PolicyCheck(szServerName, szUidarg, serialID, false, ref myServerBackupObject, ref myServerRC) == false))
                             {
+                                myServer.UnLock();
                                 return -1;
                             }
 
@@ -1851,6 +1867,7 @@ namespace RMexch
                     
                     if (nInServSerial < 0)
                     {
+                        myServer.UnLock();
                         return -1;
                     }
                     else
@@ -1862,6 +1879,7 @@ namespace RMexch
                             if ((myServer.matchingInServAccess(nInServSerial) != 1))
                             {
                                 Log.Write( 1, 0xC3010C00, new string[] { nInServSerial.ToString() } );
+                                myServer.UnLock();
                                 return -1;
                             }
                         }
@@ -1948,6 +1966,7 @@ namespace RMexch
                         {
                             Log.Write( 4, 0xC3010BBB, new string[] { PolicyName } );
                             Log.Write( 4, 0xC3010BBA );
+                            myServer.UnLock();
                             return -3;
                         }
                     }
@@ -1996,11 +2015,15 @@ namespace RMexch
 
                     if (ServerSN < 0)
                     {
+                        myServer.UnLock();
                         return ServerSN;
                     }
 
                     if (CheckRemoveParameters(args) == false)
+                    {
+                        myServer.UnLock();
                         return -1;
+                    }
 
                     szRemoteObjectPath = "tcp://" + strPolicy + ":" + szPortnumber + "/ExchangeBackupServerObject";
 

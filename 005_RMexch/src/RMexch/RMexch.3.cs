@@ -88,7 +88,7 @@ namespace RMexch
                 }
             }
 
-            // The key is closed only on a match; on the not-found path it is left open.
+            SWkey.Close();
             return 0;
         }
 
@@ -490,9 +490,9 @@ namespace RMexch
                 rcStatusXML.DocumentElement.AppendChild(elemRoot1);
             }
 
-            // The storage group name is pasted straight into the XPath literal, so a name
-            // containing a single quote makes SelectSingleNode throw here.
-            if ((elemParentElem = (XmlElement)elemInfo.SelectSingleNode("ENTITY[@value='" + sStorageGroup + "']")) != null)
+            // The storage group name is quoted with a quote character that it does not contain.
+            string szQuote = (sStorageGroup.IndexOf('\'') < 0) ? "'" : "\"";
+            if ((elemParentElem = (XmlElement)elemInfo.SelectSingleNode("ENTITY[@value=" + szQuote + sStorageGroup + szQuote + "]")) != null)
             // IF STORAGE GROUP ENTITY ALREADY EXIST DONT CREATE ANOTHER STORAGE GROUP ENTITY
             {
                 // IF STORAGE GROUP ENTITY ALREADY EXIST, DONT CREATE ANOTHER STORAGE GROUP ENTITY
@@ -637,8 +637,8 @@ namespace RMexch
 
         /// <summary>
         /// iFileType 0 loads each file and writes its XML form, 1 copies the text as read; any
-        /// other value copies nothing. A failed file stops this level with false, but results from
-        /// subdirectories are ignored, so a nested failure still returns true.
+        /// other value copies nothing. A failed file, here or in a subdirectory, stops the copy
+        /// with false.
         /// </summary>
         static bool copyRemoteFileObjects(DirectoryInfo RemoteDirectory, DirectoryInfo LocalDirectory, ref ExchangeRemoteObject ExchObj, int iFileType)
         {
@@ -674,7 +674,8 @@ namespace RMexch
                 // the remote tree.
                 DirectoryInfo newLocaDirectory = new DirectoryInfo (LocalDirectory.FullName + "\\" + Directories[i].Name);
                 if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
-                copyRemoteFileObjects(Directories[i],newLocaDirectory, ref ExchObj, iFileType);
+                if (!copyRemoteFileObjects(Directories[i],newLocaDirectory, ref ExchObj, iFileType))
+                    return false;
             }
 
             return true;
@@ -717,7 +718,8 @@ namespace RMexch
             {
                 DirectoryInfo newLocaDirectory = new DirectoryInfo(LocalDirectory.FullName + "\\" + Directories[i].Name);
                 if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
-                copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType);
+                if (!copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType))
+                    return false;
             }
 
             return true;
@@ -760,15 +762,16 @@ namespace RMexch
             {
                 DirectoryInfo newLocaDirectory = new DirectoryInfo(LocalDirectory.FullName + "\\" + Directories[i].Name);
                 if (!newLocaDirectory.Exists) { newLocaDirectory.Create(); }
-                copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType);
+                if (!copyRemoteFileObjects(Directories[i], newLocaDirectory, ref ExchObj, iFileType))
+                    return false;
             }
 
             return true;
         }
 
         /// <summary>
-        /// Returns false only for null arguments, a directory that cannot be loaded or is absent; a
-        /// copy failure or an exception is logged but still returns true.
+        /// Returns false for null arguments, a directory that cannot be loaded or is absent, a
+        /// copy failure or an exception (which is logged).
         /// </summary>
         static bool GetVirtualCopyRepository(string szServerName, string szStorageGroup, string szTimestamp, ref ExchangeRemoteObject ExchObj)
         {
@@ -802,9 +805,8 @@ namespace RMexch
 
                     Directory = ExchObj.GetBaseDirectory();
 
-                    // The copy's result is discarded, so a partial copy is not reported to the
-                    // caller.
-                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+                    if (!copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj))
+                        return false;
 
                 }
                 else
@@ -817,6 +819,7 @@ namespace RMexch
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
                 Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return false;
             }
 
             return true;
@@ -911,7 +914,8 @@ namespace RMexch
 
                     Directory = ExchObj.GetBaseDirectory();
 
-                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+                    if (!copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj))
+                        return false;
 
                 }
                 else
@@ -924,6 +928,7 @@ namespace RMexch
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
                 Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return false;
             }
 
             return true;
@@ -960,7 +965,8 @@ namespace RMexch
 
                     Directory = ExchObj.GetBaseDirectory();
 
-                    copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj);
+                    if (!copyVirtualCopyRepository(Directory, LocalDirectory, ref ExchObj))
+                        return false;
 
                 }
                 else
@@ -973,6 +979,7 @@ namespace RMexch
                 WriteToEventLog(EventLogEntryType.Error, 3271628066U);
                 Log.Write(1, 3271628066U);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
+                return false;
             }
 
             return true;
