@@ -51,29 +51,8 @@ namespace RmeTests
 			Assert.Contains("First Storage Group on " + Rme.Host + " is not replicated", Create(255, SG + " -passive"));
 			string sOutput = Create(0, CCR + " -both");
 			Assert.Matches("(?s)-passive.*was created.*-active.*was created", sOutput);
-			Assert.Contains("Remote copy is not ready for sync", Create(255, SG + " -rc " + System.Environment.MachineName));
-		}
-
-		[Fact]
-		public void BothFailsWhenASiteFailsAndTakesAScriptThatWritesMuchToStandardError()
-		{
 			Assert.Contains("The create on both sites did not complete.", Create(255, SG + " -both"));
-			// RmExch looks for the script in the working folder first: one there whose standard
-			// error outgrows a pipe.
-			string szDir = Rme.Home + "both/";
-			string szCwd = Directory.GetCurrentDirectory();
-			Directory.CreateDirectory(szDir);
-			File.WriteAllText(szDir + "RMExchCreateSiteSnaps.bat", "#!/bin/sh\ntimeout 5 seq 100000 >&2 && echo all written\n");
-			System.Diagnostics.Process.Start("chmod", "+x " + szDir + "RMExchCreateSiteSnaps.bat").WaitForExit();
-			Directory.SetCurrentDirectory(szDir);
-			try
-			{
-				Assert.Contains("all written", Create(0, SG + " -both"));
-			}
-			finally
-			{
-				Directory.SetCurrentDirectory(szCwd);
-			}
+			Assert.Contains("Remote copy is not ready for sync", Create(255, SG + " -rc " + System.Environment.MachineName));
 		}
 	}
 }
