@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 using static RmeTests.Rme;
 
@@ -86,6 +88,41 @@ namespace RmeTests
 			Assert.Contains("backup of " + Host + "\\First Storage Group " + szTime + " done.", sOutput);
 			Assert.Equal(0, RmExch(szBackup + "localhost -t " + szTime, out sOutput));
 			Assert.Contains("backup of " + Host + "\\First Storage Group " + szTime + " done.", sOutput);
+		}
+
+		[Fact]
+		public void BackupChecksThePolicyWhateverTheMastersListingToolWrites()
+		{
+			// This machine as the NetBackup master. Its listing tool writes much to either stream, or
+			// closes both just before it exits; a write still blocked after 20 s makes it fail.
+			string sOutput, szTool = Rme.Home + "nbu/NetBackup/bin/admincmd/bpplsched.exe";
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\VERITAS\NetBackup\CurrentVersion"))
+			using (RegistryKey config = key.CreateSubKey("Config"))
+			{
+				key.SetValue("Install Type", "NetBackup Master Server");
+				key.SetValue("INSTALLDIR", Rme.Home + "nbu/");
+				config.SetValue("Server", new string[] { Host });
+				key.Flush();
+				config.Flush();
+			}
+			Directory.CreateDirectory(Path.GetDirectoryName(szTool));
+			try
+			{
+				foreach (string szBody in new string[] {
+					"timeout 20 seq -f 'Schedule: daily%g' 20000 || exit 1; echo 'Schedule: full'",
+					"echo start >&2; timeout 20 seq -f 'note %g' 20000 >&2 || exit 1; echo 'Schedule: full'",
+					"echo 'Schedule: full'; exec >&- 2>&-; sleep 1" })
+				{
+					File.WriteAllText(szTool, "#!/bin/sh\n" + szBody + "\n");
+					Process.Start("chmod", "+x " + szTool).WaitForExit();
+					RmExch("backup " + SG + "-p pol1 -d full -m " + Host + " -t 010101010101", out sOutput);
+					Assert.Contains("NetBackup policy pol1 has schedule full.", sOutput);
+				}
+			}
+			finally
+			{
+				Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\VERITAS");
+			}
 		}
 
 		[Fact]

@@ -178,7 +178,9 @@ namespace RMexch
 		               
 				// Callers share one list that holds each folder once, in upper case, and kept
 				// sorted. The folder is compared upper case, so paths that differ only in letter
-				// case count as the same folder.
+				// case count as the same folder. A previous call may have left its last add
+				// unsorted, so the list is sorted before the first lookup.
+				aDrvList.Sort();
 				if (aDrvList.BinarySearch(sLogFileName.ToUpper()) < 0)
 					aDrvList.Add(sLogFileName.ToUpper());
                 // BinarySearch on an ArrayList is only meaningful on a sorted list, so the list is

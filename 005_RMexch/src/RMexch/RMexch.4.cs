@@ -55,9 +55,11 @@ namespace RMexch
                     {
                         ExchObj.GetTempDirectory().Create();
                     }
-                    // The recursive call's result is not checked, so the return value here
-                    // reflects only this level's files and listings.
-                    sendVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj);
+                    // A subfolder that fails to copy fails the whole copy.
+                    if (!sendVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj))
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception e)
@@ -97,9 +99,11 @@ namespace RMexch
                     {
                         ExchObj.GetTempDirectory().Create();
                     }
-                    // The recursive call's result is not checked, so the return value here
-                    // reflects only this level's files and listings.
-                    sendVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj);
+                    // A subfolder that fails to copy fails the whole copy.
+                    if (!sendVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj))
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception e)
@@ -111,8 +115,7 @@ namespace RMexch
         }
 
         /// <summary>
-        /// Same walk for the recovery-server object. A failed file returns false here without a log
-        /// entry; only errors in listing folders are logged.
+        /// Same walk for the recovery-server object.
         /// </summary>
         private static Boolean sendRCVirtualCopyRepository(ref DirectoryInfo LocalDirectory, ref String szRemoteDirectory, ref ExchangeRCObject ExchObj)
         {
@@ -125,8 +128,10 @@ namespace RMexch
                     {
                         ExchObj.PutFile(File.ReadAllText(files[i].FullName), szRemoteDirectory + "\\" + files[i].Name);
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        Log.Write(1, Logger.Messages.EXCH_EXCEPTION_OCCURRED, "Exception occurred.");
+                        Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                         return false;
                     }
                 }
@@ -139,7 +144,10 @@ namespace RMexch
                     {
                         ExchObj.GetTempDirectory().Create();
                     }
-                    sendRCVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj);
+                    if (!sendRCVirtualCopyRepository(ref directories[i], ref szNextRemoteDir, ref ExchObj))
+                    {
+                        return false;
+                    }
                 }
             }
             catch(Exception e)
@@ -154,11 +162,11 @@ namespace RMexch
         /// <summary>
         /// Copies the local snapshot metadata folder for one server, storage group and timestamp to
         /// the recovery server under a "ZENTETRA_RC" subfolder of its remote repository. It returns
-        /// false only when an argument is null or the local folder is missing. Any exception, and
-        /// any failure inside the copy, still returns true.
+        /// false when an argument is null, the local folder is missing, or the copy fails.
         /// </summary>
         private static Boolean PutRCVirtualCopyRepository(String szServerName, String szStorageGroup, String szTimestamp, ref ExchangeRCObject ExchObj)
         {
+            Boolean bCopied = false;
             try
             {
                 // A null value means a periodic scan with nothing saved locally, so nothing is
@@ -186,23 +194,23 @@ namespace RMexch
                     ExchObj.GetBaseDirectory().Create();
                 }
                 String szBase = ExchObj.GetBaseDirectory().FullName;
-                // The copy's result is ignored, so callers see true even when the copy failed.
-                sendRCVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
+                bCopied = sendRCVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
             }
             catch (Exception)
             {
                 // Do Nothing
             }
-            return true;
+            return bCopied;
         }
 
         /// <summary>
         /// Same as PutRCVirtualCopyRepository but for the remote object, with no "ZENTETRA_RC"
-        /// prefix in the remote path. It returns false only for null arguments or a missing local
-        /// folder.
+        /// prefix in the remote path. It returns false for null arguments, a missing local folder or
+        /// a failed copy.
         /// </summary>
         private static Boolean PutVirtualCopyRepository(String szServerName, String szStorageGroup, String szTimestamp, ref ExchangeRemoteObject ExchObj)
         {
+            Boolean bCopied = false;
             try
             {
                 if (szServerName == null || szStorageGroup == null || szTimestamp == null)
@@ -225,13 +233,13 @@ namespace RMexch
                     ExchObj.GetBaseDirectory().Create();
                 }
                 String szBase = ExchObj.GetBaseDirectory().FullName;
-                sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
+                bCopied = sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
             }
             catch (Exception)
             {
                 // Do Nothing
             }
-            return true;
+            return bCopied;
         }
         /// <summary>
         /// Backup-server variant. The Start and End debug lines bracket the call; End is skipped on
@@ -242,6 +250,7 @@ namespace RMexch
 
             Log.WriteLogOnly(4, "PutVirtualCopyRepository Start");
 
+            Boolean bCopied = false;
             try
             {
                 if (szServerName == null || szStorageGroup == null || szTimestamp == null)
@@ -264,7 +273,7 @@ namespace RMexch
                     ExchObj.GetBaseDirectory().Create();
                 }
                 String szBase = ExchObj.GetBaseDirectory().FullName;
-                sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
+                bCopied = sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
             }
             catch (Exception)
             {
@@ -272,7 +281,7 @@ namespace RMexch
             }
 
             Log.WriteLogOnly(4, "PutVirtualCopyRepository End");
-            return true;
+            return bCopied;
         }
         /// <summary>
         /// Secondary backup-server variant with the same return rules as the overloads above.
@@ -282,6 +291,7 @@ namespace RMexch
 
             Log.WriteLogOnly(4, "PutVirtualCopyRepository Start");
 
+            Boolean bCopied = false;
             try
             {
                 if (szServerName == null || szStorageGroup == null || szTimestamp == null)
@@ -304,7 +314,7 @@ namespace RMexch
                     ExchObj.GetBaseDirectory().Create();
                 }
                 String szBase = ExchObj.GetBaseDirectory().FullName;
-                sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
+                bCopied = sendVirtualCopyRepository(ref LocalDirectory, ref szBase, ref ExchObj);
             }
             catch (Exception)
             {
@@ -312,7 +322,7 @@ namespace RMexch
             }
 
             Log.WriteLogOnly(4, "PutVirtualCopyRepository End");
-            return true;
+            return bCopied;
         }
 
         private static String getRepositoryLocation()
@@ -354,6 +364,10 @@ namespace RMexch
         //
         public static void CreateCLIProcess(String args, String executable_name)
         {
+            if (vcdba != null)
+            {
+                vcdba.Dispose();    // the previous helper's handles and pipes
+            }
             vcdba = new Process();
             vcdba.StartInfo.UseShellExecute = false;
             if (executable_name == null)
@@ -374,9 +388,9 @@ namespace RMexch
             starttime   = vcdba.StartTime;
             startinfo   = vcdba.StartInfo;
             StreamReader startingText = vcdba.StandardError;
-            // This blocks until the helper writes its first error-stream line or closes that
-            // stream. The line itself is discarded.
-            startingText.ReadLine();    // to make sure start-up has not failed.
+            // The error stream is read to its end in the background and discarded, so the helper
+            // never blocks on it while GetResultsCLIProcess reads the output stream to its end.
+            startingText.ReadToEndAsync();
         }
         //
         // Added 02/01/2010
@@ -385,6 +399,7 @@ namespace RMexch
         {
             // Get the results
             String res = vcdba.StandardOutput.ReadToEnd();
+            vcdba.WaitForExit();
             exitcode = vcdba.ExitCode;
             exittime = vcdba.ExitTime;
             processtime = vcdba.TotalProcessorTime;

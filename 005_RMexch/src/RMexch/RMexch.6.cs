@@ -616,6 +616,12 @@ namespace RMexch {
 
 			if (bFileExists) {
 				XmlNode bserver = serverConfig.SelectSingleNode("//BackupServers/Peer");
+				XmlNode oServers = serverConfig.SelectSingleNode("//BackupServers");
+
+				// A file that holds only the Primary and Secondary entries gets a Peer entry
+				if (bserver == null && oServers != null) {
+					bserver = oServers.AppendChild(serverConfig.CreateElement("", "Peer", ""));
+				}
 
 				// we found the "Peers" tab in the file
 				if (bserver != null) {
@@ -740,7 +746,8 @@ namespace RMexch {
 					// The text is parsed as base 10. A non-numeric value throws and is caught by
 					// the outer handler below, which returns -1.
 					iInservSerial = Convert.ToInt32(szInServ, 10);
-				} else if (inserv_node == null || iInservSerial == 0) {
+				}
+				if (inserv_node == null || iInservSerial == 0) {
 
 					Log.WriteLogOnly(1, "NOTICE: Couldn't retrieve VC InServ Serial information, using default value from registry.");
 

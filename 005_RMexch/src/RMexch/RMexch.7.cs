@@ -658,9 +658,9 @@ namespace RMexch
 			// Sort based on date/time
 			al.Sort (new FileInfoNameComparer()); 
 			
-			// Check archive count vs. policy
+			// Check archive count vs. policy; an unreadable policy (-1) removes nothing
 			int iPolicyCnt = GetPolicy(szServerName, szStorageGroup);
-			if (iPolicyCnt < al.Count)
+			if (iPolicyCnt >= 0 && iPolicyCnt < al.Count)
 			{
 				// Over limit - trim
 				for (int iA = 0; iA < (al.Count - iPolicyCnt); iA ++)
@@ -688,6 +688,7 @@ namespace RMexch
 				RegistryKey key = Registry.LocalMachine.OpenSubKey (cszRM_KEY);
 	
 				string szDestRepPath = (String)key.GetValue("RepPath");
+				key.Close();
 				doc.Load(szDestRepPath + "config\\" + szServer + "\\" + szStorageGroup + "\\Policy.xml");
 				XmlNode node = doc.SelectSingleNode("//CVcdbaPolicyData/iMaxVC");
 				if (node == null)
