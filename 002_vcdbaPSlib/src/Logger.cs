@@ -149,7 +149,8 @@ namespace vcdbaPSlib
 
 			if(File.Exists(szFinalLogName) )
 			{
-				StreamWriter logFile = File.AppendText(szFinalLogName);
+				// Shared: remote calls on other threads append to the same file at the same time.
+				StreamWriter logFile = new StreamWriter(new FileStream(szFinalLogName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
 				if (logFile !=null )
 				{
 					logFile.WriteLine(DateTime.Now.ToString("MM/dd/yyyy  HH:mm:ss") +
@@ -262,7 +263,8 @@ namespace vcdbaPSlib
 
 			if(File.Exists(szFinalLogName) )
 			{
-				StreamWriter logFile = File.AppendText(szFinalLogName);
+				// Shared: remote calls on other threads append to the same file at the same time.
+				StreamWriter logFile = new StreamWriter(new FileStream(szFinalLogName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
 				if (logFile !=null )
 				{
 					logFile.WriteLine( DateTime.Now.ToString("MM/dd/yyyy  HH:mm:ss") +
