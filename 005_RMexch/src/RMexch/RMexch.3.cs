@@ -826,8 +826,8 @@ namespace RMexch
         }
 
         /// <summary>
-        /// Pushes a local tree to the remote side depth first; a failed file stops this level with
-        /// false, while failures inside subdirectories are not passed back.
+        /// Pushes a local tree to the remote side depth first; a failed file, here or in a
+        /// subdirectory, stops the copy with false.
         /// </summary>
         static bool sendVirtualCopyRepository(ref DirectoryInfo LocalDirectory, ref string szRemoteDirectory, ref ExchangeRemoteObject ExchObj)
         {
@@ -869,7 +869,8 @@ namespace RMexch
                         ExchObj.GetTempDirectory().Create();
                     }
 
-                    sendVirtualCopyRepository(ref Directories[i], ref  szLocalDirectory, ref ExchObj);
+                    if (!sendVirtualCopyRepository(ref Directories[i], ref  szLocalDirectory, ref ExchObj))
+                        return false;
 
                 }
             }
