@@ -38,7 +38,7 @@ public class BackupRepository
                 node.FirstChild.InnerText,
                 node.ParentNode.ParentNode.ParentNode.FirstChild.InnerText,
                 node.ParentNode.ParentNode.FirstChild.InnerText,
-                ((XmlNode)node.FirstChild.NextSibling.NextSibling.NextSibling).InnerText);
+                node.FirstChild.NextSibling.NextSibling.NextSibling.InnerText);
         }
     }
 

@@ -60,7 +60,6 @@ public class CVcdbaDirectory
         {
             bool bChildDirExists = false;
             bool bChildFileExists = false;
-            bChildDirExists = false;
             DirectoryInfo[] childDirs = dirInfoParent.GetDirectories();
             FileInfo[] childFiles = dirInfoParent.GetFiles();
             // Greater than one, because this directory itself is always counted among the parent's
