@@ -58,8 +58,8 @@ namespace regServer
 		{
 			// False here means "build a fresh document". It becomes false when the file is missing
 			// or the storage-group lookup throws.
-			bool		bNewFile = true;
-			string		sWriteToFileDirectory = "";
+			bool		bExistingFile = true;
+			string		sXMLFilePath = "";
 
 			XmlDocument xmlDoc = new XmlDocument();
 			XmlElement ndRoot = null ;
@@ -75,20 +75,20 @@ namespace regServer
 			}
 
 			// See if the XML file exists.
-			sWriteToFileDirectory = sXMLFolderPath + "\\ServerInfo.xml";
+			sXMLFilePath = sXMLFolderPath + "\\ServerInfo.xml";
 			// An existing file is loaded and extended, so repeated calls for the same server add
 			// to one document.
-			if (File.Exists(sWriteToFileDirectory))
+			if (File.Exists(sXMLFilePath))
 			{
-				xmlDoc.Load(@sWriteToFileDirectory);
+				xmlDoc.Load(@sXMLFilePath);
 				try {
 					ndStorageGroup = (XmlElement) xmlDoc.SelectSingleNode("//RMXMLFILE/ROOT/SERVER/ENTITY[@type='StorageGroups']");
-				} catch (Exception) { bNewFile = false; xmlDoc.RemoveAll(); }
+				} catch (Exception) { bExistingFile = false; xmlDoc.RemoveAll(); }
 			} else {
-				bNewFile = false;
+				bExistingFile = false;
 			}
 
-			if (bNewFile == false)
+			if (bExistingFile == false)
 			{
                 XmlProcessingInstruction xmlDecl = xmlDoc.CreateProcessingInstruction("xml", "version='1.0' encoding='UTF-8'"); 
 		        xmlDoc.InsertBefore(xmlDecl, null);
@@ -237,7 +237,7 @@ namespace regServer
 				ndStorageGroup.AppendChild(CreateInfoNode(xmlDoc, "Offline", sStoreStatus));
 			}
 
-			xmlDoc.Save(@sWriteToFileDirectory);
+			xmlDoc.Save(@sXMLFilePath);
 		}
 
 		//-------------------------------------------
@@ -274,12 +274,12 @@ namespace regServer
 		//-------------------------------------------
 		//	-----	Search Ldap directory for containers that fit the filter
 		//-------------------------------------------
-        public SearchResultCollection searchContainer(string p, string fltr)
+        public SearchResultCollection searchContainer(string sContainerDN, string fltr)
         {
             try
             {
                 //Bind to the AD using the non-connect-specific DirectoryEntry path
-                DirectoryEntry ADSearchRoot = new DirectoryEntry("LDAP://" + p);
+                DirectoryEntry ADSearchRoot = new DirectoryEntry("LDAP://" + sContainerDN);
 
                 //Build an ADSI searcher
                 DirectorySearcher searcher = new DirectorySearcher(ADSearchRoot);
@@ -290,9 +290,7 @@ namespace regServer
                 searcher.PropertiesToLoad.Add("cn");
                 searcher.PropertiesToLoad.Add("distinguishedName");
                 searcher.PropertiesToLoad.Add("homeMDBBL");
-                SearchResultCollection result = searcher.FindAll();
-
-                return result;
+                return searcher.FindAll();
 
             }
             catch (Exception)
@@ -437,9 +435,9 @@ namespace regServer
 								}
 
 								// Get all the databases
-								SearchResultCollection result1 = 
+								SearchResultCollection mailboxStores = 
 									searchContainer(searchResult[j].Properties["distinguishedName"][0].ToString(), "(&(objectCategory=msExchPrivateMDB))");
-								foreach(SearchResult r1 in result1)
+								foreach(SearchResult r1 in mailboxStores)
 								{
 									string	sOffline;
 									string	sDBStoreName, sDBPath, sSLVPath;
@@ -485,10 +483,10 @@ namespace regServer
 								}
 
 								// Public Stores
-								SearchResultCollection result2 = 
+								SearchResultCollection publicStores = 
 									searchContainer(searchResult[j].Properties["distinguishedName"][0].ToString(), 
 									"(&(objectCategory=msExchPublicMDB))");
-								foreach(SearchResult r2 in result2)
+								foreach(SearchResult r2 in publicStores)
 								{
 									string	sOffline;
 									string	sDBStoreName, sDBPath, sSLVPath;
@@ -656,10 +654,10 @@ namespace regServer
 						}
 
 						// Get all the databases
-						SearchResultCollection result1 = 
+						SearchResultCollection mailboxStores = 
 							searchContainer(searchResult[0].Properties["distinguishedName"][0].ToString(), 
 							"(&(objectCategory=msExchPrivateMDB))");
-						foreach(SearchResult r1 in result1)
+						foreach(SearchResult r1 in mailboxStores)
 						{
 							sTempPath =
 								(string) r1.GetDirectoryEntry().Properties["msExchEDBFile"].Value;
@@ -681,10 +679,10 @@ namespace regServer
 						}
 
 						// Public Stores
-						SearchResultCollection result2 = 
+						SearchResultCollection publicStores = 
 							searchContainer(searchResult[0].Properties["distinguishedName"][0].ToString(), 
 							"(&(objectCategory=msExchPublicMDB))");
-						foreach(SearchResult r2 in result2)
+						foreach(SearchResult r2 in publicStores)
 						{
 							sTempPath =
 								(string) r2.GetDirectoryEntry().Properties["msExchEDBFile"].Value;

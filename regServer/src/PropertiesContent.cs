@@ -22,10 +22,10 @@ namespace regServer
         {
             if (m_PropertyList.ContainsKey(sExchFilter.ToUpper()))
             {
-                ArrayList Value = m_PropertyList[sExchFilter.ToUpper()];
-                for (int i = 0; i < Value.Count; i++)
+                ArrayList sgList = m_PropertyList[sExchFilter.ToUpper()];
+                for (int i = 0; i < sgList.Count; i++)
                 {
-                    if (((String)Value[i]).ToString().CompareTo("_") == 0)
+                    if (((String)sgList[i]).CompareTo("_") == 0)
                         return true;
                 }
             }
@@ -40,10 +40,10 @@ namespace regServer
         {
             if (m_PropertyList.ContainsKey(sExchFilter.ToUpper()))
             {
-                ArrayList Value = m_PropertyList[sExchFilter.ToUpper()];
-                for (int i = 0; i < Value.Count; i++)
+                ArrayList sgList = m_PropertyList[sExchFilter.ToUpper()];
+                for (int i = 0; i < sgList.Count; i++)
                 {
-                    if (((String)Value[i]).ToUpper().CompareTo(sSGFilter.ToUpper()) == 0)
+                    if (((String)sgList[i]).ToUpper().CompareTo(sSGFilter.ToUpper()) == 0)
                         return true;
                 }
             }
@@ -93,7 +93,7 @@ namespace regServer
                     {
                         // "_" is stored for a whole-server registration and is shown as a label
                         // instead.
-                        if (((String)sgList[sgIndex]).ToString().CompareTo("_") == 0)
+                        if (((String)sgList[sgIndex]).CompareTo("_") == 0)
                         {
                             System.Console.WriteLine(String.Format("  {0,-30}  {1}",
                                                         kv.Key,
@@ -103,7 +103,7 @@ namespace regServer
                         {
                             System.Console.WriteLine(String.Format("  {0,-30}  {1}", 
                                                         kv.Key, 
-                                                        (String)sgList[sgIndex]));
+                                                        sgList[sgIndex]));
                         }
                         iNumOfEntries++;
                     }
@@ -116,7 +116,7 @@ namespace regServer
                     ArrayList sgList = m_PropertyList[szExchFilter.ToUpper()];
                     for (int i = 0; i < sgList.Count; i++)
                     {
-                        if (((String)sgList[i]).ToString().CompareTo("_") == 0)
+                        if (((String)sgList[i]).CompareTo("_") == 0)
                         {
                             System.Console.WriteLine(String.Format("  {0,-30}  {1}",
                                                         szExchFilter,
@@ -126,7 +126,7 @@ namespace regServer
                         {
                             System.Console.WriteLine(String.Format("  {0,-30}  {1}",
                                                         szExchFilter,
-                                                        (String)sgList[i]));
+                                                        sgList[i]));
                         }
                         iNumOfEntries++;
                     }

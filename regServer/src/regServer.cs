@@ -92,13 +92,13 @@ namespace regServer
 
                 CheckParameter.CheckRescanParameters(args);
 
-                String szExchangeServer = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZENTETRA\RM_Exchange",
+                String szRepositoryPath = (String)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZENTETRA\RM_Exchange",
                                                               "RepPath", null);
                 // The repository folder sits under the install path read from the registry. If the
                 // value is absent, the path starts with just "Repository\".
-                szExchangeServer = szExchangeServer + "Repository\\";
+                szRepositoryPath = szRepositoryPath + "Repository\\";
                 ExchangeInfo wkExchangeInfo = new ExchangeInfo();
-                wkExchangeInfo.SetRepositoryPath(szExchangeServer);
+                wkExchangeInfo.SetRepositoryPath(szRepositoryPath);
                 
                 
                 if (CheckParameter.hasCommandLineArgNonDashParam(args, "-s"))
