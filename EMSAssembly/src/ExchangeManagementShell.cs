@@ -58,10 +58,10 @@ namespace EMSAssembly
 
             	Command getStorageGroup = new Command("get-storagegroup");
             	// The identity has the form server\group, for example SRV1\SG1.
-            	CommandParameter p2 = new CommandParameter("identity", bstrExchangeServer + @"\" + bstrStorageGroup);
+            	CommandParameter identityParam = new CommandParameter("identity", bstrExchangeServer + @"\" + bstrStorageGroup);
 
 				Log.Write(5, "EMS::get-storage group -identity " + bstrExchangeServer + @"\" + bstrStorageGroup);
-            	getStorageGroup.Parameters.Add(p2);
+            	getStorageGroup.Parameters.Add(identityParam);
             	pipeline.Commands.Add(getStorageGroup);
             	Collection<PSObject> results = pipeline.Invoke();
             	// The array is sized from the result count and filled by position, so its order
@@ -111,8 +111,8 @@ namespace EMSAssembly
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command getStorageGroups = new Command("get-storagegroup");
-            CommandParameter p1 = new CommandParameter("server", bstrExchangeServer);
-            getStorageGroups.Parameters.Add(p1);
+            CommandParameter serverParam = new CommandParameter("server", bstrExchangeServer);
+            getStorageGroups.Parameters.Add(serverParam);
             pipeline.Commands.Add(getStorageGroups);
             Collection<PSObject> results = pipeline.Invoke();
             // Same contract as GetStorageGroupDetails: on any exception null is returned.
@@ -174,10 +174,10 @@ namespace EMSAssembly
 			Log.Write(2, "input string: " + bstrExchangeServer );
 
             Command getStorageGroupMailboxDatabases = new Command("get-mailboxdatabase");
-            CommandParameter p1 = new CommandParameter("StorageGroup", bstrExchangeServer + @"\" + bstrStorageGroup );
-            getStorageGroupMailboxDatabases.Parameters.Add(p1);
-            CommandParameter p2 = new CommandParameter("status");
-            getStorageGroupMailboxDatabases.Parameters.Add(p2);
+            CommandParameter storageGroupParam = new CommandParameter("StorageGroup", bstrExchangeServer + @"\" + bstrStorageGroup );
+            getStorageGroupMailboxDatabases.Parameters.Add(storageGroupParam);
+            CommandParameter statusParam = new CommandParameter("status");
+            getStorageGroupMailboxDatabases.Parameters.Add(statusParam);
 
             pipeline.Commands.Add(getStorageGroupMailboxDatabases);
             Collection<PSObject> results = pipeline.Invoke();
@@ -245,10 +245,10 @@ namespace EMSAssembly
 			Log.Write(2, "input string: " + bstrStorageGroup );
 
             Command getStorageGroupPFDBs = new Command("get-publicfolderdatabase");
-            CommandParameter p1 = new CommandParameter("StorageGroup", bstrExchangeServer + @"\" + bstrStorageGroup);
-            getStorageGroupPFDBs.Parameters.Add(p1);
-            CommandParameter p2 = new CommandParameter("status");
-            getStorageGroupPFDBs.Parameters.Add(p2);
+            CommandParameter storageGroupParam = new CommandParameter("StorageGroup", bstrExchangeServer + @"\" + bstrStorageGroup);
+            getStorageGroupPFDBs.Parameters.Add(storageGroupParam);
+            CommandParameter statusParam = new CommandParameter("status");
+            getStorageGroupPFDBs.Parameters.Add(statusParam);
             pipeline.Commands.Add(getStorageGroupPFDBs);
             Collection<PSObject> results = pipeline.Invoke();
             // Same layout as GetMailboxDatabases: one slot per result, and a slot whose read
@@ -311,8 +311,8 @@ namespace EMSAssembly
 
             Command mountDB = new Command("mount-database");
             // The identity is server\group\store, as in DismountDatabase.
-            CommandParameter p1 = new CommandParameter( "-identity", bstrExchangeServer + @"\" + bstrStorageGroup + @"\" + bstrMailboxStore );
-			mountDB.Parameters.Add(p1);
+            CommandParameter identityParam = new CommandParameter( "-identity", bstrExchangeServer + @"\" + bstrStorageGroup + @"\" + bstrMailboxStore );
+			mountDB.Parameters.Add(identityParam);
             
             pipeline.Commands.Add(mountDB);
             // Cmdlet errors that are not terminating do not throw. They are collected on
@@ -353,13 +353,13 @@ namespace EMSAssembly
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command dismountDB = new Command("dismount-database");
-            CommandParameter p1 = new CommandParameter( "-identity",  bstrExchangeServer + @"\" + bstrStorageGroup + @"\" + bstrMailboxStore );
-			dismountDB.Parameters.Add(p1);
+            CommandParameter identityParam = new CommandParameter( "-identity",  bstrExchangeServer + @"\" + bstrStorageGroup + @"\" + bstrMailboxStore );
+			dismountDB.Parameters.Add(identityParam);
 			// A false confirm switch suppresses the confirmation prompt, which could not be
 			// answered in a hosted runspace with no interactive user.
-			SwitchParameter sb = new SwitchParameter(false);
-			CommandParameter p2 = new CommandParameter( "confirm", sb );
-			dismountDB.Parameters.Add(p2);
+			SwitchParameter confirmSwitch = new SwitchParameter(false);
+			CommandParameter confirmParam = new CommandParameter( "confirm", confirmSwitch );
+			dismountDB.Parameters.Add(confirmParam);
             
             pipeline.Commands.Add(dismountDB);
             pipeline.Invoke();
@@ -418,8 +418,8 @@ namespace EMSAssembly
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command getStorageGroupCopyStatus = new Command("get-storagegroupcopystatus");
-            CommandParameter p1 = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
-            getStorageGroupCopyStatus.Parameters.Add(p1);
+            CommandParameter identityParam = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
+            getStorageGroupCopyStatus.Parameters.Add(identityParam);
 
 			Log.Write(2, "EMS::Command parameters - " + bstrExchangeServer + @"\" + bstrStorageGroup );
 
@@ -452,8 +452,8 @@ namespace EMSAssembly
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command getStorageGroupCopyStatus = new Command("get-storagegroupcopystatus");
-            CommandParameter p1 = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
-            getStorageGroupCopyStatus.Parameters.Add(p1);
+            CommandParameter identityParam = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
+            getStorageGroupCopyStatus.Parameters.Add(identityParam);
 
 			Log.Write(2, "EMS::Command parameters - " + bstrExchangeServer + @"\" + bstrStorageGroup );
 
@@ -504,8 +504,8 @@ namespace EMSAssembly
             Pipeline pipeline = runspace.CreatePipeline();
 
             Command getStorageGroupCopyStatus = new Command("get-storagegroupcopystatus");
-            CommandParameter p1 = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
-            getStorageGroupCopyStatus.Parameters.Add(p1);
+            CommandParameter identityParam = new CommandParameter("-identity", bstrExchangeServer + @"\" + bstrStorageGroup);
+            getStorageGroupCopyStatus.Parameters.Add(identityParam);
 
 			Log.Write(2, "EMS::Command parameters - " + bstrExchangeServer + @"\" + bstrStorageGroup );
 
