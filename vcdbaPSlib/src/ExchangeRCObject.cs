@@ -168,8 +168,7 @@ namespace vcdbaPSlib
         {
             EventWaitHandle[] handles = new EventWaitHandle[1];
             ExchObj.GetCLIProcessHandle(ref handles[0]);
-            int idx = WaitHandle.WaitAny((WaitHandle[])handles, 60000, false);
-            return idx;
+            return WaitHandle.WaitAny(handles, 60000, false);
         }
 
         public void CreateCLIProcess(string args)

@@ -137,8 +137,7 @@ namespace vcdbaPSlib
             
             EventWaitHandle[] waithandles = new EventWaitHandle[1];
             ExchObj.GetCLIProcessHandle( ref waithandles[0]);
-            int chkprocess = WaitHandle.WaitAny( waithandles, 60000, false);
-             return chkprocess;
+            return WaitHandle.WaitAny( waithandles, 60000, false);
         }
         public int  getexit() {
             return ExchObj.getexit();
