@@ -853,8 +853,7 @@ namespace vcdbaPSlib
 			try
 			{
 				string szReposInServSerial = xmlNodeInServSerial.InnerText;
-				int nReposSerialNumber = System.Convert.ToInt32(szReposInServSerial, 10);
-				return nReposSerialNumber;
+				return System.Convert.ToInt32(szReposInServSerial, 10);
 			}
 			catch (Exception)
 			{

@@ -114,8 +114,7 @@ namespace vcdbaPSlib
             long lFileSize = 0;
             if (ReportFileHandler.OpenReadDataFile(sPathToRead, ref lFileSize))
             {
-                byte[] pFileContent = (byte[])ReportFileHandler.ReadDataStream(lFileSize);
-                return pFileContent;
+                return ReportFileHandler.ReadDataStream(lFileSize);
             }
             return null;
         }

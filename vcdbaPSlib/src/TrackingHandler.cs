@@ -57,10 +57,8 @@ namespace vcdbaPSlib
         /// <param name="info"></param>
         private void DumpChannelInfo(IChannelInfo info)
         {
-            IChannelInfo infoData = info;
-
             // Only ChannelDataStore entries carry URIs; other channel data objects are skipped.
-            foreach (object obj in infoData.ChannelData)
+            foreach (object obj in info.ChannelData)
             {
                 if (obj is ChannelDataStore)
                 {
