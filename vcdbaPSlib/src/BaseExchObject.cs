@@ -878,14 +878,14 @@ namespace vcdbaPSlib
 					string regRepPath = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ZENTETRA\RM_Exchange", "RepPath", null);
 					policyXML.Load(regRepPath+"config\\"+szServer+"\\"+szStorageGroup+"\\Policy.xml");
 
-					XmlNode xmlNodeMaxVC = policyXML.SelectSingleNode("//CVcdbaPolicyData/iMaxVC");
+					XmlNode xmlNodePtr = policyXML.SelectSingleNode("//CVcdbaPolicyData/iMaxVC");
 
-					if (xmlNodeMaxVC == null)
+					if (xmlNodePtr == null)
 					{
 						Log.WriteLogOnly(1, "XMLNodePtr == null for iMaxVC");
 						return -1;
 					}
-					string strMaxVCCnt = xmlNodeMaxVC.InnerText;
+					string strMaxVCCnt = xmlNodePtr.InnerText;
 					int nMaxVCCnt = int.Parse(strMaxVCCnt);
 
 					//Scan existing repository for matching matching inservs
@@ -899,9 +899,9 @@ namespace vcdbaPSlib
 					{
 						XmlDocument xmlVCFile = new XmlDocument();
 						xmlVCFile.Load(targetDir+szServer+"\\"+szStorageGroup+"\\"+subdirs[i].Name+"\\"+szStorageGroup+".xml");
-						xmlNodeMaxVC = xmlVCFile.SelectSingleNode("//CVcdbaVCData/InServSerial");
+						xmlNodePtr = xmlVCFile.SelectSingleNode("//CVcdbaVCData/InServSerial");
 						
-						if (xmlNodeMaxVC == null)
+						if (xmlNodePtr == null)
 						{
 							Log.WriteLogOnly(1, "ERROR: Failed to retrieve InServ Serial number from repository.");
 							// - Adding this will allow us to compensate for old VC catalog entries that do not have the sierial number.
@@ -909,7 +909,7 @@ namespace vcdbaPSlib
 						}
 						else
 						{					
-							string strReposInServSerial = xmlNodeMaxVC.InnerText; 
+							string strReposInServSerial = xmlNodePtr.InnerText; 
 							int nReposSerialNumber = System.Convert.ToInt32(strReposInServSerial, 10);
 
 							if ((nReposSerialNumber == nCurrentInservSerialNumber) || (nReposSerialNumber == 0))
@@ -964,8 +964,8 @@ namespace vcdbaPSlib
 								for (int j=0; j<xmlDocCurr.Length; j++)
 								{
 									policyXML.Load(xmlDocCurr[j].FullName);
-									xmlNodeMaxVC = policyXML.SelectSingleNode("//CVcdbaVCData/VCStatus");
-									if (xmlNodeMaxVC == null)
+									xmlNodePtr = policyXML.SelectSingleNode("//CVcdbaVCData/VCStatus");
+									if (xmlNodePtr == null)
 									{
 										Log.WriteLogOnly (1, "XMLNodePtr == null for VCStatus");
 										return -1;
@@ -973,7 +973,7 @@ namespace vcdbaPSlib
 
 									// Since this is just reading a simple string, it should be ok to do the comparison
 									//	using InnerText instead of Value.
-									if (0 == String.Compare(xmlNodeMaxVC.InnerText, "Mounted", true))
+									if (0 == String.Compare(xmlNodePtr.InnerText, "Mounted", true))
 									{
 										Log.WriteLogOnly(1, "The maximum number of virtual copies " + nMaxVCCnt +
 											" has been reached for Exchange Server " + szServer + " storage group " + szStorageGroup +
