@@ -1,11 +1,7 @@
 namespace vcdbaPSlib
 {
-	using System.Security;
-    using System.Security.Cryptography;
-    using System.Security.Cryptography.X509Certificates;
-
 	/// <summary>
-	/// Adds no members of its own; the cryptography namespaces imported above are not used here.
+	/// Adds no members of its own; all state and behaviour come from BaseExchObject.
 	/// </summary>
 	public class ExchSecondaryBSObj : BaseExchObject
 	{
