@@ -11,6 +11,7 @@ using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using System.Runtime.Remoting.Lifetime;
+using MsginclMessages;
 using vcdbaPSlib;
 
 namespace RMexch
@@ -82,7 +83,7 @@ namespace RMexch
 			
 				// New method to get 1 line of output returned from the create statement
 				string szOut = ExchRemoteObject.GetOnelineCLIProcessOutput();
-				Log.Write(1, 50533297, szOut);
+				Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, szOut);
 
 				// This section stages the data on the source server so that it can later be presented to the backup server.
 				// That is accomplished in the remote run.
@@ -135,10 +136,10 @@ namespace RMexch
 						Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 					}
 					// Write the error to the log
-					WriteToEventLog(EventLogEntryType.Error, 3271625661);
-					Log.Write(1, 3271625661);
+					WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_PROVXML_READ_TIMESTAMP);
+					Log.Write(1, MessageIds.RME_E_PROVXML_READ_TIMESTAMP);
 					ExchRemoteObject.FinishCreate(false);
-					Log.Write(1, 50533297, ExchRemoteObject.getresult());
+					Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 					return -1;
 				}
 				
@@ -153,16 +154,16 @@ namespace RMexch
 					}
 					else
 					{
-						WriteToEventLog(EventLogEntryType.Error, 3271628066);
+						WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
 						Log.WriteLogOnly(1, "ERROR: Failed to retrieved remote repository /" + szServerName + "/" + szStorageGroup + "/" + szRepTimestamp);
-						Log.Write(1, 3271628066);
+						Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
 						ExchRemoteObject.UnLock();
 						if (bRcSnap)
 						{
 							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 						}
 						ExchRemoteObject.FinishCreate(false);
-						Log.Write(1, 50533297, ExchRemoteObject.getresult());
+						Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 						return -1;
 					}
 				}
@@ -186,7 +187,7 @@ namespace RMexch
 							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 						}
 						ExchRemoteObject.FinishCreate(false);
-						Log.Write(1, 50533297, ExchRemoteObject.getresult());
+						Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 						return -1;
 					}
 				}
@@ -218,7 +219,7 @@ namespace RMexch
 					ExchBackupServerObject.GetResultsCLIProcess();
 					if (ExchBackupServerObject.getresult().Length > 0)
 					{
-						Log.Write(1, 50533297, ExchBackupServerObject.getresult());
+						Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchBackupServerObject.getresult());
 					}
 					else
 					{
@@ -233,7 +234,7 @@ namespace RMexch
 
 						if (!bSimple)
 						{
-							Log.Write(3, 50400510);
+							Log.Write(3, MessageIds.RME_S_VERIFICATION_COMPLETE);
 						}
 						else
 						{
@@ -246,7 +247,7 @@ namespace RMexch
 						// create is still finished as failed.
 						if (rc != -7)
 						{
-							Log.Write(3, 3271628070);
+							Log.Write(3, MessageIds.VCDBA_E_CSHARP_VC_VERIFICATION_FAILED);
 						}
 						bImportSuccess = false;
 					}
@@ -255,24 +256,24 @@ namespace RMexch
 				{
 					// Exchange database may not have been attached
 					bImportSuccess = false;
-					Log.Write(3, 3271628070);
+					Log.Write(3, MessageIds.VCDBA_E_CSHARP_VC_VERIFICATION_FAILED);
 				}
 
 				ReleaseMutex();
 
 				if (bImportSuccess & bSimple)
 				{
-					Log.Write(1, 1124142338);
+					Log.Write(1, MessageIds.RME_S_NO_CHK_SNAP_COMPLETE);
 				}
 				else if (bImportSuccess)
 				{					
-					Log.Write(1, 1124142339);
+					Log.Write(1, MessageIds.RME_S_SNAP_COMPLETE);
 				}
 				else 
 				{
 					if (rc != -7)
 					{
-						Log.Write(1, 3271628071);
+						Log.Write(1, MessageIds.VCDBA_E_CSHARP_VC_CREATE_FAILED);
 					}
 					
 					if (bRcSnap)
@@ -284,7 +285,7 @@ namespace RMexch
 					ExchRemoteObject.GetResultsCLIProcess();
 					if (rc != -7)
 					{
-						Log.Write(1, 50533297, ExchRemoteObject.getresult());
+						Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 					}
 					rc = ExchRemoteObject.getexit();
 					return -1;
@@ -293,7 +294,7 @@ namespace RMexch
 				// Start the import process on RCTarget
 				if (bRcSnap)
 				{
-					Log.Write(1, 1124142336);
+					Log.Write(1, MessageIds.RME_I_SIG_RC_HOST);
 					bool bStatusSuccess = false;
 
 					ArrayList rcTVVList = new ArrayList();
@@ -339,8 +340,8 @@ namespace RMexch
 							{
 							}
 
-							WriteToEventLog(EventLogEntryType.Error, 3271628067u, sRCTargetServer);
-							Log.Write(1, 3271628067u, sRCTargetServer);
+							WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO_CREATE_ERROR, sRCTargetServer);
+							Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO_CREATE_ERROR, sRCTargetServer);
 
 							ExchBackupServerObject.RemoveDirectory(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szRepTimestamp);
 							Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
@@ -373,8 +374,8 @@ namespace RMexch
 						Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI);
 
 						// Write event
-						WriteToEventLog(EventLogEntryType.Error, 3271628068);
-						Log.Write(1, 3271628068);
+						WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TARGET_REMOTE_GROUP_NOT_FOUND);
+						Log.Write(1, MessageIds.VCDBA_E_CSHARP_TARGET_REMOTE_GROUP_NOT_FOUND);
 
 						ExchBackupServerObject.RemoveDirectory(szRepLoc + szServerName + "\\" + szStorageGroup + "\\" + szRepTimestamp);
 						ExchRemoteObject.UnLock();
@@ -394,34 +395,34 @@ namespace RMexch
 					{
 						ExchRemoteObject.FinishCreate(true);
 						ExchRemoteObject.GetResultsCLIProcess();
-						Log.Write(1, 50533297, ExchRemoteObject.getresult());
+						Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 						rc = ExchRemoteObject.getexit();
 					}
 					else
 					{
-						Log.Write(1, 50402435, szStorageGroup, szRepTimestamp);
+						Log.Write(1, MessageIds.VCDBA_I_EXCHANGE_VC_CREATED_WITH_TIMESTAMP, szStorageGroup, szRepTimestamp);
 						rc = 0;
 					}
 				}
 				else if (bBackup && hasCommandLineArg(args, "-defer"))
 				{
-					Log.Write(1, 50402435, szStorageGroup, szRepTimestamp);
+					Log.Write(1, MessageIds.VCDBA_I_EXCHANGE_VC_CREATED_WITH_TIMESTAMP, szStorageGroup, szRepTimestamp);
 					rc = 0;
 				}
 				else
 				{
 					ExchRemoteObject.FinishCreate(true);
 					ExchRemoteObject.GetResultsCLIProcess();
-					Log.Write(1, 50533297, ExchRemoteObject.getresult());
+					Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 					rc = ExchRemoteObject.getexit();
 				}
 			}
 			else if (iSnap == -1 || iSnap == -2)
 			{
 				ExchRemoteObject.GetResultsCLIProcess();
-				Log.Write(1, 50533297, ExchRemoteObject.getresult());
+				Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, ExchRemoteObject.getresult());
 
-				Log.Write(1, 1124142277, (ExchRemoteObject.getexittime()).ToString());
+				Log.Write(1, MessageIds.RME_I_EXIT_TIME, (ExchRemoteObject.getexittime()).ToString());
 
 				rc = ExchRemoteObject.getexit();
 			}
@@ -432,8 +433,8 @@ namespace RMexch
 			else
 			{
 				// Write the error to the log
-				WriteToEventLog(EventLogEntryType.Error, 3271628069);
-				Log.Write(1, 3271628069);
+				WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_START_PROCESS_FAILED);
+				Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_START_PROCESS_FAILED);
 				ExchRemoteObject.FinishCreate(false);
 				rc = -1;
 			}
@@ -720,8 +721,8 @@ namespace RMexch
 			catch (SocketException socketException) 
 			{
 				// Write the error event						
-				WriteToEventLog(EventLogEntryType.Error, 3271628062u, Environment.MachineName);
-				Log.Write(1, 3271628062u, Environment.MachineName);
+				WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
+				Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
 				Log.WriteLogOnly(1, "Connection exception: " + socketException.ToString());
 				return -1;
 			}
@@ -736,16 +737,16 @@ namespace RMexch
 			catch (SocketException socketException) 
 			{
 				// Write the error event						
-				WriteToEventLog(EventLogEntryType.Error, 3271628062u, Environment.MachineName);
-				Log.Write(1, 3271628062u, Environment.MachineName);
+				WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
+				Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
 				Log.WriteLogOnly(1, socketException.ToString());
 				return -1;
 			}
 			catch (Exception e)
 			{
 				// Write the error event						
-				WriteToEventLog(EventLogEntryType.Error, 3271628062u, Environment.MachineName);
-				Log.Write(1, 3271628062u, Environment.MachineName);
+				WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
+				Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, Environment.MachineName);
 				Log.WriteLogOnly(1, e.ToString());
 				return -1;
 			}

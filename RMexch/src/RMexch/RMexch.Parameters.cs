@@ -182,7 +182,7 @@ namespace RMexch
                 DirectoryInfo LocalDirectory = new DirectoryInfo(szLocalDirectory);
                 if (!LocalDirectory.Exists)
                 {
-                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
+                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
@@ -223,7 +223,7 @@ namespace RMexch
                 DirectoryInfo LocalDirectory = new DirectoryInfo(szLocalDirectory);
                 if (!LocalDirectory.Exists)
                 {
-                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
+                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
@@ -263,7 +263,7 @@ namespace RMexch
                 DirectoryInfo LocalDirectory = new DirectoryInfo(szLocalDirectory);
                 if (!LocalDirectory.Exists)
                 {
-                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
+                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }
@@ -304,7 +304,7 @@ namespace RMexch
                 DirectoryInfo LocalDirectory = new DirectoryInfo(szLocalDirectory);
                 if (!LocalDirectory.Exists)
                 {
-                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, 0xC301152B);
+                    WriteToEventLog(System.Diagnostics.EventLogEntryType.Error, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     Log.Write(1, Logger.Messages.EXCH_CANNOT_FIND_LOCAL_EXO);
                     return false;
                 }

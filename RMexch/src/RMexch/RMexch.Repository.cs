@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using MsginclMessages;
 using vcdbaPSlib;
 using System.Xml;
 using System.DirectoryServices;
@@ -133,23 +134,23 @@ namespace RMexch
 
                     // Only VCStatus is checked; a file with a status but no VCMountHost throws on
                     // node2 below and the method returns -1.
-                    if (node1 == null) { Log.Write(1, 3271625771U); return 0; }
+                    if (node1 == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return 0; }
 
                     szVCStatus = node1.InnerText;
                     szVCMountHost = node2.InnerText;
 
                     if (string.Compare(szVCStatus, "Mounted", true) == 0)
                     {
-                        Log.Write(2, 1124142285U, new string[] { szTimestamp });
+                        Log.Write(2, MessageIds.RME_I_MOUNTED_FROM_XML, new string[] { szTimestamp });
                         if (string.Compare(szVCMountHost, szServerName, true) == 0)
                         {
-                            Log.Write(2, 1124142287U, new string[] { szVCMountHost });
+                            Log.Write(2, MessageIds.RME_I_DB_MOUNTED, new string[] { szVCMountHost });
                             retVal = 1;
                         }
                     }
                     else
                     {
-                        Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                        Log.Write(2, MessageIds.RME_I_STATUS_FROM_XML, new string[] { szTimestamp, szVCStatus });
                         // The first file whose status is not Mounted ends the scan with 0, even if
                         // earlier files matched.
                         return 0;
@@ -159,12 +160,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(1, 3271625773U);
+                Log.Write(1, MessageIds.RME_E_TIMESTAMP_NOT_FOUND);
                 return -1;
             }
             catch (Exception exp)
             {
-                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return -1;
             }
@@ -207,7 +208,7 @@ namespace RMexch
 
                         if (node1 == null || node2 == null)
                         {
-                            Log.Write(1, 3271625771U);
+                            Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML);
                             return szVCMountHost;
                         }
 
@@ -221,7 +222,7 @@ namespace RMexch
                             // many files report Available.
                             if (!bPrintFail)
                             {
-                                Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                                Log.Write(2, MessageIds.RME_I_STATUS_FROM_XML, new string[] { szTimestamp, szVCStatus });
                                 bPrintFail = true;
                             }
                         }
@@ -236,7 +237,7 @@ namespace RMexch
                     catch (Exception e)
                     {
                         // A bad file is logged and skipped so the remaining files are still read.
-                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
 
                     }
@@ -246,12 +247,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(1, 3271625773U, new string[] { szTimestamp });
+                Log.Write(1, MessageIds.RME_E_TIMESTAMP_NOT_FOUND, new string[] { szTimestamp });
                 return szVCMountHost;
             }
             catch (Exception exp)
             {
-                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return szVCMountHost;
             }
@@ -295,25 +296,25 @@ namespace RMexch
                         XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
                         XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
 
-                        if (node1 == null) { Log.Write(1, 3271625771U); return -1; }
+                        if (node1 == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return -1; }
 
                         szVCStatus = node1.InnerText;
 
 
                         if (string.Compare(szVCStatus, "Available", true) == 0)
                         {
-                            Log.Write(2, 1124142286U, new string[] { szTimestamp });
+                            Log.Write(2, MessageIds.RME_I_AVAILABLE_FROM_XML, new string[] { szTimestamp });
                             bAvailable = true;
                         }
                         else
                         {
-                            Log.Write(2, 1124142343U, new string[] { szTimestamp, szVCStatus });
+                            Log.Write(2, MessageIds.RME_I_STATUS_FROM_XML, new string[] { szTimestamp, szVCStatus });
                             bAvailable = false;
                         }
                     }
                     catch (Exception e)
                     {
-                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                         return -2;
                     }
@@ -323,12 +324,12 @@ namespace RMexch
             }
             catch (System.IO.DirectoryNotFoundException)
             {
-                Log.Write(1, 3271625773U, new string[] { szTimestamp });
+                Log.Write(1, MessageIds.RME_E_TIMESTAMP_NOT_FOUND, new string[] { szTimestamp });
                 return -2;
             }
             catch (Exception exp)
             {
-                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 // Unexpected errors return 0, the same as success, so callers must rely on
                 // bAvailable to tell them apart.
@@ -793,8 +794,8 @@ namespace RMexch
                 {
                     if (!(ExchObj.DirectoryExists()))
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(1, 3271628074U);
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
+                        Log.Write(1, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
                         return false;
                     }
 
@@ -816,8 +817,8 @@ namespace RMexch
             }
             catch (Exception exp)
             {
-                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(1, 3271628066U);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
+                Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return false;
             }
@@ -846,7 +847,7 @@ namespace RMexch
                     }
                     catch (Exception exp)
                     {
-                        Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                        Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                         Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                         return false;
                     }
@@ -876,7 +877,7 @@ namespace RMexch
             }
             catch (Exception exp)
             {
-                Log.Write(1, 3271627817U, new string[] { "Exception occurred." });
+                Log.Write(1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred." });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return false;
             }
@@ -904,8 +905,8 @@ namespace RMexch
                 {
                     if (!(ExchObj.DirectoryExists()))
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(1, 3271628074U);
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
+                        Log.Write(1, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
                         return false;
                     }
 
@@ -926,8 +927,8 @@ namespace RMexch
             }
             catch (Exception exp)
             {
-                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(1, 3271628066U);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
+                Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return false;
             }
@@ -955,8 +956,8 @@ namespace RMexch
                 {
                     if (!(ExchObj.DirectoryExists()))
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 3271628074U);
-                        Log.Write(1, 3271628074U);
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
+                        Log.Write(1, MessageIds.VCDBA_E_CSHARP_VC_NOT_EXIST_ON_TARGET);
                         return false;
                     }
 
@@ -977,8 +978,8 @@ namespace RMexch
             }
             catch (Exception exp)
             {
-                WriteToEventLog(EventLogEntryType.Error, 3271628066U);
-                Log.Write(1, 3271628066U);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
+                Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_REP_INFO);
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exp.ToString());
                 return false;
             }

@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Lifetime;
 
+using MsginclMessages;
 using vcdbaPSlib;
 
 namespace RMexch {
@@ -81,8 +82,8 @@ namespace RMexch {
             }
             catch (System.Net.Sockets.SocketException exRem)
             {
-                WriteToEventLog(EventLogEntryType.Error, 3271628062u, new string[] { szExchangeServer });
-                Log.Write(1, 3271628062u, new string[] { szExchangeServer });
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szExchangeServer });
+                Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szExchangeServer });
                 Log.WriteLogOnly(1, "ERROR: Exception:" + exRem.ToString());
                 bProceed = false;
             }
@@ -308,7 +309,7 @@ namespace RMexch {
 
 				} catch (System.Exception e) {
 							Log.WriteLogOnly(1, "ERROR: Could not get Local Machine information for server " + szRemoteHostname + " with Exception: " + e.ToString());
-							Log.Write(1, 3271625736u, new string[] { szRemoteHostname });
+							Log.Write(1, MessageIds.RME_E_NETWORK_RESOURCE, new string[] { szRemoteHostname });
 							return -1;
 				}
 			}
