@@ -27,7 +27,7 @@ namespace RMexch
             System.Collections.ArrayList arrServerReg = new System.Collections.ArrayList();
             bool bRCStatus = false;
             bool bReport = false;
-            bool IsMultipleIPSupported = true;
+            bool bSignalGUI = true;
             string szServerName = null;
             string szUidarg = null;
 
@@ -275,7 +275,7 @@ namespace RMexch
                 if( String.Equals( "-nonotify", args[ j ] ) )
                 {
                     // -nonotify also consumes the token that follows it, the same way -h does.
-                    IsMultipleIPSupported = false;
+                    bSignalGUI = false;
                     j++;
                 }
                 else if (  String.Equals("-ts", args[j]) && (cmdString.CompareTo("rcstatus") == 0))
@@ -826,7 +826,7 @@ namespace RMexch
                     WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
-                    Win32.NotifyRMGUI(99, IsMultipleIPSupported);
+                    Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
                 }
 
@@ -840,7 +840,7 @@ namespace RMexch
                         ReleaseLockWithExchRemoteObject(pszBackupServer, szPortnumber, false);
                     }
 
-                    if (Win32.NotifyRMGUI(97, IsMultipleIPSupported) != true)
+                    if (Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPDONE, bSignalGUI) != true)
                         Log.Write(1, 0xC3010BF6);
 
                 }
@@ -852,7 +852,7 @@ namespace RMexch
                     }
 
                     /* No Deferred Data protection, so change the icon color and delete queue */
-                    if (Win32.NotifyRMGUI(99, IsMultipleIPSupported) != true)
+                    if (Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI) != true)
                         Log.Write(1, 0xC3010BF6);
                 }
 
@@ -872,7 +872,7 @@ namespace RMexch
                     WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, ex.ToString());
-                    Win32.NotifyRMGUI(99, IsMultipleIPSupported);
+                    Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
 
                 }
@@ -881,7 +881,7 @@ namespace RMexch
                     WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, exception.ToString());
-                    Win32.NotifyRMGUI(99, IsMultipleIPSupported);
+                    Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
                 }
 
@@ -1376,7 +1376,7 @@ namespace RMexch
 
                         // PrepareForCreate fills DestinationGroupsCount. That value is then used
                         // as the storage serial to pick the backup server.
-                        if ((ret = PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, IsMultipleIPSupported, args, bNbuBackup, bTruncateLogs, bNetBackup, ref DestinationGroupsCount)) != 0)
+                        if ((ret = PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref DestinationGroupsCount)) != 0)
                         {
                             return -1;
                         }
@@ -1429,7 +1429,7 @@ namespace RMexch
                             Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                             myServer.UnLock();
                             if (bRCValid == true)
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
 
                             return -1;
 
@@ -1450,7 +1450,7 @@ namespace RMexch
                             Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
-                            Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                            Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                             return -1;
                         }
                         catch (Exception e)
@@ -1459,7 +1459,7 @@ namespace RMexch
                             Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
-                            Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                            Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                             return -1;
                         }
                         myServerBackupObject.setProcessID(2);
@@ -1475,7 +1475,7 @@ namespace RMexch
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011520);
                                 Log.Write(1, 0xC3011520);
                                 myServer.UnLock();
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
                             }
 
@@ -1491,7 +1491,7 @@ namespace RMexch
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
                                 Log.Write(1, 0xC3011521, new string[] { strRcServerName });
                                 myServer.UnLock();
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
                             }
                             catch (Exception)
@@ -1499,7 +1499,7 @@ namespace RMexch
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
                                 Log.Write(1, 0xC3011521, new string[] { strRcServerName });
                                 myServer.UnLock();
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
                             }
                             myServerRC = new ExchangeRCObject();
@@ -1515,7 +1515,7 @@ namespace RMexch
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
                                 Log.Write( 1, 0xC3011521, new string[] { strRcServerName } );
                                 Log.WriteLogOnly(1, e.ToString());
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 myServer.UnLock();
                                 return -1;
                             }
@@ -1524,7 +1524,7 @@ namespace RMexch
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
                                 Log.Write( 1, 0xC3011521, new string[] { strRcServerName } );
                                 Log.WriteLogOnly(1, e.ToString());
-                                Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                                Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 myServer.UnLock();
                                 return -1;
                             }
@@ -1537,7 +1537,7 @@ namespace RMexch
                             return -1;
                         }
 
-                        CreateSnapshot(bRCValid, IsMultipleIPSupported, bLocalBackupSrvr,
+                        CreateSnapshot(bRCValid, bSignalGUI, bLocalBackupSrvr,
                             ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
                             szServerName, szUidarg, ref szProvider, ref g_szResult2, ref verifyString, strPolicy, strCreateOnServer,
                             strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, false);
@@ -1576,7 +1576,7 @@ namespace RMexch
                     if ((bRCValid == false) && (iRetVal == 0))
                     {
                         /* No Deferred Data protection, so change the icon color and delete queue */
-                        Win32.NotifyRMGUI(8, IsMultipleIPSupported);
+                        Win32.NotifyRMGUI(Win32.MYWM_RMCREATE, bSignalGUI);
                     }
                 }
                 else if (String.Equals(cmdString, "backup"))
@@ -1605,7 +1605,7 @@ namespace RMexch
                         if (bLocal == true)
                         {
 
-                            if (PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, IsMultipleIPSupported, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
+                            if (PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
                             {
                                 // everything is cool
                             }
@@ -1668,7 +1668,7 @@ namespace RMexch
                             Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
-                            Win32.NotifyRMGUI(107, IsMultipleIPSupported); //fail
+                            Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPFAIL, bSignalGUI); //fail
                             return -1;
                         }
                         catch (Exception e)
@@ -1677,7 +1677,7 @@ namespace RMexch
                             Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
-                            Win32.NotifyRMGUI(107, IsMultipleIPSupported); //fail
+                            Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPFAIL, bSignalGUI); //fail
                             return -1;
                         }
                         myServerBackupObject.setProcessID(2);
@@ -1694,7 +1694,7 @@ namespace RMexch
                                 return -1;
                             }
 
-                            iCreateRetVal = CreateSnapshot(false, IsMultipleIPSupported, bIsLocalMachine,
+                            iCreateRetVal = CreateSnapshot(false, bSignalGUI, bIsLocalMachine,
                                 ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
                                 szServerName, szUidarg, ref newVcName, ref g_szResult2, ref verifyString, strPolicy,
                                 strCreateOnServer, strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, true
@@ -1829,16 +1829,16 @@ namespace RMexch
                     if (bLocal == true)
                     {
                         if (iRetVal == 0)
-                            Win32.NotifyRMGUI(106, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPINPROCESS, bSignalGUI);
                         else
-                            Win32.NotifyRMGUI(107, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPFAIL, bSignalGUI);
                     }
                     else
                     {
                         if (iRetVal == 0)
-                            Win32.NotifyRMGUI(98, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPINPROCESS, bSignalGUI);
                         else
-                            Win32.NotifyRMGUI(99, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     }
                 }
                 else if (String.Equals(cmdString, "mount") ||
@@ -1997,9 +1997,9 @@ namespace RMexch
                     if (iRetVal == 0)
                     {
                         if (String.Equals(cmdString, "mount"))
-                            Win32.NotifyRMGUI(32, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMMOUNT, bSignalGUI);
                         else
-                            Win32.NotifyRMGUI(33, IsMultipleIPSupported);
+                            Win32.NotifyRMGUI(Win32.MYWM_RMUMOUNT, bSignalGUI);
                     }
                 }
                 else if (String.Equals(cmdString, "remove"))
@@ -2040,7 +2040,7 @@ namespace RMexch
                         Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                         myServer.UnLock();
                         if (bRCValid == true)
-                            Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                            Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
 
                         return -1;
 
@@ -2061,7 +2061,7 @@ namespace RMexch
                         Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                         Log.WriteLogOnly(1, e.ToString());
                         myServer.UnLock();
-                        Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                        Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                         return -1;
                     }
                     catch (Exception e)
@@ -2070,7 +2070,7 @@ namespace RMexch
                         Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
                         Log.WriteLogOnly(1, e.ToString());
                         myServer.UnLock();
-                        Win32.NotifyRMGUI(139, IsMultipleIPSupported); //fail
+                        Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                         return -1;
                     }
                     myServerBackupObject.setProcessID(2);
