@@ -29,7 +29,7 @@ namespace RMexch
             bool bReport = false;
             bool bSignalGUI = true;
             string szServerName = null;
-            string szUidarg = null;
+            string szStorageGroup = null;
 
             // eAppLog stays null when the event source is not registered, so WriteToEventLog must
             // cope with a null log.
@@ -64,19 +64,19 @@ namespace RMexch
             }
             if( hasCommandLineArgNonDashParam( args, "-g") == true )
             {
-                szUidarg = getCommandLineArg( args, "-g");
+                szStorageGroup = getCommandLineArg( args, "-g");
             }
             VcdbaUtilsWrapper vcdbaUtils = new VcdbaUtilsWrapper();
             // The storage group is checked only when both server and group were given. rcstatus
             // and nbucleanup skip the check.
-            if ((szServerName != null) && (szUidarg != null))
+            if ((szServerName != null) && (szStorageGroup != null))
             {
                 if (hasCommandLineArg(args, "listbackup") == true)
                     PrintListBackupUsage();
                 if ((hasCommandLineArg(args, "rcstatus") == false) &&
                     (hasCommandLineArg(args, "nbucleanup") == false))
                 {
-                    if (CheckExchangeStorageGroupName(szServerName, szUidarg) == false)
+                    if (CheckExchangeStorageGroupName(szServerName, szStorageGroup) == false)
                         return 1;
                 }
             }
@@ -173,16 +173,16 @@ namespace RMexch
 
             bool bLocal = false;
 
-            string pszServerName;
+            string pszTimestamp;
             // A -t value identifies a virtual copy. It is passed on to the repository, mount and
             // restore helpers further down.
-            pszServerName = getCommandLineArg(args, "-t");
+            pszTimestamp = getCommandLineArg(args, "-t");
 
-            if (pszServerName != null)
+            if (pszTimestamp != null)
             {
                 // A -t value must be exactly 12 characters and parse as a 64-bit integer. For
                 // example, "000123456789" passes, while "12345" and "00012345678x" are rejected.
-                if (pszServerName.Length != 12)
+                if (pszTimestamp.Length != 12)
                 {
                     WriteToEventLog(EventLogEntryType.Error, 0xC301151C);
                     Log.Write(1, 0xC301151C);
@@ -192,7 +192,7 @@ namespace RMexch
                 try
                 {
                     // The parsed value is discarded. Only the parse itself is used as the check.
-                    Convert.ToInt64(pszServerName);
+                    Convert.ToInt64(pszTimestamp);
                 }
                 catch (Exception excep)
                 {
@@ -432,13 +432,13 @@ namespace RMexch
                 Log.Write(1, 0x03010CB6);
                 // Without -t, backup first creates a new snapshot (bLocal). With -t, it backs up
                 // an existing virtual copy on the backup server.
-                if (pszServerName == null)
+                if (pszTimestamp == null)
                 {
                     bool bPassiveServer = false;
 
                     if (hasCommandLineArg(args, "-passive") == true)
                         bPassiveServer = true;
-                    szCreateServerName = GetClusterNode(szServerName, szUidarg, bPassiveServer);
+                    szCreateServerName = GetClusterNode(szServerName, szStorageGroup, bPassiveServer);
                     // With -passive, a cluster node must be found. Otherwise the fallbacks are the
                     // -s server and then this machine.
                     if ((bPassiveServer == true) && (szCreateServerName == null))
@@ -543,7 +543,7 @@ namespace RMexch
 
                 if( hasCommandLineArg( args, "-passive") == true)
                     bPassiveServer = true;
-                szCreateServerName = GetClusterNode(szServerName, szUidarg, bPassiveServer);
+                szCreateServerName = GetClusterNode(szServerName, szStorageGroup, bPassiveServer);
                 Log.WriteLogOnly( 1, "The connectToServerName is " + szCreateServerName );
                 // With -passive, a missing cluster node ends the program. Without -passive, a null
                 // node falls through and later becomes this machine.
@@ -583,7 +583,7 @@ namespace RMexch
                 bool bLocalUnmount = false;
                 // A null host means the mount host could not be found, so unmount stops here.
                 // bLocalUnmount redirects the work to this machine.
-                szCreateServerName = getVCMountHost( szServerName, szUidarg, pszServerName, ref bLocalUnmount );
+                szCreateServerName = getVCMountHost( szServerName, szStorageGroup, pszTimestamp, ref bLocalUnmount );
                 if( szCreateServerName == null )
                 {
                     return -1;
@@ -662,7 +662,7 @@ namespace RMexch
                     }
 
                     int nIsVCMountedOnServer =
-                        isVirtualCopyMountedtoServer(szServerName, szUidarg, pszServerName, szCreateServerName);
+                        isVirtualCopyMountedtoServer(szServerName, szStorageGroup, pszTimestamp, szCreateServerName);
                     // A result of 0 from isVirtualCopyMountedtoServer means the copy is not
                     // mounted on the target server, and -1 means the check failed. Both stop the
                     // file-copy restore.
@@ -695,7 +695,7 @@ namespace RMexch
 
 
                     bool IsVCMountAccessible = false;
-                    intReturn = isVirtualCopyAvailable(szServerName, szUidarg, pszServerName, ref IsVCMountAccessible);
+                    intReturn = isVirtualCopyAvailable(szServerName, szStorageGroup, pszTimestamp, ref IsVCMountAccessible);
                     // A promote restore needs the virtual copy to be accessible. A result of -2
                     // and any other non-zero value give distinct exit codes, -2 and -3.
                     if (intReturn == 0)
@@ -708,7 +708,7 @@ namespace RMexch
                     }
                     else if (intReturn == -2)
                     {
-                        Log.Write( 1, 0xC3010C2D, new string[] { pszServerName } );
+                        Log.Write( 1, 0xC3010C2D, new string[] { pszTimestamp } );
                         return -2;
                     }
                     else
@@ -780,7 +780,7 @@ namespace RMexch
                                     bRegisteredServer = true;
                                     break;
                                 }
-                                if (pszStr.GetValue(1).ToString().ToUpper().CompareTo(szUidarg.ToUpper()) == 0)
+                                if (pszStr.GetValue(1).ToString().ToUpper().CompareTo(szStorageGroup.ToUpper()) == 0)
                                 {
                                     bRegisteredServer = true;
                                     break;
@@ -930,10 +930,10 @@ namespace RMexch
             {
                 if (CheckValidateParameters(args) == false)
                     return -1;
-                int nInServSerial = GetInServSerial(szServerName, szUidarg, pszServerName);
+                int nInServSerial = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
                 if (nInServSerial < 0)
                 {
-                    Log.Write( 1, 0xC3011409, new string[] { szServerName, szUidarg, pszServerName} );
+                    Log.Write( 1, 0xC3011409, new string[] { szServerName, szStorageGroup, pszTimestamp} );
                     return -1;
                 }
 
@@ -950,7 +950,7 @@ namespace RMexch
                 {
                     szCreateServerName = szBackupServer;
                     bool IsVCMountAccessible = false;
-                    nFnRetVal = isVirtualCopyAvailable(szServerName, szUidarg, pszServerName, ref IsVCMountAccessible);
+                    nFnRetVal = isVirtualCopyAvailable(szServerName, szStorageGroup, pszTimestamp, ref IsVCMountAccessible);
                     // validate passes only when the backup server is this machine, the copy check
                     // returned 0, the mount is not accessible, and the copy is mounted here. Every
                     // other combination logs the same message and fails.
@@ -958,7 +958,7 @@ namespace RMexch
                         (nFnRetVal == 0) &&
                         (!IsVCMountAccessible))
                     {
-                        nFnRetVal = isVirtualCopyMountedtoServer(szServerName, szUidarg, pszServerName, szBackupServer);
+                        nFnRetVal = isVirtualCopyMountedtoServer(szServerName, szStorageGroup, pszTimestamp, szBackupServer);
                         if (nFnRetVal == 0)
                         {
                             Log.Write( 1, 0x43010D09, new string[] { szBackupServer } );
@@ -1128,8 +1128,8 @@ namespace RMexch
                             ILease lease = (ILease)RemotingServices.GetLifetimeService(myServerNotify);
                             lease.Renew(TimeSpan.FromHours(10));
 
-                            Log.Write( 3, 0x43010CBD, new string[] { szCreateServerName, szServerName, szUidarg, pszServerName, pszRCStatus } );
-                            myServerNotify.UpdateRCStatusHistory( null, szServerName, szUidarg, pszServerName, null, pszRCStatus, null, null );
+                            Log.Write( 3, 0x43010CBD, new string[] { szCreateServerName, szServerName, szStorageGroup, pszTimestamp, pszRCStatus } );
+                            myServerNotify.UpdateRCStatusHistory( null, szServerName, szStorageGroup, pszTimestamp, null, pszRCStatus, null, null );
                         }
                         catch (System.Net.Sockets.SocketException)
                         {
@@ -1149,14 +1149,14 @@ namespace RMexch
                     }
                     else
                     {
-                        Log.Write( 3, 0x43010CBE, new string[] { szServerName, szUidarg } );
-                        if (QueryRCStatusHistory(szServerName, szUidarg) != 0 )
+                        Log.Write( 3, 0x43010CBE, new string[] { szServerName, szStorageGroup } );
+                        if (QueryRCStatusHistory(szServerName, szStorageGroup) != 0 )
                             return -1;
                     }
                 }
                 else if (hasCommandLineArg(args, "-query") == true)
                 {
-                    DisplayRCStatusHistory(szServerName, szUidarg);
+                    DisplayRCStatusHistory(szServerName, szStorageGroup);
                 }
                 else
                 {
@@ -1376,7 +1376,7 @@ namespace RMexch
 
                         // PrepareForCreate fills DestinationGroupsCount. That value is then used
                         // as the storage serial to pick the backup server.
-                        if ((ret = PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref DestinationGroupsCount)) != 0)
+                        if ((ret = PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref DestinationGroupsCount)) != 0)
                         {
                             return -1;
                         }
@@ -1531,7 +1531,7 @@ namespace RMexch
                             myServerRC.setProcessID(3);
                         }
 
-                        if ((PolicyCheck(szServerName, szUidarg, DestinationGroupsCount, bRCValid, ref myServerBackupObject, ref myServerRC) == false))
+                        if ((PolicyCheck(szServerName, szStorageGroup, DestinationGroupsCount, bRCValid, ref myServerBackupObject, ref myServerRC) == false))
                         {
                             myServer.UnLock();
                             return -1;
@@ -1539,14 +1539,14 @@ namespace RMexch
 
                         CreateSnapshot(bRCValid, bSignalGUI, bLocalBackupSrvr,
                             ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
-                            szServerName, szUidarg, ref szProvider, ref g_szResult2, ref verifyString, strPolicy, strCreateOnServer,
+                            szServerName, szStorageGroup, ref szProvider, ref g_szResult2, ref verifyString, strPolicy, strCreateOnServer,
                             strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, false);
 
                         // When the backup server is remote, the repository copy on the Exchange
                         // host is removed after the snapshot.
                         if (bLocalBackupSrvr == false)
                         {
-                            myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                            myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                         }
 
                         bool bIsLocalMachine = true;
@@ -1565,7 +1565,7 @@ namespace RMexch
                         // On LoadFailure, the create is finished as failed and the repository is
                         // cleaned. The remote exit code becomes the result.
                         myServer.FinishCreate(false);
-                        myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                        myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                         Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
                         Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
                         iRetVal = myServer.getexit();
@@ -1605,7 +1605,7 @@ namespace RMexch
                         if (bLocal == true)
                         {
 
-                            if (PrepareForCreate(szServerName, szUidarg, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
+                            if (PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
                             {
                                 // everything is cool
                             }
@@ -1616,7 +1616,7 @@ namespace RMexch
                         {
                             // A backup of an existing copy reads the storage serial from the
                             // repository instead of creating a new snapshot.
-                            serialID = GetInServSerial(szServerName, szUidarg, pszServerName);
+                            serialID = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
                             if (serialID < 0)
                             {
                                 myServer.UnLock();
@@ -1688,7 +1688,7 @@ namespace RMexch
                         {
                             ExchangeRCObject myServerRC = null;
 
-                            if ((PolicyCheck(szServerName, szUidarg, serialID, false, ref myServerBackupObject, ref myServerRC) == false))
+                            if ((PolicyCheck(szServerName, szStorageGroup, serialID, false, ref myServerBackupObject, ref myServerRC) == false))
                             {
                                 myServer.UnLock();
                                 return -1;
@@ -1696,7 +1696,7 @@ namespace RMexch
 
                             iCreateRetVal = CreateSnapshot(false, bSignalGUI, bIsLocalMachine,
                                 ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
-                                szServerName, szUidarg, ref newVcName, ref g_szResult2, ref verifyString, strPolicy,
+                                szServerName, szStorageGroup, ref newVcName, ref g_szResult2, ref verifyString, strPolicy,
                                 strCreateOnServer, strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, true
                                 );
                             if (iCreateRetVal != 0)
@@ -1706,11 +1706,11 @@ namespace RMexch
                             }
 
                             // need this later in backup
-                            pszServerName = newVcName;
+                            pszTimestamp = newVcName;
 
                             if ((strPolicy == System.Environment.MachineName) && (bIsLocalMachine == false))
                             {
-                                myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                                myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                             }
                         }
                         /* Integrated Snapshot and Backup Drive */
@@ -1732,15 +1732,15 @@ namespace RMexch
                             {
                                 bool IsVCMountAccessible = false;
 
-                                iRetVal = isVirtualCopyAvailable(szServerName, szUidarg, pszServerName, ref IsVCMountAccessible);
+                                iRetVal = isVirtualCopyAvailable(szServerName, szStorageGroup, pszTimestamp, ref IsVCMountAccessible);
 
 
                                 // The mount check runs only when this machine is the backup
                                 // server. A remote backup server skips it and only logs a note.
                                 if ((strPolicy == System.Environment.MachineName) && (iRetVal == 0) && (!IsVCMountAccessible))
                                 {
-                                    int iVCofflineRetVal = isVirtualCopyMountedtoServer(szServerName, szUidarg,
-                                        pszServerName, strPolicy);
+                                    int iVCofflineRetVal = isVirtualCopyMountedtoServer(szServerName, szStorageGroup,
+                                        pszTimestamp, strPolicy);
                                     if (iVCofflineRetVal == 0)
                                     {
                                         Log.Write( 1, 0x43010D08, new string[] { strPolicy } );
@@ -1817,7 +1817,7 @@ namespace RMexch
                         if (bLocal == true)
                         {
                             myServer.FinishCreate(false);
-                            myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                            myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                             Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
                             iRetVal = myServer.getexit();
                         }
@@ -1855,7 +1855,7 @@ namespace RMexch
                     // An unmount is refused with exit code 1 while a backup of that copy is
                     // running.
                     if (String.Equals(cmdString, "unmount") &&
-                        IsVCBackupInProgress(szServerName, szUidarg, pszServerName) == true)
+                        IsVCBackupInProgress(szServerName, szStorageGroup, pszTimestamp) == true)
                     {
                         WriteToEventLog(EventLogEntryType.Error, 0x43010CC6);
                         Log.Write( 1, 0x43010CC6 );
@@ -1863,7 +1863,7 @@ namespace RMexch
                         return 1;
                     }
 
-                    int nInServSerial = GetInServSerial(szServerName, szUidarg, pszServerName);
+                    int nInServSerial = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
                     
                     if (nInServSerial < 0)
                     {
@@ -1908,11 +1908,11 @@ namespace RMexch
                         // A remote mount or unmount needs the copy's repository entry on that
                         // host. On failure, the entry is removed, ignoring errors, before the run
                         // exits.
-                        if (PutVirtualCopyRepository(szServerName, szUidarg, pszServerName, ref myServer) == false)
+                        if (PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServer) == false)
                         {
                             try
                             {
-                                myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                                myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                             }
                             catch (Exception) { }
 
@@ -1991,7 +1991,7 @@ namespace RMexch
                     {
                         // After a remote mount or unmount, the repository entry is read back from
                         // the host.
-                        GetVirtualCopyRepository(szServerName, szUidarg, pszServerName, ref myServer);
+                        GetVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServer);
                     }
 
                     if (iRetVal == 0)
@@ -2010,7 +2010,7 @@ namespace RMexch
 
                     // The backup server is found before the arguments are checked, so a failed
                     // lookup returns its own negative code.
-                    int nTempInServSerial = GetInServSerial(szServerName, szUidarg, pszServerName);
+                    int nTempInServSerial = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
                     ServerSN = DetermineBackupServer(nTempInServSerial, ref strPolicy);
 
                     if (ServerSN < 0)
@@ -2078,7 +2078,7 @@ namespace RMexch
                     Log.Write( 1, 0x43010CC9, new string[] { strPolicy } );
                     // The result of PutVirtualCopyRepository is ignored, and remove runs on the
                     // backup server regardless.
-                    PutVirtualCopyRepository(szServerName, szUidarg, pszServerName, ref myServerBackupObject);
+                    PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServerBackupObject);
 
                     myServerBackupObject.CreateCLIProcess(argumentString);
                     myServerBackupObject.GetResultsCLIProcess();
@@ -2105,11 +2105,11 @@ namespace RMexch
                     // restore and removed after it. A failed restore returns 1.
                     if (bRemoteOfflineMode == false)
                     {
-                        if (PutVirtualCopyRepository(szServerName, szUidarg, pszServerName, ref myServer) == false)
+                        if (PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServer) == false)
                         {
                             try
                             {
-                                myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                                myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                             }
                             catch (Exception) { }
 
@@ -2134,7 +2134,7 @@ namespace RMexch
 
                     if (bRemoteOfflineMode == false)
                     {
-                        myServer.CleanRepository(szServerName, szUidarg, pszServerName);
+                        myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                     }
 
                     if (iRetVal == 0)
