@@ -1368,45 +1368,45 @@ namespace RMexch
 
                     try
                     {
-                        string szProvider = "";
-                        string g_szResult2 = "";
-                        ArrayList ReplayGroups = new ArrayList();
-                        int DestinationGroupsCount = 0;
+                        string szRepTimestamp = "";
+                        string szCreateArgs = "";
+                        ArrayList aDrvList = new ArrayList();
+                        int nInServSerial = 0;
                         int ret;
 
-                        // PrepareForCreate fills DestinationGroupsCount. That value is then used
+                        // PrepareForCreate fills nInServSerial. That value is then used
                         // as the storage serial to pick the backup server.
-                        if ((ret = PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref DestinationGroupsCount)) != 0)
+                        if ((ret = PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref szCreateArgs, bRCValid, ref aDrvList, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref nInServSerial)) != 0)
                         {
                             return -1;
                         }
 
-                        string strPolicy = "";
-                        int ServerNum = 0;
+                        string szBackupServer = "";
+                        int nFnRetVal = 0;
 
-                        ServerNum = DetermineBackupServer(DestinationGroupsCount, ref strPolicy);
+                        nFnRetVal = DetermineBackupServer(nInServSerial, ref szBackupServer);
 
-                        if (ServerNum < 0)
+                        if (nFnRetVal < 0)
                         {
                             myServer.UnLock();
-                            return ServerNum;
+                            return nFnRetVal;
                         }
                         // When matchingInServAccess returns 0 with a policy name, the create
                         // stops. A return of -1 without a policy name only logs a warning.
-                        if (matchingInServAccess(DestinationGroupsCount, strPolicy) == 0)
+                        if (matchingInServAccess(nInServSerial, szBackupServer) == 0)
                         {
-                            Log.Write( 1, 0x83010BFD, new string[] { DestinationGroupsCount.ToString() } );
+                            Log.Write( 1, 0x83010BFD, new string[] { nInServSerial.ToString() } );
                             myServer.UnLock();
                             return -1;
 
                         }
-                        if (matchingInServAccess(DestinationGroupsCount, null) == -1)
+                        if (matchingInServAccess(nInServSerial, null) == -1)
                         {
                             Log.Write( 1, 0xC3010BFE );
                         }
                         else
                         {
-                            Log.Write( 2, 0x43010CC3, new string[] { DestinationGroupsCount.ToString() } );
+                            Log.Write( 2, 0x43010CC3, new string[] { nInServSerial.ToString() } );
                         }
                         bool bLocalBackupSrvr = false;
 
@@ -1414,7 +1414,7 @@ namespace RMexch
                         
                         // From here on, szRemoteObjectPath names the backup server's object. The
                         // path used for myServer is no longer needed.
-                        szRemoteObjectPath = "tcp://" + strPolicy + ":" + szPortnumber + "/ExchangeBackupServerObject";
+                        szRemoteObjectPath = "tcp://" + szBackupServer + ":" + szPortnumber + "/ExchangeBackupServerObject";
 
                         try
                         {
@@ -1470,7 +1470,7 @@ namespace RMexch
                             // A replica create needs the replay groups ready to sync.
                             // IsRcReadyToSync also reports which server the snapshot is created
                             // on.
-                            if (myServer.IsRcReadyToSync(ReplayGroups, ref strCreateOnServer) == false)
+                            if (myServer.IsRcReadyToSync(aDrvList, ref strCreateOnServer) == false)
                             {
                                 WriteToEventLog(EventLogEntryType.Error, 0xC3011520);
                                 Log.Write(1, 0xC3011520);
@@ -1531,7 +1531,7 @@ namespace RMexch
                             myServerRC.setProcessID(3);
                         }
 
-                        if ((PolicyCheck(szServerName, szStorageGroup, DestinationGroupsCount, bRCValid, ref myServerBackupObject, ref myServerRC) == false))
+                        if ((PolicyCheck(szServerName, szStorageGroup, nInServSerial, bRCValid, ref myServerBackupObject, ref myServerRC) == false))
                         {
                             myServer.UnLock();
                             return -1;
@@ -1539,7 +1539,7 @@ namespace RMexch
 
                         CreateSnapshot(bRCValid, bSignalGUI, bLocalBackupSrvr,
                             ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
-                            szServerName, szStorageGroup, ref szProvider, ref g_szResult2, ref verifyString, strPolicy, strCreateOnServer,
+                            szServerName, szStorageGroup, ref szRepTimestamp, ref szCreateArgs, ref verifyString, szBackupServer, strCreateOnServer,
                             strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, false);
 
                         // When the backup server is remote, the repository copy on the Exchange
@@ -1551,13 +1551,13 @@ namespace RMexch
 
                         bool bIsLocalMachine = true;
 
-                        IsLocalMachine(strPolicy, ref bIsLocalMachine);
+                        IsLocalMachine(szBackupServer, ref bIsLocalMachine);
 
                         /* Notify User if on remote backup server a backup has been launched */
                         if ((bIsLocalMachine == false) && (iRetVal == 0))
                         {
-                            System.Console.WriteLine("The virtual copy has been created on the backup server " + strPolicy + ".  Use "
-                                + strPolicy + " to work with the new virtual copy.");
+                            System.Console.WriteLine("The virtual copy has been created on the backup server " + szBackupServer + ".  Use "
+                                + szBackupServer + " to work with the new virtual copy.");
                         }
                     }
                     catch (LoadFailure)
@@ -1598,14 +1598,14 @@ namespace RMexch
 
                         int serialID = -1;
 
-                        string g_szResult2 = "";
-                        ArrayList ReplayGroups = new ArrayList();
+                        string szCreateArgs = "";
+                        ArrayList aDrvList = new ArrayList();
 
 
                         if (bLocal == true)
                         {
 
-                            if (PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref g_szResult2, bRCValid, ref ReplayGroups, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
+                            if (PrepareForCreate(szServerName, szStorageGroup, ref myServer, szRemoteObjectPath, ref szCreateArgs, bRCValid, ref aDrvList, bSignalGUI, args, bNbuBackup, bTruncateLogs, bNetBackup, ref serialID) == 0)
                             {
                                 // everything is cool
                             }
@@ -1624,18 +1624,18 @@ namespace RMexch
                             }
                         }
 
-                        int ServerSN = 0;
-                        string strPolicy = "";
+                        int nFnRetVal = 0;
+                        string szBackupServer = "";
 
-                        ServerSN = DetermineBackupServer(serialID, ref strPolicy);
+                        nFnRetVal = DetermineBackupServer(serialID, ref szBackupServer);
 
-                        if (ServerSN < 0)
+                        if (nFnRetVal < 0)
                         {
                             myServer.UnLock();
-                            return ServerSN;
+                            return nFnRetVal;
                         }
 
-                        szRemoteObjectPath = "tcp://" + strPolicy + ":" + szPortnumber + "/ExchangeBackupServerObject";
+                        szRemoteObjectPath = "tcp://" + szBackupServer + ":" + szPortnumber + "/ExchangeBackupServerObject";
 
                         try
                         {
@@ -1696,7 +1696,7 @@ namespace RMexch
 
                             iCreateRetVal = CreateSnapshot(false, bSignalGUI, bIsLocalMachine,
                                 ref iRetVal, ref myServerBackupObject, ref myServer, ref myServerRC,
-                                szServerName, szStorageGroup, ref newVcName, ref g_szResult2, ref verifyString, strPolicy,
+                                szServerName, szStorageGroup, ref newVcName, ref szCreateArgs, ref verifyString, szBackupServer,
                                 strCreateOnServer, strRcServerName, bNbuBackup, bDebug, ref file_copy_exit, args, true
                                 );
                             if (iCreateRetVal != 0)
@@ -1708,7 +1708,7 @@ namespace RMexch
                             // need this later in backup
                             pszTimestamp = newVcName;
 
-                            if ((strPolicy == System.Environment.MachineName) && (bIsLocalMachine == false))
+                            if ((szBackupServer == System.Environment.MachineName) && (bIsLocalMachine == false))
                             {
                                 myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                             }
@@ -1737,13 +1737,13 @@ namespace RMexch
 
                                 // The mount check runs only when this machine is the backup
                                 // server. A remote backup server skips it and only logs a note.
-                                if ((strPolicy == System.Environment.MachineName) && (iRetVal == 0) && (!IsVCMountAccessible))
+                                if ((szBackupServer == System.Environment.MachineName) && (iRetVal == 0) && (!IsVCMountAccessible))
                                 {
                                     int iVCofflineRetVal = isVirtualCopyMountedtoServer(szServerName, szStorageGroup,
-                                        pszTimestamp, strPolicy);
+                                        pszTimestamp, szBackupServer);
                                     if (iVCofflineRetVal == 0)
                                     {
-                                        Log.Write( 1, 0x43010D08, new string[] { strPolicy } );
+                                        Log.Write( 1, 0x43010D08, new string[] { szBackupServer } );
                                         return -1;
                                     }
                                     if (iVCofflineRetVal == -1)
@@ -1793,21 +1793,21 @@ namespace RMexch
                             }
 
                             bIsLocalMachine = true;
-                            IsLocalMachine(strPolicy, ref bIsLocalMachine);
+                            IsLocalMachine(szBackupServer, ref bIsLocalMachine);
 
                             /* Notify User if on remote backup server a backup has started */
                             if ((bIsLocalMachine == false) && (iRetVal == 0))
                             {
                                 if (bLocal == true)
                                 {
-                                    System.Console.WriteLine("The virtual copy has been created on the backup server " + strPolicy + " and the backup has started.  Use "
-                                        + strPolicy + " to work with the new virtual copy.");
+                                    System.Console.WriteLine("The virtual copy has been created on the backup server " + szBackupServer + " and the backup has started.  Use "
+                                        + szBackupServer + " to work with the new virtual copy.");
 
                                 }
                                 else
                                 {
-                                    System.Console.WriteLine("The backup of the virtual copy has been started on the backup server " + strPolicy + ".  Use "
-                                        + strPolicy + " to work with the new virtual copy.");
+                                    System.Console.WriteLine("The backup of the virtual copy has been started on the backup server " + szBackupServer + ".  Use "
+                                        + szBackupServer + " to work with the new virtual copy.");
                                 }
                             }
                         }
@@ -1953,18 +1953,18 @@ namespace RMexch
                     }
 
                     /* Either remote or local it just wants to call a script */
-                    int nNumServers = 0;
-                    string PolicyName = "";
-                    ExchangeSecondaryBackupServerObject mydemo = null;
-                    nNumServers = GetSecondaryBackupServer(ref PolicyName);
+                    int nFnRetVal = 0;
+                    string szSecondaryBackupServer = "";
+                    ExchangeSecondaryBackupServerObject mySecondaryBackupServer = null;
+                    nFnRetVal = GetSecondaryBackupServer(ref szSecondaryBackupServer);
                     // A secondary backup server connection is attempted only when
                     // GetSecondaryBackupServer returns 0. A failed connection ends the run with
                     // -3.
-                    if (nNumServers == 0)
+                    if (nFnRetVal == 0)
                     {
-                        if (CreateConnection(PolicyName, szPortnumber, ref mydemo) != 0)
+                        if (CreateConnection(szSecondaryBackupServer, szPortnumber, ref mySecondaryBackupServer) != 0)
                         {
-                            Log.Write( 4, 0xC3010BBB, new string[] { PolicyName } );
+                            Log.Write( 4, 0xC3010BBB, new string[] { szSecondaryBackupServer } );
                             Log.Write( 4, 0xC3010BBA );
                             myServer.UnLock();
                             return -3;
@@ -2005,18 +2005,18 @@ namespace RMexch
                 else if (String.Equals(cmdString, "remove"))
                 {
                     // get backup server. Return if failed to get the info
-                    string strPolicy = "";
-                    int ServerSN = 0;
+                    string szBackupServer = "";
+                    int nFnRetVal = 0;
 
                     // The backup server is found before the arguments are checked, so a failed
                     // lookup returns its own negative code.
                     int nTempInServSerial = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
-                    ServerSN = DetermineBackupServer(nTempInServSerial, ref strPolicy);
+                    nFnRetVal = DetermineBackupServer(nTempInServSerial, ref szBackupServer);
 
-                    if (ServerSN < 0)
+                    if (nFnRetVal < 0)
                     {
                         myServer.UnLock();
-                        return ServerSN;
+                        return nFnRetVal;
                     }
 
                     if (CheckRemoveParameters(args) == false)
@@ -2025,7 +2025,7 @@ namespace RMexch
                         return -1;
                     }
 
-                    szRemoteObjectPath = "tcp://" + strPolicy + ":" + szPortnumber + "/ExchangeBackupServerObject";
+                    szRemoteObjectPath = "tcp://" + szBackupServer + ":" + szPortnumber + "/ExchangeBackupServerObject";
 
                     try
                     {
@@ -2075,7 +2075,7 @@ namespace RMexch
                     }
                     myServerBackupObject.setProcessID(2);
 
-                    Log.Write( 1, 0x43010CC9, new string[] { strPolicy } );
+                    Log.Write( 1, 0x43010CC9, new string[] { szBackupServer } );
                     // The result of PutVirtualCopyRepository is ignored, and remove runs on the
                     // backup server regardless.
                     PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServerBackupObject);
