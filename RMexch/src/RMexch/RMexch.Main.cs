@@ -21,7 +21,7 @@ namespace RMexch
             // Remoting errors are returned in full rather than as a generic message, so the
             // exception text logged after failed remote calls keeps its detail.
             System.Runtime.Remoting.RemotingConfiguration.CustomErrorsMode = System.Runtime.Remoting.CustomErrorsModes.Off;
-            bool bRCValid = false, bRCvalid = false;
+            bool bRCValid = false, bUnnamedLog = false;
             string strCreateOnServer = "", strRcServerName = "";
             AppDomain myAppDomain = Thread.GetDomain();
             System.Collections.ArrayList arrServerReg = new System.Collections.ArrayList();
@@ -82,7 +82,7 @@ namespace RMexch
             }
             else
             {
-                // Without both -s and -g, these commands mark bRCvalid. That sends the log to the
+                // Without both -s and -g, these commands mark bUnnamedLog. That sends the log to the
                 // unnamed log file instead of one named after the server.
                 if ((hasCommandLineArg(args, "analyze") == true) ||
                     (hasCommandLineArg(args, "display") == true) ||
@@ -98,7 +98,7 @@ namespace RMexch
                     (hasCommandLineArg(args, "validate") == true) ||
                     (hasCommandLineArg(args, "reset") == true) ||
                     (hasCommandLineArg(args, "rcstatus") == true))
-                    bRCvalid = true;
+                    bUnnamedLog = true;
 
                 // list backup has to be handled differently from above
                 if (hasCommandLineArg(args, "listbackup") == true)
@@ -106,13 +106,13 @@ namespace RMexch
                     // A non-zero result from CheckListbackupParameters means listbackup lacks its
                     // normal arguments. It is treated like the commands above for log naming.
                     if (CheckListbackupParameters(args) != 0)
-                        bRCvalid = true;
+                        bUnnamedLog = true;
                 }
             }
 
-            // The log file is named after the server only when -s was given and bRCvalid was not
+            // The log file is named after the server only when -s was given and bUnnamedLog was not
             // set. The log size limit is 10485760 bytes, which is 10 MiB.
-            if( ( szServerName != null ) && ( bRCvalid == false ) )
+            if( ( szServerName != null ) && ( bUnnamedLog == false ) )
                 Log = new vcdbaPSlib.Logger( "RMExch", szServerName, true, 10485760 );
             else
                 Log = new vcdbaPSlib.Logger( "RMExch", null, true, 10485760 );
