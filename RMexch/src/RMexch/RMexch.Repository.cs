@@ -129,15 +129,15 @@ namespace RMexch
 
                     docIn.Load(XMLFiles[j].FullName);
 
-                    XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
-                    XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+                    XmlNode xmlStatus = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                    XmlNode xmlMountHost = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
 
                     // Only VCStatus is checked; a file with a status but no VCMountHost throws on
-                    // node2 below and the method returns -1.
-                    if (node1 == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return 0; }
+                    // xmlMountHost below and the method returns -1.
+                    if (xmlStatus == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return 0; }
 
-                    szVCStatus = node1.InnerText;
-                    szVCMountHost = node2.InnerText;
+                    szVCStatus = xmlStatus.InnerText;
+                    szVCMountHost = xmlMountHost.InnerText;
 
                     if (string.Compare(szVCStatus, "Mounted", true) == 0)
                     {
@@ -203,16 +203,16 @@ namespace RMexch
 
                         docIn.Load(XMLFiles[j].FullName);
 
-                        XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
-                        XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+                        XmlNode xmlStatus = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                        XmlNode xmlMountHost = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
 
-                        if (node1 == null || node2 == null)
+                        if (xmlStatus == null || xmlMountHost == null)
                         {
                             Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML);
                             return szVCMountHost;
                         }
 
-                        szVCStatus = node1.InnerText;
+                        szVCStatus = xmlStatus.InnerText;
 
 
                         if (string.Compare(szVCStatus, "Available", true) == 0)
@@ -228,7 +228,7 @@ namespace RMexch
                         }
                         else
                         {
-                            szVCMountHost = node2.InnerText;
+                            szVCMountHost = xmlMountHost.InnerText;
                             Log.WriteLogOnly(2, "VC " + szTimestamp + " is " + szVCStatus + " to " + szVCMountHost);
 
                             if (string.Compare(szVCStatus, "Exposed", true) == 0) { bExposed = true; }
@@ -293,12 +293,12 @@ namespace RMexch
 
                         docIn.Load(XMLFiles[j].FullName);
 
-                        XmlNode node1 = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
-                        XmlNode node2 = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
+                        XmlNode xmlStatus = docIn.SelectSingleNode("//CVcdbaVCData/VCStatus");
+                        XmlNode xmlMountHost = docIn.SelectSingleNode("//CVcdbaVCData/VCMountHost");
 
-                        if (node1 == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return -1; }
+                        if (xmlStatus == null) { Log.Write(1, MessageIds.RME_E_VCSTATUS_FROM_XML); return -1; }
 
-                        szVCStatus = node1.InnerText;
+                        szVCStatus = xmlStatus.InnerText;
 
 
                         if (string.Compare(szVCStatus, "Available", true) == 0)
