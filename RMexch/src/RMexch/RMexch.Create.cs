@@ -363,8 +363,8 @@ namespace RMexch
 						RCTargetExchObj.CreateCLIProcess(szTargetRCCommand);		
 					
 						// Write the history
-						string szleft = getRepositoryLocation() + szServerName + "\\" + szStorageGroup + "\\RCHistory.xml";
-						UpdateRCStatusHistory(szleft, 
+						string szHistory = getRepositoryLocation() + szServerName + "\\" + szStorageGroup + "\\RCHistory.xml";
+						UpdateRCStatusHistory(szHistory, 
 							RCTargetExchObj.GetVcdbaProcessID().ToString(), szServerName, szStorageGroup,
 							szRepTimestamp, sRCGroupName, 
 							"Unavailable", Environment.MachineName, sRCTargetServer);
@@ -608,14 +608,14 @@ namespace RMexch
 			}
 
 			DirectoryInfo dirRepSrc = new DirectoryInfo(szRepLoc + ExchangeServer + "\\" +
-				StorageGroup.ToString() + "\\" + Timestamp);
+				StorageGroup + "\\" + Timestamp);
 			if (dirRepSrc.Exists)
 			{
 				dirRepSrc.Delete(true);
 			}
 
 			// Remove exchange server entry if empty
-			DirectoryInfo dirRepSrcDest = new DirectoryInfo(szRepLoc + ExchangeServer + "\\" + StorageGroup.ToString() + "\\");
+			DirectoryInfo dirRepSrcDest = new DirectoryInfo(szRepLoc + ExchangeServer + "\\" + StorageGroup + "\\");
 			if (dirRepSrcDest.Exists)
 			{
 				DirectoryInfo[] dirs = dirRepSrcDest.GetDirectories();

@@ -889,8 +889,7 @@ namespace RMexch
 
                 // nbucleanup forwards the whole rebuilt argument string, so the remote side
                 // receives the command word and the flag again.
-                string cmdLine = argumentString;
-                myBackupServer.CreateCLIProcess(cmdLine);
+                myBackupServer.CreateCLIProcess(argumentString);
                 myBackupServer.GetResultsCLIProcess();
 
                 Log.Write(1, 0x030313B1, new string[] { myBackupServer.getresult() });

@@ -336,8 +336,7 @@ namespace RMexch
 
         private static String getHWPRVLocation()
         {
-            String loc = (String)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\ZENTETRA\\HWPRV", "InstallDir", null);
-            return loc;
+            return (String)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\ZENTETRA\\HWPRV", "InstallDir", null);
         }
 
         /// <summary>
@@ -1444,8 +1443,7 @@ namespace RMexch
                 searcher.PropertiesToLoad.Add("cn");
                 searcher.PropertiesToLoad.Add("distinguishedName");
                 searcher.PropertiesToLoad.Add("homeMDBBL");
-                SearchResultCollection results = searcher.FindAll();
-                return results;
+                return searcher.FindAll();
             }
             catch (Exception)
             {

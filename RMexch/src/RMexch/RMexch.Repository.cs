@@ -29,15 +29,14 @@ namespace RMexch
                 return;
             }
 
-            EventInstance EvtInst = new EventInstance((long)msgId, 0);
+            EventInstance EvtInst = new EventInstance(msgId, 0);
            
             EvtInst.EntryType = evtType;
             eAppLog.WriteEvent(EvtInst, paramArr);
         }
         static void WriteToEventLog(System.Diagnostics.EventLogEntryType evtType, uint msgId)
         {
-            string[] arrParams = new string[0];
-            WriteToEventLog(evtType, msgId, arrParams);            
+            WriteToEventLog(evtType, msgId, new string[0]);            
         }
 
         /// <summary>
@@ -654,7 +653,7 @@ namespace RMexch
                     if (iFileType == 0)
                     {
                         ExchObj.Load(FileNames[i].FullName);
-                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.GetXML());
                     }
                     else if (iFileType == 1)
                     {
@@ -700,7 +699,7 @@ namespace RMexch
                     if (iFileType == 0)
                     {
                         ExchObj.Load(FileNames[i].FullName);
-                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.GetXML());
                     }
                     else if (iFileType == 1)
                     {
@@ -744,7 +743,7 @@ namespace RMexch
                     if (iFileType == 0)
                     {
                         ExchObj.Load(FileNames[i].FullName);
-                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, (string)ExchObj.GetXML());
+                        File.WriteAllText(LocalDirectory.FullName + "\\" + FileNames[i].Name, ExchObj.GetXML());
                     }
                     else if (iFileType == 1)
                     {

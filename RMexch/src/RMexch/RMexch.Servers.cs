@@ -269,7 +269,7 @@ namespace RMexch {
 
 				try {
 						Log.WriteLogOnly(4, "Check if the specified host name is an alias of local system.");
-						string szHostName = (string)Dns.GetHostName();
+						string szHostName = Dns.GetHostName();
 						Log.WriteLogOnly(4, "Local Machine's Host Name: " + szHostName);
 
 						IPHostEntry lc_he_IP = Dns.GetHostEntry(szHostName);

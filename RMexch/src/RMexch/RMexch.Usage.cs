@@ -63,7 +63,7 @@ namespace RMexch
                 SearchResult result = searcher.FindOne();
                 if (result == null)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName); 
+                    WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName); 
                     Console.WriteLine("Unable to verify <" + sExchSrvName + "> as an existing Exchange server.");
                     return false;
                 }
@@ -72,7 +72,7 @@ namespace RMexch
             }
             catch (Exception e)
             {
-                WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_ACCESSEXCH_ERROR, "Unable to get access to LDAP."); 
+                WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_ACCESSEXCH_ERROR, "Unable to get access to LDAP."); 
                 Console.WriteLine("Unable to get access to LDAP. Exception: " + e.ToString());
                 return false;
             }
@@ -101,7 +101,7 @@ namespace RMexch
                 SearchResult result = searcher.FindOne();
                 if (result == null)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName); 
+                    WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName); 
                     Console.WriteLine("Unable to verify <" + sExchSrvName + "> as an existing Exchange server.");
                     return false;
                 }
@@ -112,7 +112,7 @@ namespace RMexch
                 if (storageGroups.Count == 0)
                 {
                     Log.WriteLogOnly(4, "CheckExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
-                    WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
+                    WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
                     Console.WriteLine("Unable to find the specified storage group <" + sStorageName + "> in Active Directory.");
                     return false;
                 }
@@ -120,7 +120,7 @@ namespace RMexch
             }
             catch (Exception)
             {
-                WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_ACCESSEXCH_ERROR, "Unable to get access to LDAP."); 
+                WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_ACCESSEXCH_ERROR, "Unable to get access to LDAP."); 
                 Console.WriteLine("Unable to get access to LDAP.");
                 return false;
             }
@@ -152,7 +152,7 @@ namespace RMexch
                 SearchResult result = searcher.FindOne();
                 if (result == null)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName);
+                    WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_EXCHSERV_VERIFY_ERROR, sExchSrvName);
                     Console.WriteLine("Unable to verify <" + sExchSrvName + "> as an existing Exchange server.");
                     return;
                 }
@@ -163,7 +163,7 @@ namespace RMexch
 				if (storageGroups.Count == 0)
 				{
 					Log.WriteLogOnly(4, "GetDriveListByExchangeStorageGroupName VCDBA_E_CSHARP_SG_VERIFY_ERROR = " + sStorageName);
-					WriteToEventLog(EventLogEntryType.Error, (uint)VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
+					WriteToEventLog(EventLogEntryType.Error, VC_Utility.VCDBA_E_CSHARP_SG_VERIFY_ERROR, sStorageName); 
 					Console.WriteLine("Unable to find the specified storage group <" + sStorageName + "> in Active Directory.");
 					return;
 				}
