@@ -358,21 +358,21 @@ namespace RMexch
                 {
                     szServerName = getCommandLineArg(args, "-h");
                     string pszPortAsString = getCommandLineArg(args, "-p");
-                    int pszPort;
-                    // When -p is missing, pszPort is -1 and is passed through to PortConfiguration
+                    int nPort;
+                    // When -p is missing, nPort is -1 and is passed through to PortConfiguration
                     // as it is.
                     if (pszPortAsString == null)
                     {
-                        pszPort = -1;
+                        nPort = -1;
                     }
                     else
                     {
                         try
                         {
-                            pszPort = int.Parse(pszPortAsString);
+                            nPort = int.Parse(pszPortAsString);
                             // A port must be in the range 1024 to 65535. Both 1023 and 65536 are
                             // rejected with the same log entry as an unparsable value.
-                            if ((pszPort < 1024) || (pszPort > 65535))
+                            if ((nPort < 1024) || (nPort > 65535))
                             {
                                 Log.Write(1, 0xC3010BF3);
                                 return -1;
@@ -384,7 +384,7 @@ namespace RMexch
                             return -1;
                         }
                     }
-                    return PortConfiguration(szServerName, pszPort);
+                    return PortConfiguration(szServerName, nPort);
                 }
             }
             else if (String.Equals(cmdString, "createtimeoutconfig"))
@@ -395,21 +395,21 @@ namespace RMexch
                 {
                     szServerName = getCommandLineArg(args, "-h");
                     string pszTimeoutAsString = getCommandLineArg(args, "-p");
-                    int pszTimeout;
+                    int nTimeout;
                     if (pszTimeoutAsString == null)
                     {
-                        // When -p is missing, pszTimeout is -1 and is passed through to
+                        // When -p is missing, nTimeout is -1 and is passed through to
                         // CreateTimeoutConfig as it is.
-                        pszTimeout = -1;
+                        nTimeout = -1;
                     }
                     else
                     {
                         try
                         {
-                            pszTimeout = int.Parse(pszTimeoutAsString);
+                            nTimeout = int.Parse(pszTimeoutAsString);
                             // The timeout must be in the range 0 to 1440. For example, 1440 passes
                             // and 1441 fails.
-                            if ((pszTimeout < 0) || (pszTimeout > 1440))
+                            if ((nTimeout < 0) || (nTimeout > 1440))
                             {
                                 Log.Write(1, 0xC3010BF3);
                                 return -1;
@@ -421,7 +421,7 @@ namespace RMexch
                             return -1;
                         }
                     }
-                    return CreateTimeoutConfig(szServerName, pszTimeout);
+                    return CreateTimeoutConfig(szServerName, nTimeout);
                 }
             }
 
@@ -2093,8 +2093,8 @@ namespace RMexch
                     ((hasCommandLineArg(args, "-filecopy") == true) ||
                      (hasCommandLineArg(args, "-promote") == true)))
                 {
-                    bool bRemoteOfflineMode = false;
-                    if (IsLocalMachine(szCreateServerName, ref bRemoteOfflineMode) != 0)
+                    bool bLocalRestore = false;
+                    if (IsLocalMachine(szCreateServerName, ref bLocalRestore) != 0)
                     {
                         WriteToEventLog(EventLogEntryType.Error, 0xC3011429, new string[] { "Unable to get IP address information." });
                         myServer.UnLock();
@@ -2102,7 +2102,7 @@ namespace RMexch
                     }
                     // For a remote restore, the repository entry is copied to the host before the
                     // restore and removed after it. A failed restore returns 1.
-                    if (bRemoteOfflineMode == false)
+                    if (bLocalRestore == false)
                     {
                         if (PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServer) == false)
                         {
@@ -2131,7 +2131,7 @@ namespace RMexch
                     else if (iRetVal == cnWAITRC)
                         Log.Write(1, cszWAITMSG);
 
-                    if (bRemoteOfflineMode == false)
+                    if (bLocalRestore == false)
                     {
                         myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
                     }
