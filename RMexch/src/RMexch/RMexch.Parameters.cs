@@ -499,13 +499,13 @@ namespace RMexch
                 return false;
             }
 
-            String exec_path = getCommandLineArg(args, "-m");
+            String master_server = getCommandLineArg(args, "-m");
             String pol_name = getCommandLineArg(args, "-p");
             String sched_name = getCommandLineArg(args, "-d");
 
             // The policy and schedule are checked against the server given by -m only after the
             // shape of the command line has passed.
-            if (IsNBUPolicyValid(exec_path, pol_name, sched_name) == false)
+            if (IsNBUPolicyValid(master_server, pol_name, sched_name) == false)
                 return false;
 
             return true;
@@ -837,14 +837,14 @@ namespace RMexch
             }
 
             //
-            // Verify whether NBU Client exec path points to a valid IP or Hostname
+            // Verify whether the NBU master server points to a valid IP or Hostname
             //
-            String exec_path = getCommandLineArg(args, "-m");
+            String master_server = getCommandLineArg(args, "-m");
 
             // The -m host must answer a ping before the policy lookup. This network check runs
             // before the length check, so a malformed command that names an unreachable host
             // reports the connection error instead of the usage text.
-            if (isPingable(exec_path) == false) 
+            if (isPingable(master_server) == false) 
             {
                 Log.Write(1, Logger.Messages.EXCH_CANT_CONNECT_NBU_SERVER);
                 return false;
@@ -855,7 +855,7 @@ namespace RMexch
             //
             String pol_name = getCommandLineArg(args, "-p");
             // A null schedule asks only whether the policy and client pair exists.
-            if (IsNBUPolicyValid(exec_path, pol_name, null) == false)
+            if (IsNBUPolicyValid(master_server, pol_name, null) == false)
                 return false;
 
             if (args.Length != numArgs)
