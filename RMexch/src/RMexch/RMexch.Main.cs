@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using VcdbaUtils;
 using System.DirectoryServices;
 using vcdbaPSlib;
+using MsginclMessages;
 
 namespace RMexch
 {
@@ -51,7 +52,7 @@ namespace RMexch
             if (!MyPrincipal.IsInRole (WindowsBuiltInRole.Administrator) &&
                 !MyPrincipal.IsInRole (WindowsBuiltInRole.PowerUser))
             {
-                WriteToEventLog(EventLogEntryType.Error, 0x83011519);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_ACCESS_CREDENTIAL);
                 Console.WriteLine("Administrator or Power user access is needed to run this application.");
                 return 1;
             }
@@ -133,9 +134,9 @@ namespace RMexch
                 szVersion = szVersion + "." + szBuild;
             }
             if (szVersion != null)
-                Log.Write(1, 0x43010CB3, new string[] { szVersion });
+                Log.Write(1, MessageIds.RME_I_RM_VERSION, new string[] { szVersion });
             else
-                Log.Write(1, 0x43010CB4);
+                Log.Write(1, MessageIds.RME_I_RM_UNKNWON_VERSION);
 
             //
             // Log command client invoked
@@ -149,15 +150,15 @@ namespace RMexch
                 szLogCmdOut += " " + args[i].Trim(quote.ToCharArray());
             }
 
-            Log.Write(1, 0x43010CB5, new string[] { szLogCmdOut } );
+            Log.Write(1, MessageIds.RME_I_RM_COMMAND, new string[] { szLogCmdOut } );
 
             //
             // Check if repository is accessible
             //
             if ((szRepLoc = getRepositoryLocation()) == null)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC3010C49);
-                Log.Write(1, 0xC3010C34);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_REPOSITORY_NOT_FOUND_IN_REG);
+                Log.Write(1, MessageIds.RME_E_REP_LOCATION_NOTFOUND);
                 return -1;
             }
 
@@ -166,8 +167,8 @@ namespace RMexch
             //
             if ((szHWPRVLoc = getHWPRVLocation()) == null)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC3010BBE);
-                Log.Write(1, 0xC3010BBE);
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_HW_PROVIDER_NOTFOUND);
+                Log.Write(1, MessageIds.RME_E_HW_PROVIDER_NOTFOUND);
                 return -1;
             }
 
@@ -184,8 +185,8 @@ namespace RMexch
                 // example, "000123456789" passes, while "12345" and "00012345678x" are rejected.
                 if (pszTimestamp.Length != 12)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151C);
-                    Log.Write(1, 0xC301151C);
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TIMESTAMP_LENGTH);
+                    Log.Write(1, MessageIds.VCDBA_E_CSHARP_TIMESTAMP_LENGTH);
                     return -1;
                 }
 
@@ -196,7 +197,7 @@ namespace RMexch
                 }
                 catch (Exception excep)
                 {
-                    Log.Write(1, 0xC301151C);
+                    Log.Write(1, MessageIds.VCDBA_E_CSHARP_TIMESTAMP_LENGTH);
                     Log.WriteLogOnly(1, excep.ToString());
                     return -1;
                 }
@@ -225,7 +226,7 @@ namespace RMexch
             {
                 if (bNbuBackup == false)
                 {
-                    Log.Write(1, 0xC3010BF1);
+                    Log.Write(1, MessageIds.RME_E_INVALID_TRUNCATE_OPTION);
                     return -1;
                 }
                 else
@@ -374,13 +375,13 @@ namespace RMexch
                             // rejected with the same log entry as an unparsable value.
                             if ((nPort < 1024) || (nPort > 65535))
                             {
-                                Log.Write(1, 0xC3010BF3);
+                                Log.Write(1, MessageIds.RME_E_INVALID_PORT_RANGE);
                                 return -1;
                             }
                         }
                         catch (Exception)
                         {
-                            Log.Write(1, 0xC3010BF4);
+                            Log.Write(1, MessageIds.RME_E_INVALID_PORT);
                             return -1;
                         }
                     }
@@ -411,13 +412,13 @@ namespace RMexch
                             // and 1441 fails.
                             if ((nTimeout < 0) || (nTimeout > 1440))
                             {
-                                Log.Write(1, 0xC3010BF3);
+                                Log.Write(1, MessageIds.RME_E_INVALID_PORT_RANGE);
                                 return -1;
                             }
                         }
                         catch (Exception)
                         {
-                            Log.Write(1, 0xC3010BF4);
+                            Log.Write(1, MessageIds.RME_E_INVALID_PORT);
                             return -1;
                         }
                     }
@@ -429,7 +430,7 @@ namespace RMexch
             {
                 if (CheckBackupParameters(args) == false)
                     return -1;
-                Log.Write(1, 0x03010CB6);
+                Log.Write(1, MessageIds.RME_S_BACKUP_CHECK_COMPLETE);
                 // Without -t, backup first creates a new snapshot (bLocal). With -t, it backs up
                 // an existing virtual copy on the backup server.
                 if (pszTimestamp == null)
@@ -481,13 +482,13 @@ namespace RMexch
                         if ((!String.Equals(args[i], "-both")) && (!String.Equals(args[i], "create")))
                             cmdArgs += args[i] + " ";
                     }
-                    Log.Write( 1, 0x43010CFB, new string[]{cmdArgs} );
+                    Log.Write( 1, MessageIds.RME_I_CALL_CREATE_SITE_SNAP, new string[]{cmdArgs} );
                     try
                     {
                         Process p = new Process();
                         if (p == null)
                         {
-                            Log.Write( 1, 0xC3010BF2);
+                            Log.Write( 1, MessageIds.RME_E_INVOKE_CREATE_SITE_SNAP);
                             return -1;
                         }
 
@@ -502,7 +503,7 @@ namespace RMexch
 
                         if (!p.Start())
                         {
-                            Log.Write( 1, 0xC3010BF5);
+                            Log.Write( 1, MessageIds.RME_E_START_CREATE_SITE_SNAP);
                             return -1;
                         }
 
@@ -513,13 +514,13 @@ namespace RMexch
                         p.WaitForExit();
                         if (p.ExitCode != 0)
                         {
-                            Log.Write(1, 0xC3010C03);
+                            Log.Write(1, MessageIds.RME_E_COMPLETE_CREATE_SITE_SNAP);
                             return -1;
                         }
                     }
                     catch (Exception e)
                     {
-                        Log.Write(1, 0xC3010C03);
+                        Log.Write(1, MessageIds.RME_E_COMPLETE_CREATE_SITE_SNAP);
                         Log.WriteLogOnly(1, e.ToString());
                         Log.WriteLogOnly(1, e.Data.ToString());
                         return -1;
@@ -609,7 +610,7 @@ namespace RMexch
                 if( hasCommandLineArg( args, "-bs") == true )
                 {
                     szCreateServerName = getCommandLineArg( args, "-bs");  // used for listbackup to specify the backup server.
-                    Log.Write(5, 0x43010CB7, new string[] { szCreateServerName });
+                    Log.Write(5, MessageIds.RME_I_LISTBACKUP_FROM, new string[] { szCreateServerName });
                 }
                 int TsmServerFlag = CheckListbackupParameters(args);
                 // A local query with flag 2 means no backup list exists, so a message is printed
@@ -668,7 +669,7 @@ namespace RMexch
                     // file-copy restore.
                     if (nIsVCMountedOnServer == 0)
                     {
-                        Log.Write( 1, 0x43010CB9, new string[] { szCreateServerName } );
+                        Log.Write( 1, MessageIds.RME_I_VC_MOUNT_LOCATION_FOR_RESTORE, new string[] { szCreateServerName } );
                         return -1;
                     }
                     if (nIsVCMountedOnServer == -1)
@@ -702,13 +703,13 @@ namespace RMexch
                     {
                         if (!IsVCMountAccessible)
                         {
-                            Log.Write( 1, 0x43010CBA );
+                            Log.Write( 1, MessageIds.RME_I_NEED_VC_AVAILABLE_FOR_PROMOTE_RESTORE );
                             return -1;
                         }
                     }
                     else if (intReturn == -2)
                     {
-                        Log.Write( 1, 0xC3010C2D, new string[] { pszTimestamp } );
+                        Log.Write( 1, MessageIds.RME_E_TIMESTAMP_NOT_FOUND, new string[] { pszTimestamp } );
                         return -2;
                     }
                     else
@@ -741,7 +742,7 @@ namespace RMexch
             else if (String.Equals(cmdString, "mutex"))
             {
                 WaitOnMutex();
-                Log.Write(1, 0x43010CBB);
+                Log.Write(1, MessageIds.RME_I_PRESS_ENTER_TO_EXIT);
                 Console.ReadLine();
                 ReleaseMutex();
                 return 0;
@@ -792,8 +793,8 @@ namespace RMexch
                     // registration list.
                     if (bRegisteredServer == false)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC301151D);
-                        Log.Write(1, 0xC301151D);
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_EXCHSRV_NOT_REGISTERED);
+                        Log.Write(1, MessageIds.VCDBA_E_CSHARP_EXCHSRV_NOT_REGISTERED);
                         return -1;
                     }
                 }
@@ -823,8 +824,8 @@ namespace RMexch
                 }
                 catch (System.Net.Sockets.SocketException e)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
-                    Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
+                    Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                     Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
@@ -841,7 +842,7 @@ namespace RMexch
                     }
 
                     if (Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPDONE, bSignalGUI) != true)
-                        Log.Write(1, 0xC3010BF6);
+                        Log.Write(1, MessageIds.RME_E_NOTIFY_GUI);
 
                 }
                 else
@@ -853,7 +854,7 @@ namespace RMexch
 
                     /* No Deferred Data protection, so change the icon color and delete queue */
                     if (Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI) != true)
-                        Log.Write(1, 0xC3010BF6);
+                        Log.Write(1, MessageIds.RME_E_NOTIFY_GUI);
                 }
 
                 ExchangeBackupServerObject myBackupServer = new ExchangeBackupServerObject();
@@ -869,8 +870,8 @@ namespace RMexch
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
-                    Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
+                    Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, ex.ToString());
                     Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
@@ -878,8 +879,8 @@ namespace RMexch
                 }
                 catch (Exception exception)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { System.Environment.MachineName });
-                    Log.Write(1, 0xC301151E, new string[] { System.Environment.MachineName });
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
+                    Log.Write(1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { System.Environment.MachineName });
                     Log.WriteLogOnly(1, exception.ToString());
                     Win32.NotifyRMGUI(Win32.MYWM_RMBACKUPFAIL, bSignalGUI);
                     return -1;
@@ -892,9 +893,9 @@ namespace RMexch
                 myBackupServer.CreateCLIProcess(argumentString);
                 myBackupServer.GetResultsCLIProcess();
 
-                Log.Write(1, 0x030313B1, new string[] { myBackupServer.getresult() });
+                Log.Write(1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myBackupServer.getresult() });
 
-                Log.Write(1, 0x43010CC5, new string[] { myBackupServer.getexittime().ToString() });
+                Log.Write(1, MessageIds.RME_I_EXIT_TIME, new string[] { myBackupServer.getexittime().ToString() });
                 // The exit code of the remote process becomes this program's exit code.
                 return myBackupServer.getexit();
             }
@@ -932,7 +933,7 @@ namespace RMexch
                 int nInServSerial = GetInServSerial(szServerName, szStorageGroup, pszTimestamp);
                 if (nInServSerial < 0)
                 {
-                    Log.Write( 1, 0xC3011409, new string[] { szServerName, szStorageGroup, pszTimestamp} );
+                    Log.Write( 1, MessageIds.VCDBA_E_CHECK_ES_SG_TS, new string[] { szServerName, szStorageGroup, pszTimestamp} );
                     return -1;
                 }
 
@@ -960,7 +961,7 @@ namespace RMexch
                         nFnRetVal = isVirtualCopyMountedtoServer(szServerName, szStorageGroup, pszTimestamp, szBackupServer);
                         if (nFnRetVal == 0)
                         {
-                            Log.Write( 1, 0x43010D09, new string[] { szBackupServer } );
+                            Log.Write( 1, MessageIds.RME_I_VC_MOUNT_LOCATION_FOR_VALIDATE, new string[] { szBackupServer } );
                             return -1;
                         }
                         if (nFnRetVal == -1)
@@ -968,7 +969,7 @@ namespace RMexch
                     }
                     else
                     {
-                        Log.Write( 1, 0x43010D09, new string[] { szBackupServer } );
+                        Log.Write( 1, MessageIds.RME_I_VC_MOUNT_LOCATION_FOR_VALIDATE, new string[] { szBackupServer } );
                         return -1;
 
                     }
@@ -1058,7 +1059,7 @@ namespace RMexch
                 }
                 else
                 {
-                    Log.Write(1, 0x43010CBC, new string[] { szExchVer } );
+                    Log.Write(1, MessageIds.RME_I_EXCH_SRV_VERISON, new string[] { szExchVer } );
                     return 0;
                 }
 
@@ -1080,7 +1081,7 @@ namespace RMexch
             // The host must answer a ping before any remoting connection is attempted.
             if (isPingable(szCreateServerName) == false)
             {
-                Log.Write( 1, 0xC301152E, new string[] {szCreateServerName} );
+                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_PING_SERVER_FAILED, new string[] {szCreateServerName} );
                 return -1;
             }
 
@@ -1127,19 +1128,19 @@ namespace RMexch
                             ILease lease = (ILease)RemotingServices.GetLifetimeService(myServerNotify);
                             lease.Renew(TimeSpan.FromHours(10));
 
-                            Log.Write( 3, 0x43010CBD, new string[] { szCreateServerName, szServerName, szStorageGroup, pszTimestamp, pszRCStatus } );
+                            Log.Write( 3, MessageIds.RME_I_NOTIFY_REMOTE_SRV, new string[] { szCreateServerName, szServerName, szStorageGroup, pszTimestamp, pszRCStatus } );
                             myServerNotify.UpdateRCStatusHistory( null, szServerName, szStorageGroup, pszTimestamp, null, pszRCStatus, null, null );
                         }
                         catch (System.Net.Sockets.SocketException)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             return -1;
                         }
                         catch (Exception exception)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                         
                             Log.WriteLogOnly(1, exception.ToString());
                             return -1;
@@ -1148,7 +1149,7 @@ namespace RMexch
                     }
                     else
                     {
-                        Log.Write( 3, 0x43010CBE, new string[] { szServerName, szStorageGroup } );
+                        Log.Write( 3, MessageIds.RME_I_UPDATE_RC_STATUS_FOR, new string[] { szServerName, szStorageGroup } );
                         if (QueryRCStatusHistory(szServerName, szStorageGroup) != 0 )
                             return -1;
                     }
@@ -1176,8 +1177,8 @@ namespace RMexch
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                    Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                    Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                     Log.WriteLogOnly(1, "Connection exception: " + ex.ToString());
                     return -1;
                 }
@@ -1193,16 +1194,16 @@ namespace RMexch
                 }
                 catch (System.Net.Sockets.SocketException ex)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                    Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                    Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                     Log.WriteLogOnly(1, ex.ToString());
                     return -1;
 
                 }
                 catch (Exception exception)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                    Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                    Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                     Log.WriteLogOnly(1, exception.ToString());
                     return -1;
                 }
@@ -1224,12 +1225,12 @@ namespace RMexch
                 }
                 catch (Exception)
                 {
-                    Log.Write( 1, 0xC3010BF7, new string[] { szReportDir } );
+                    Log.Write( 1, MessageIds.RME_E_CREATE_OUTPUT_FOLDER, new string[] { szReportDir } );
                     return -1;
                 }
-                Log.Write( 3, 0x43010CBF, new string[] { szCreateServerName, szReportDir } );
-                Log.Write(1, 0x43010CC0);
-                Log.Write(1, 0x43010CC1);
+                Log.Write( 3, MessageIds.RME_I_CMD_RUN_AND_OUTPUT_LOCATION, new string[] { szCreateServerName, szReportDir } );
+                Log.Write(1, MessageIds.RME_I_INFO_COLLECTION_PROGRESS);
+                Log.Write(1, MessageIds.RME_I_WAIT_REQUEST);
 
                 if (myServerNotify.GenerateRMReport(ref pszReportFilename, ref pszRvReportFilename) == true)
                 {
@@ -1247,9 +1248,9 @@ namespace RMexch
                     }
                     catch (Exception excep)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC301151F);
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REPORT_OPEN_ERROR);
                         Log.WriteLogOnly(1, "binWriter.Write exception: " + excep.ToString());
-                        Log.Write( 1, 0xC301151F );
+                        Log.Write( 1, MessageIds.VCDBA_E_CSHARP_REPORT_OPEN_ERROR );
                         if (binaryFile != null)
                         {
                             myServerNotify.closeBinaryFileHandle();
@@ -1259,7 +1260,7 @@ namespace RMexch
                     }
                     myServerNotify.closeBinaryFileHandle();
                     binaryFile.Close();
-                    Log.Write( 1, 0x43010CC2, new string[] { szReportDir, pszRvReportFilename } );
+                    Log.Write( 1, MessageIds.RME_I_REPORT_FILE_LOCATION, new string[] { szReportDir, pszRvReportFilename } );
                     //
                     // Best effort to clean up the temporary report file
                     // ignore errors
@@ -1279,8 +1280,8 @@ namespace RMexch
                 }
                 else
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC3010BF9);
-                    Log.Write( 1, 0xC3010BF9 );
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_CREATE_REMOTE_REPORT_FILE);
+                    Log.Write( 1, MessageIds.RME_E_CREATE_REMOTE_REPORT_FILE );
                     return -1;
                 }
                 return 0;
@@ -1297,8 +1298,8 @@ namespace RMexch
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                 Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                 return -1;
             }
@@ -1314,16 +1315,16 @@ namespace RMexch
             }
             catch (System.Net.Sockets.SocketException e)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                 Log.WriteLogOnly(1, e.ToString());
                 return -1;
 
             }
             catch (Exception e)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                 Log.WriteLogOnly(1, e.ToString());
                 return -1;
             }
@@ -1340,21 +1341,21 @@ namespace RMexch
                 //
                 if (myServer.TestConnection() == false)
                 {
-                    WriteToEventLog(EventLogEntryType.Error, 0xC3010BFA, new string[] { szCreateServerName });
-                    Log.Write( 1, 0xC3010BFA, new string[] { szCreateServerName } );
+                    WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_CONNECTION_FAILURE, new string[] { szCreateServerName });
+                    Log.Write( 1, MessageIds.RME_E_CONNECTION_FAILURE, new string[] { szCreateServerName } );
                     return -1;
                 }
             }
             catch (Exception)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC3010BFA, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC3010BFA, new string[] { szCreateServerName } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_CONNECTION_FAILURE, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.RME_E_CONNECTION_FAILURE, new string[] { szCreateServerName } );
                 return -1;
             }
             // remove logs this message with the backup server's name instead, just before it runs.
             if (String.Compare(cmdString, "remove", true) != 0)
             {
-                Log.Write( 1, 0x43010CC9, new string[] { szCreateServerName } );
+                Log.Write( 1, MessageIds.RME_I_CONNECTTED, new string[] { szCreateServerName } );
             }
 
             int iRetVal = 0;
@@ -1394,18 +1395,18 @@ namespace RMexch
                         // stops. A return of -1 without a policy name only logs a warning.
                         if (matchingInServAccess(nInServSerial, szBackupServer) == 0)
                         {
-                            Log.Write( 1, 0x83010BFD, new string[] { nInServSerial.ToString() } );
+                            Log.Write( 1, MessageIds.RME_W_USE_PROV_CONFIG_TO_CONNECT_OTHER_INSERV, new string[] { nInServSerial.ToString() } );
                             myServer.UnLock();
                             return -1;
 
                         }
                         if (matchingInServAccess(nInServSerial, null) == -1)
                         {
-                            Log.Write( 1, 0xC3010BFE );
+                            Log.Write( 1, MessageIds.RME_E_SEND_RMREPORT );
                         }
                         else
                         {
-                            Log.Write( 2, 0x43010CC3, new string[] { nInServSerial.ToString() } );
+                            Log.Write( 2, MessageIds.RME_I_CONNECTED_TO_INSERV, new string[] { nInServSerial.ToString() } );
                         }
                         bool bLocalBackupSrvr = false;
 
@@ -1423,8 +1424,8 @@ namespace RMexch
                         }
                         catch (System.Net.Sockets.SocketException e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                             myServer.UnLock();
                             if (bRCValid == true)
@@ -1445,8 +1446,8 @@ namespace RMexch
                         }
                         catch (System.Net.Sockets.SocketException e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
                             Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
@@ -1454,8 +1455,8 @@ namespace RMexch
                         }
                         catch (Exception e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
                             Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
@@ -1471,8 +1472,8 @@ namespace RMexch
                             // on.
                             if (myServer.IsRcReadyToSync(aDrvList, ref strCreateOnServer) == false)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011520);
-                                Log.Write(1, 0xC3011520);
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_REMOTE_COPY_NOT_READY);
+                                Log.Write(1, MessageIds.VCDBA_E_CSHARP_REMOTE_COPY_NOT_READY);
                                 myServer.UnLock();
                                 Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
@@ -1487,16 +1488,16 @@ namespace RMexch
                             }
                             catch (System.Net.Sockets.SocketException)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
-                                Log.Write(1, 0xC3011521, new string[] { strRcServerName });
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
+                                Log.Write(1, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
                                 myServer.UnLock();
                                 Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
                             }
                             catch (Exception)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
-                                Log.Write(1, 0xC3011521, new string[] { strRcServerName });
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
+                                Log.Write(1, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
                                 myServer.UnLock();
                                 Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 return -1;
@@ -1511,8 +1512,8 @@ namespace RMexch
                             }
                             catch (System.Net.Sockets.SocketException e)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
-                                Log.Write( 1, 0xC3011521, new string[] { strRcServerName } );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
+                                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName } );
                                 Log.WriteLogOnly(1, e.ToString());
                                 Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 myServer.UnLock();
@@ -1520,8 +1521,8 @@ namespace RMexch
                             }
                             catch (Exception e)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011521, new string[] { strRcServerName });
-                                Log.Write( 1, 0xC3011521, new string[] { strRcServerName } );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName });
+                                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_TARGET_CONN_ERROR, new string[] { strRcServerName } );
                                 Log.WriteLogOnly(1, e.ToString());
                                 Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
                                 myServer.UnLock();
@@ -1565,8 +1566,8 @@ namespace RMexch
                         // cleaned. The remote exit code becomes the result.
                         myServer.FinishCreate(false);
                         myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
-                        Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                        Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                        Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                        Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                         iRetVal = myServer.getexit();
                     }
 
@@ -1644,8 +1645,8 @@ namespace RMexch
                         }
                         catch (System.Net.Sockets.SocketException e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                             myServer.UnLock();
                             return -1;
@@ -1663,8 +1664,8 @@ namespace RMexch
                         }
                         catch (System.Net.Sockets.SocketException e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
                             Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPFAIL, bSignalGUI); //fail
@@ -1672,8 +1673,8 @@ namespace RMexch
                         }
                         catch (Exception e)
                         {
-                            WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                             Log.WriteLogOnly(1, e.ToString());
                             myServer.UnLock();
                             Win32.NotifyRMGUI(Win32.MYWM_RMCREATEBACKUPFAIL, bSignalGUI); //fail
@@ -1700,7 +1701,7 @@ namespace RMexch
                                 );
                             if (iCreateRetVal != 0)
                             {
-                                Log.Write(1, 0xC3011414);
+                                Log.Write(1, MessageIds.VCDBA_E_BACKUP_FAILED);
                                 return iCreateRetVal;
                             }
 
@@ -1742,7 +1743,7 @@ namespace RMexch
                                         pszTimestamp, szBackupServer);
                                     if (iVCofflineRetVal == 0)
                                     {
-                                        Log.Write( 1, 0x43010D08, new string[] { szBackupServer } );
+                                        Log.Write( 1, MessageIds.RME_I_VC_MOUNT_LOCATION_FOR_BACKUP, new string[] { szBackupServer } );
                                         return -1;
                                     }
                                     if (iVCofflineRetVal == -1)
@@ -1759,7 +1760,7 @@ namespace RMexch
                                     Log.WriteLogOnly( 3, "Not checking VC mounted or not from backup server, since we're using remote backup server." );
                                 }
 
-                                Log.Write( 1, 0x03011479 );
+                                Log.Write( 1, MessageIds.VCDBA_I_PREPARE_BACKUP );
                                 Log.WriteLogOnly( 1, "backup arguments: " + argumentString );
                                 myServerBackupObject.CreateCLIProcess(argumentString);
                                 myServerBackupObject.GetResultsCLIProcess();
@@ -1776,8 +1777,8 @@ namespace RMexch
                                     }
                                 }
 
-                                Log.Write( 1, 0x030313B1, new string[] { myServerBackupObject.getresult() } );
-                                Log.Write( 1, 0x43010CC5, new string[] { myServerBackupObject.getexittime().ToString() } );
+                                Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServerBackupObject.getresult() } );
+                                Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServerBackupObject.getexittime().ToString() } );
                             }
                             catch (Exception)
                             {
@@ -1787,8 +1788,8 @@ namespace RMexch
                                     myServer.GetResultsCLIProcess();
                                     iRetVal = myServer.getexit();
                                 }
-                                Log.Write( 1, 0x030313B1, new string[] { myServerBackupObject.getresult() } );
-                                Log.Write( 1, 0x43010CC5, new string[] { myServerBackupObject.getexittime().ToString() } );
+                                Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServerBackupObject.getresult() } );
+                                Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServerBackupObject.getexittime().ToString() } );
                             }
 
                             bIsLocalMachine = true;
@@ -1817,10 +1818,10 @@ namespace RMexch
                         {
                             myServer.FinishCreate(false);
                             myServer.CleanRepository(szServerName, szStorageGroup, pszTimestamp);
-                            Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                            Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                             iRetVal = myServer.getexit();
                         }
-                        Log.Write( 1, 0xC3011429, new string[] { "Exception occurred in backup process." } );
+                        Log.Write( 1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred in backup process." } );
                         Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                     }
 
@@ -1847,7 +1848,7 @@ namespace RMexch
 
                     if (IsLocalMachine(szCreateServerName, ref bLocalMountOffline) != 0)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC3011429, new string[] { "Unable to get IP address information." });
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Unable to get IP address information." });
                         myServer.UnLock();
                         return -1;
                     }
@@ -1856,8 +1857,8 @@ namespace RMexch
                     if (String.Equals(cmdString, "unmount") &&
                         IsVCBackupInProgress(szServerName, szStorageGroup, pszTimestamp) == true)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0x43010CC6);
-                        Log.Write( 1, 0x43010CC6 );
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_I_ACTIVE_BACKUP_INPROGRESS);
+                        Log.Write( 1, MessageIds.RME_I_ACTIVE_BACKUP_INPROGRESS );
                         myServer.UnLock();
                         return 1;
                     }
@@ -1877,7 +1878,7 @@ namespace RMexch
                         {
                             if ((myServer.matchingInServAccess(nInServSerial) != 1))
                             {
-                                Log.Write( 1, 0xC3010C00, new string[] { nInServSerial.ToString() } );
+                                Log.Write( 1, MessageIds.RME_E_TARGET_HOST_UNCONFIG, new string[] { nInServSerial.ToString() } );
                                 myServer.UnLock();
                                 return -1;
                             }
@@ -1897,8 +1898,8 @@ namespace RMexch
                             szMountPath = szMountPath.Trim(quote.ToCharArray());
                             if (myServer.CreateDirectory(szMountPath) == false)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3010C01);
-                                Log.Write( 1, 0xC3010C01 );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_CREATE_MOUNT_POINT);
+                                Log.Write( 1, MessageIds.RME_E_CREATE_MOUNT_POINT );
                                 myServer.UnLock();
                                 return 1;
                             }
@@ -1917,13 +1918,13 @@ namespace RMexch
 
                             if (String.Equals(cmdString, "mount"))
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011536, new string[] { szCreateServerName });
-                                Log.Write( 1, 0xC3011528, new string[] { szCreateServerName } );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_MOUNT_FAILED, new string[] { szCreateServerName });
+                                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_VC_MOUNT_FAILED, new string[] { szCreateServerName } );
                             }
                             else
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3011537, new string[] { szCreateServerName });
-                                Log.Write( 1, 0xC3011529, new string[] { szCreateServerName } );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_UNMOUNT_FAILED, new string[] { szCreateServerName });
+                                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_VC_UNMOUNT_FAILED, new string[] { szCreateServerName } );
                             }
                             myServer.UnLock();
                             return 1;
@@ -1941,9 +1942,9 @@ namespace RMexch
                             }
                             catch (Exception e)
                             {
-                                WriteToEventLog(EventLogEntryType.Error, 0xC3010C01);
-                                Log.Write( 1, 0xC3010C01 );
-                                Log.Write( 1, 0xC3011429, new string[] { "Exception occurred in mount process." } );
+                                WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_CREATE_MOUNT_POINT);
+                                Log.Write( 1, MessageIds.RME_E_CREATE_MOUNT_POINT );
+                                Log.Write( 1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred in mount process." } );
                                 Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                                 myServer.UnLock();
                                 return 1;
@@ -1963,8 +1964,8 @@ namespace RMexch
                     {
                         if (CreateConnection(szSecondaryBackupServer, szPortnumber, ref mySecondaryBackupServer) != 0)
                         {
-                            Log.Write( 4, 0xC3010BBB, new string[] { szSecondaryBackupServer } );
-                            Log.Write( 4, 0xC3010BBA );
+                            Log.Write( 4, MessageIds.RME_E_CONNECT_PEER_FAIL, new string[] { szSecondaryBackupServer } );
+                            Log.Write( 4, MessageIds.RME_E_ABORTING );
                             myServer.UnLock();
                             return -3;
                         }
@@ -1977,8 +1978,8 @@ namespace RMexch
                     if (iRetVal == 0)
                     {
                         myServer.GetResultsCLIProcess();
-                        Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                        Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                        Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                        Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                         iRetVal = myServer.getexit();
                     }
 
@@ -2034,8 +2035,8 @@ namespace RMexch
                     }
                     catch (System.Net.Sockets.SocketException e)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                        Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                        Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                         Log.WriteLogOnly(1, "Connection exception: " + e.ToString());
                         myServer.UnLock();
                         if (bRCValid == true)
@@ -2056,8 +2057,8 @@ namespace RMexch
                     }
                     catch (System.Net.Sockets.SocketException e)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                        Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                        Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                         Log.WriteLogOnly(1, e.ToString());
                         myServer.UnLock();
                         Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
@@ -2065,8 +2066,8 @@ namespace RMexch
                     }
                     catch (Exception e)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                        Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                        Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                         Log.WriteLogOnly(1, e.ToString());
                         myServer.UnLock();
                         Win32.NotifyRMGUI(Win32.MYWN_CREATERCFAIL, bSignalGUI); //fail
@@ -2074,7 +2075,7 @@ namespace RMexch
                     }
                     myServerBackupObject.setProcessID(2);
 
-                    Log.Write( 1, 0x43010CC9, new string[] { szBackupServer } );
+                    Log.Write( 1, MessageIds.RME_I_CONNECTTED, new string[] { szBackupServer } );
                     // The result of PutVirtualCopyRepository is ignored, and remove runs on the
                     // backup server regardless.
                     PutVirtualCopyRepository(szServerName, szStorageGroup, pszTimestamp, ref myServerBackupObject);
@@ -2083,9 +2084,9 @@ namespace RMexch
                     myServerBackupObject.GetResultsCLIProcess();
 
 
-                    Log.Write( 1, 0x030313B1, new string[] { myServerBackupObject.getresult() } );
+                    Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServerBackupObject.getresult() } );
                         
-                    Log.Write( 1, 0x43010CC5, new string[] { myServerBackupObject.getexittime().ToString() } );
+                    Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServerBackupObject.getexittime().ToString() } );
                         
                     iRetVal = myServerBackupObject.getexit();
                 }
@@ -2096,7 +2097,7 @@ namespace RMexch
                     bool bLocalRestore = false;
                     if (IsLocalMachine(szCreateServerName, ref bLocalRestore) != 0)
                     {
-                        WriteToEventLog(EventLogEntryType.Error, 0xC3011429, new string[] { "Unable to get IP address information." });
+                        WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Unable to get IP address information." });
                         myServer.UnLock();
                         return -1;
                     }
@@ -2112,8 +2113,8 @@ namespace RMexch
                             }
                             catch (Exception) { }
 
-                            WriteToEventLog(EventLogEntryType.Error, 0xC3010C07, new string[] { szCreateServerName });
-                            Log.Write( 1, 0xC3010C07, new string[] { szCreateServerName } );
+                            WriteToEventLog(EventLogEntryType.Error, MessageIds.RME_E_FILECOPY_RESTORE_FAILURE, new string[] { szCreateServerName });
+                            Log.Write( 1, MessageIds.RME_E_FILECOPY_RESTORE_FAILURE, new string[] { szCreateServerName } );
                             myServer.UnLock();
                             return 1;
                         }
@@ -2124,8 +2125,8 @@ namespace RMexch
                     if (iRetVal == 0)
                     {
                         myServer.GetResultsCLIProcess();
-                        Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                        Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                        Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                        Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                         iRetVal = myServer.getexit();
                     }
                     else if (iRetVal == cnWAITRC)
@@ -2138,11 +2139,11 @@ namespace RMexch
 
                     if (iRetVal == 0)
                     {
-                        Log.Write( 1, 0x03010CFC );
+                        Log.Write( 1, MessageIds.RME_S_RESTORE_COMPLETE );
                     }
                     else
                     {
-                        Log.Write( 1, 0xC3010C06 );
+                        Log.Write( 1, MessageIds.RME_E_RESTORE_FAIL );
                         myServer.UnLock();
                         return 1;
                     }
@@ -2154,8 +2155,8 @@ namespace RMexch
                     {
                         myServer.GetResultsCLIProcess();
                         iRetVal = myServer.getexit();
-                        Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                        Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                        Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                        Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                     }
                     else if (iRetVal == cnWAITRC)
                         Log.Write(1, cszWAITMSG);
@@ -2163,7 +2164,7 @@ namespace RMexch
                 }
                 else if (String.Equals(cmdString, "xxx"))
                 {
-                    Log.Write( 1, 0x43010CCB );
+                    Log.Write( 1, MessageIds.RME_I_PRESS_ENTER );
                     System.Console.ReadLine();
                 }
                 else if (String.Equals(cmdString, "chkvol"))
@@ -2179,7 +2180,7 @@ namespace RMexch
                             szDrivesList.Add(args[j]);
                         else
                         {
-                            Log.Write(1, 0xC3010C2A);
+                            Log.Write(1, MessageIds.RME_E_INCORRECT_DRIVE_LETTER);
 
                             myServer.UnLock();
                             return -1;
@@ -2198,14 +2199,14 @@ namespace RMexch
                     // A result of 0 or more from IsDriveBaseVolume counts as success.
                     if (myServer.IsDriveBaseVolume(szDrivesList) >= 0)
                     {
-                        Log.Write( 1, 0x43010CCC );
+                        Log.Write( 1, MessageIds.RME_I_ZENTETRA_BASE_VOL_DRIVES );
 
                         myServer.UnLock();
                         return 0;
                     }
                     else
                     {
-                        Log.Write( 1, 0xC3010BF0 );
+                        Log.Write( 1, MessageIds.RME_E_NO_ZENTETRA_BASE_VOL_DRIVE );
 
                         myServer.UnLock();
                         return -1;
@@ -2221,8 +2222,8 @@ namespace RMexch
                         if (iRetVal == 0)
                         {
                             myServer.GetResultsCLIProcess();
-                            Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                            Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                            Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                            Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                             iRetVal = myServer.getexit();
                         }
                         else if (iRetVal == cnWAITRC)
@@ -2246,8 +2247,8 @@ namespace RMexch
                         if (iRetVal == 0)
                         {
                             myServer.GetResultsCLIProcess();
-                            Log.Write( 1, 0x030313B1, new string[] { myServer.getresult() } );
-                            Log.Write( 1, 0x43010CC5, new string[] { myServer.getexittime().ToString() } );
+                            Log.Write( 1, MessageIds.VSS3PAR_INFO_CLI_EXEC, new string[] { myServer.getresult() } );
+                            Log.Write( 1, MessageIds.RME_I_EXIT_TIME, new string[] { myServer.getexittime().ToString() } );
                             iRetVal = myServer.getexit();
                         }
                         else if (iRetVal == cnWAITRC)
@@ -2257,16 +2258,16 @@ namespace RMexch
             }
             catch (System.Net.Sockets.SocketException)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC301151E, new string[] { szCreateServerName } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName } );
                 iRetVal = -1;
                 return iRetVal;
 
             }
             catch (Exception e)
             {
-                WriteToEventLog(EventLogEntryType.Error, 0xC301151E, new string[] { szCreateServerName });
-                Log.Write( 1, 0xC3011429, new string[] { "Exception occurred during connection." } );
+                WriteToEventLog(EventLogEntryType.Error, MessageIds.VCDBA_E_CSHARP_RM_CONN_ERROR, new string[] { szCreateServerName });
+                Log.Write( 1, MessageIds.VCDBA_E_GEN_ERROR, new string[] { "Exception occurred during connection." } );
                 Log.WriteLogOnly(1, "ERROR: Exception:" + e.ToString());
                 iRetVal = -1;
             }
